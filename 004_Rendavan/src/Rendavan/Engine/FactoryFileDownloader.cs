@@ -1,0 +1,25 @@
+using System;
+using Rendavan.Environment;
+
+namespace Rendavan.Engine 
+{
+	public class FactoryFileDownloader
+	{
+
+		private const String STR_SUPPORTCENTER = "SUPPORTCENTER";
+		private const String LOCAL = "LOCAL";
+	    private const String SUPPORTCENTER = "SUPPORTCENTER";
+
+	    EnvironmentManager env = EnvironmentManager.Instance;
+		public FactoryFileDownloader(){
+		}
+
+		public Process.IProcess GetFileDownloader(String strLocalRepository)
+		{
+			Process.IProcess fileDownloaderProcess = null;
+			fileDownloaderProcess = new Process.IndexRepositoryDownloaderProcess(strLocalRepository);
+					
+			return fileDownloaderProcess;
+		}
+	}
+}

@@ -1,0 +1,29 @@
+using System;
+using Rendavan.Environment;
+using Telrevex.Helpcenter;
+
+namespace Rendavan.Engine 
+{
+	public class FactoryHelpCenter
+	{
+
+		private const String STR_SUPPORTCENTER = "SUPPORTCENTER";
+		private const String LOCAL = "LOCAL";
+	    private const String SUPPORTCENTER = "SUPPORTCENTER";
+
+		EnvironmentManager env = EnvironmentManager.Instance;
+
+
+		public FactoryHelpCenter()
+		{
+		}
+
+		public Process.IProcess GetHelpCenter(int index, int total, String strLocalRepository, LocalRepository.searchingFolderDelegate sfDelegate )
+		{
+			Process.IProcess helpCenter = null;
+			helpCenter = new Rendavan.Engine.Process.HelpCenterIndexRepositoryProcess(index, total, strLocalRepository, sfDelegate );
+					
+			return helpCenter;
+		}
+	}
+}
