@@ -77,6 +77,11 @@ namespace Rendavan.Gui {
 		private static int WM_QUERYENDSESSION = 0x11;
 		private bool pauseAndResumeMode = false;
 
+		public MainFrame() {
+			InitializeComponent();
+			AdjustComponent();
+		}
+
 		private void InitializeComponent()
 		{
 			this.masthead = new Masthead();
