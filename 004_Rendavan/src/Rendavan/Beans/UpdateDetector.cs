@@ -129,9 +129,9 @@ namespace Rendavan.Beans {
             coreqUpdates = null;
             // Package rules can name files relative to the update folder, so the working directory
             // is switched there. The finally block restores it even if evaluation throws.
-            string aux = Environment.CurrentDirectory;
+            string aux = System.Environment.CurrentDirectory;
             try {
-                Environment.CurrentDirectory = update.LocalPath;
+                System.Environment.CurrentDirectory = update.LocalPath;
                 InfoUtilities.ExternalFilePath = update.LocalPath;
                 gur = GUR2.CreateGur(update);
 	            detectInstalled = gur.EvaluateDetectInstall();
@@ -151,7 +151,7 @@ namespace Rendavan.Beans {
                 rendavanLog.Logger.Log(Level.Info, "An exception occur when loading coreq dependency.", e);
             }
             finally {
-                Environment.CurrentDirectory = aux;
+                System.Environment.CurrentDirectory = aux;
             }
         }
 

@@ -28,7 +28,7 @@ namespace Rendavan.Coreq {
                 update.LoadUpdateCoreqs();
             }
 
-            rendavanLog.Logger.Log(Level.Info, "Candidate list:" + Environment.NewLine +
+            rendavanLog.Logger.Log(Level.Info, "Candidate list:" + System.Environment.NewLine +
                 GetUpdateListAsString(ups));
 
             Update[] result = GetUncoreqUpdates(ups);
@@ -36,7 +36,7 @@ namespace Rendavan.Coreq {
             result = OrderUpdatesByRebootType(result);
             result = OrderUpdatesByCoreq(result, ups);
             
-            rendavanLog.Logger.Log(Level.Info, "Resulted order of candidate list:" + Environment.NewLine +
+            rendavanLog.Logger.Log(Level.Info, "Resulted order of candidate list:" + System.Environment.NewLine +
                 GetUpdateListAsString(result));
             return result;
         }
@@ -132,7 +132,7 @@ namespace Rendavan.Coreq {
                 else {
                     reboot = "null";
                 }
-                result.AppendFormat("{0}[reboot type {1}]{2}", upd.Title, reboot, Environment.NewLine);
+                result.AppendFormat("{0}[reboot type {1}]{2}", upd.Title, reboot, System.Environment.NewLine);
             }
             return result.ToString();
         }

@@ -6,8 +6,6 @@ using Rendavan.Util.Log;
 using Telrevex.Util.Log;
 using Rendavan.Util;
 using Microsoft.Win32;
-using Telrevex.xECM;
-using Rendavan.Contract;
 using System.Windows.Forms;
 using Telrevex.Util;
 

@@ -84,11 +84,11 @@ namespace Rendavan.GenericPackageInstaller
 			if(u==null) return false;
 			// The working directory is changed so that relative command paths resolve, and the
 			// finally block restores it on every path.
-			string org_path = Environment.CurrentDirectory;
+			string org_path = System.Environment.CurrentDirectory;
 			if(u.RepositoryType == Rendavan.Beans.RepositoryTypes.PRELOAD)
-				Environment.CurrentDirectory = u.ServerURL;
+				System.Environment.CurrentDirectory = u.ServerURL;
 			else
-				Environment.CurrentDirectory = u.LocalPath;
+				System.Environment.CurrentDirectory = u.LocalPath;
 					
 			ManualInstallCommands ic = null;
 			
@@ -115,7 +115,7 @@ namespace Rendavan.GenericPackageInstaller
 			}
 			finally
 			{
-				Environment.CurrentDirectory = org_path;
+				System.Environment.CurrentDirectory = org_path;
 			}
 		}
 				

@@ -10,8 +10,6 @@ using Rendavan.Gui.FlowScreens;
 using Rendavan.Gui.Util;
 using Rendavan.Gui.CustomComponents;
 using Rendavan.CommandLine;
-using Rendavan.Core;
-using Rendavan.Core.Model;
 using Rendavan.Beans;
 using Rendavan.Environment;
 using Telrevex.Util;

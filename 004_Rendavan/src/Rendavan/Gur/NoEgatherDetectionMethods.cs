@@ -88,11 +88,11 @@ namespace Rendavan.Gur
             // The working directory is switched so that relative command paths resolve under the
             // external folder. The finally block restores it on every exit path, including
             // exceptions.
-            string oldPath = Environment.CurrentDirectory;
+            string oldPath = System.Environment.CurrentDirectory;
             try
             {
                 // Set current directory to the GUR/external directory
-                Environment.CurrentDirectory = InfoUtilities.ExternalFilePath;
+                System.Environment.CurrentDirectory = InfoUtilities.ExternalFilePath;
                 exeFile = PathExpander.getExpandedPath(exeFile);
 
                 GetCmdArgs(exeFile, ref command, ref args);
@@ -110,7 +110,7 @@ namespace Rendavan.Gur
                 {
                     // The command runs with the external folder as its working directory. The args
                     // value may be null when the command line has no arguments.
-                    returnCode = WindowsServiceInstaller.ExecuteHideCommand(Environment.CurrentDirectory,
+                    returnCode = WindowsServiceInstaller.ExecuteHideCommand(System.Environment.CurrentDirectory,
                         command, args);
 
                     long[] expected = StringUtilities.ExtractDataFromRCString(expectedReturnCode);
@@ -137,7 +137,7 @@ namespace Rendavan.Gur
                 logger.Logger.Log (Level.Debug, "ReturnCode: " + returnCode + " " +
                                                            "ExpectedReturnCodes: " + expectedReturnCode + " " +
                                                            "Result: " + result);
-                Environment.CurrentDirectory = oldPath;
+                System.Environment.CurrentDirectory = oldPath;
             }
         }
 

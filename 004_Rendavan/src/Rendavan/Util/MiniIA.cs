@@ -193,25 +193,25 @@ namespace Rendavan.Util
 				// Must run before the version checks, since 5.2 and 6.0 are split into client and
 				// server by productType.
 				GetProductDescription();
-				if ((Environment.OSVersion.Version.Major==5) && (Environment.OSVersion.Version.Minor==0))
+				if ((System.Environment.OSVersion.Version.Major==5) && (System.Environment.OSVersion.Version.Minor==0))
 					os = WIN2K;
-				else if ((Environment.OSVersion.Version.Major==5) && (Environment.OSVersion.Version.Minor==1))
+				else if ((System.Environment.OSVersion.Version.Major==5) && (System.Environment.OSVersion.Version.Minor==1))
 					os = WINXP;
-				else if ((Environment.OSVersion.Version.Major==5) && (Environment.OSVersion.Version.Minor==2))
+				else if ((System.Environment.OSVersion.Version.Major==5) && (System.Environment.OSVersion.Version.Minor==2))
 				{
 					// Product type 2 matches neither branch, so on those machines os keeps its
 					// previous value.
 					if (productType == WORKSTATION) os = WINXP;
 					else if (productType == SERVER) os = WIN2003;
 				}
-				else if ((Environment.OSVersion.Version.Major==6) && (Environment.OSVersion.Version.Minor==0))
+				else if ((System.Environment.OSVersion.Version.Major==6) && (System.Environment.OSVersion.Version.Minor==0))
 				{
 					if (productType == WORKSTATION) os = WINVISTA;
 					else if (productType == SERVER) os = WIN2008;
 				}
-				else if ((Environment.OSVersion.Version.Major==6) && (Environment.OSVersion.Version.Minor==1))
+				else if ((System.Environment.OSVersion.Version.Major==6) && (System.Environment.OSVersion.Version.Minor==1))
 					os = WIN7;
-                else if ((Environment.OSVersion.Version.Major == 6) && (Environment.OSVersion.Version.Minor == 2))
+                else if ((System.Environment.OSVersion.Version.Major == 6) && (System.Environment.OSVersion.Version.Minor == 2))
                     os = WIN8;
 			}
 			catch (Exception e)

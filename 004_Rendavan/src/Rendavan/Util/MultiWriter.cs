@@ -39,7 +39,7 @@ namespace Rendavan.Util
         // WriteLine
         public void WriteLine(string text)
         {
-            text += Environment.NewLine;
+            text += System.Environment.NewLine;
             // Bytes go straight to the FileStreams with no buffering layer, so each line is
             // written through in UTF-8.
             Byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);

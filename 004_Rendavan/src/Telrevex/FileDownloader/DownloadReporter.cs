@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Telrevex.Download.Remote;
 
 namespace Telrevex.FileDownloader
 {

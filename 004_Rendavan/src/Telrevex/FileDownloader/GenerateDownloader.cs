@@ -3,7 +3,6 @@ using System.IO;
 using System.Management;
 using Telrevex.Util.Log;
 using Telrevex.Util;
-using Telrevex.Download.Remote;
 namespace Telrevex.FileDownloader
 {
 	/// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Rendavan.Util;
-using Rendavan.Gui.Messages;
 using Rendavan.Gui.Util;
 
 namespace Telrevex.Web

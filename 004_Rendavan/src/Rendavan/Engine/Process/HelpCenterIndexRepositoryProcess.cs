@@ -4,14 +4,12 @@ using System.IO;
 
 using Rendavan.Sdk.Event;
 
-using Rendavan.CommandLine.Response;
 using Rendavan.Environment;
 using Rendavan.Util.Log;
 using Rendavan.Beans;
 using Rendavan.Egather;
 
 using Telrevex.Helpcenter.Quest;
-using Telrevex.Helpcenter.Repository;
 
 using Level = Telrevex.Util.Log.Level;
 

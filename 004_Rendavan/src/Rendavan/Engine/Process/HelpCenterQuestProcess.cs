@@ -5,11 +5,9 @@ using Rendavan.Environment;
 using Rendavan.Util.Log;
 using Rendavan.Beans;
 using Rendavan.Sdk.Event;
-using Rendavan.CommandLine.Response;
 using Rendavan.Egather;
 
 using Telrevex.Helpcenter.Quest;
-using Telrevex.Helpcenter.Repository;
 
 namespace Rendavan.Engine.Process
 {

@@ -2,19 +2,13 @@ using System;
 using System.Collections;
 using System.Threading;
 
-using Rendavan.CommandLine.Response;
 using Rendavan.Environment;
 using Rendavan.Util.Log;
 
 using Telrevex.FileDownloader;
-using Telrevex.FileDownloader.Events;
-using Telrevex.FileDownloader.Upload;
-using Telrevex.FileDownloader.Bean;
-using Telrevex.FileDownloader.Http;
 
 using Rendavan.Sdk.Event;
 
-using Telrevex.UploadEvents;
 
 using Level = Telrevex.Util.Log.Level;
 

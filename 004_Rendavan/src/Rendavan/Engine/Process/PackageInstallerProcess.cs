@@ -5,7 +5,6 @@ using Rendavan.Environment;
 using Rendavan.Util;
 using Rendavan.Coreq;
 using Rendavan.GenericPackageInstaller;
-using Telrevex.Util.Text;
 
 using Rendavan.CommandLine;
 using Rendavan.Sdk.Event;

@@ -26,7 +26,7 @@ namespace Rendavan.Engine.Task
 		private Session session;
 		private int processRunning;
 		private bool cancel;
-        public LocalRepository.searchingFolderDelegate spDelegate = null;
+        public Telrevex.Helpcenter.LocalRepository.searchingFolderDelegate spDelegate = null;
         public showErrMsgDelegate seDelegate = null;
 
         private RendavanLogger rendavanLogger = RendavanLogger.Instance;
@@ -243,7 +243,7 @@ namespace Rendavan.Engine.Task
 
                 psProc = new Rendavan.Engine.Process.SessionStorageProcess(1);
 
-				ProcessList.Add(new FactoryHelpCenter().GetHelpCenter(1, 1, tmpSearchRepository, new LocalRepository.searchingFolderDelegate(OnUpdateSearchingFolder)));
+				ProcessList.Add(new FactoryHelpCenter().GetHelpCenter(1, 1, tmpSearchRepository, new Telrevex.Helpcenter.LocalRepository.searchingFolderDelegate(OnUpdateSearchingFolder)));
 				ProcessList.Add(new DescriptorLoaderProcess(new Telrevex.Helpcenter.LocalRepository.searchingFolderDelegate(OnUpdateSearchingFolder)));
 				ProcessList.Add(psProc);
                 ProcessList.Add(new Rendavan.Engine.Process.PackageDescriminatorProcess());

@@ -8,7 +8,6 @@ using Telrevex.Util;
 using Rendavan.Gui.Util;
 using Rendavan.Util.Log;
 using Rendavan.Gui.CustomComponents;
-using Rendavan.Gui.CustomForms;
 
 namespace Rendavan.Gui.FlowScreens
 {

@@ -8,12 +8,10 @@ using Rendavan.Gui.FlowScreens;
 using Rendavan.Gui.CustomComponents;
 using Rendavan.Engine.Process;
 using Rendavan.Beans;
-using Rendavan.Utilities;
 using Telrevex.FileDownloader;
 using Telrevex.Helpcenter;
 using Rendavan.Environment;
 using Rendavan.CommandLine;
-using Rendavan.Misc;
 
 
 namespace Rendavan.Gui.Util
