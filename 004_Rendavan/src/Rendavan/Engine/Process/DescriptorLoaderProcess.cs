@@ -381,7 +381,7 @@ namespace Rendavan.Engine.Process
 
                         //Setting the ".inf" or "setup.exe" for command line argument checking.
                         if(installCmd != null)
-                            if(pckDescription.Package.Install.Type == RendavanInstallerTypes.PNP)
+                            if(pckDescription.Package.Install.Type == InstallType.inf)
                                 InstallerFile = installCmd.InfFile;
                             else
                                 InstallerFile = installCmd.InstallCommand;
