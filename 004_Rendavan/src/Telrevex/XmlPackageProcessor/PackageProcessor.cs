@@ -14,6 +14,22 @@ namespace Telrevex.XmlPackageProcessor
 	{
 		private static XmlSerializer packageReader;
 
+		/// <summary>
+		/// The classes of the rule tree nodes (Rules.cs, RuleLeaves.cs).
+		/// </summary>
+		private static readonly Type[] RuleNodes = {
+			typeof(And), typeof(Or), typeof(Not),
+			typeof(AddRemovePrograms), typeof(BiosByLevel), typeof(BiosByVersion), typeof(BiosDate), typeof(CPU),
+			typeof(DriverByServiceNameByVersion), typeof(DriverByServiceNameByLevel),
+			typeof(DriverByFileByVersion), typeof(DriverByFileByLevel),
+			typeof(EmbeddedControllerVersionByVersion), typeof(EmbeddedControllerVersionByLevel),
+			typeof(HDDByVersion), typeof(HDDByLevel), typeof(Os), typeof(OsLangs), typeof(OsNLangs),
+			typeof(PnPID), typeof(SupportedSystems), typeof(SystemVendor),
+			typeof(ExternalDetection), typeof(FileDate), typeof(FileVersionByVersion), typeof(FileVersionByLevel),
+			typeof(FileExists), typeof(CoreqByVersion), typeof(CoreqByLevel), typeof(FreeSpace), typeof(MemDetect),
+			typeof(Ioctl), typeof(OpticalDrive), typeof(RegistryKey), typeof(RegistryKeyValue)
+		};
+
 		private string file;
 		private string schema;
 		private PackageElement package;
@@ -97,8 +113,8 @@ namespace Telrevex.XmlPackageProcessor
 		}
 
 		/// <summary>
-		/// The rule nodes are read by element name: every class derived from RuleElement may be
-		/// the child of a rule and of a logical node.
+		/// The rule nodes are read by element name: every node class may be the child of a rule
+		/// and of a logical node.
 		/// </summary>
 		private static XmlSerializer PackageReader
 		{
@@ -107,9 +123,8 @@ namespace Telrevex.XmlPackageProcessor
 				if (packageReader == null)
 				{
 					XmlAttributes ruleNodes = new XmlAttributes();
-					foreach (Type type in typeof(RuleElement).Assembly.GetTypes())
-						if (type.IsSubclassOf(typeof(RuleElement)) && !type.IsAbstract)
-							ruleNodes.XmlElements.Add(new XmlElementAttribute(type.Name, type));
+					foreach (Type type in RuleNodes)
+						ruleNodes.XmlElements.Add(new XmlElementAttribute(type.Name, type));
 
 					XmlAttributeOverrides overrides = new XmlAttributeOverrides();
 					overrides.Add(typeof(RuleContainerElement), "Rule", ruleNodes);
