@@ -16,4 +16,31 @@ namespace Rendavan.Engine.Process
 		public PackageContentServerProtocolException(string msg, Exception inner) : base(msg, inner)
 		{}
 	}
+
+	/// <summary>
+	/// The mapping file could not be read, or it has no entry for the system language.
+	/// </summary>
+	public class MappingInterfaceException : Exception
+	{
+		public MappingInterfaceException(string msg, Exception inner) : base(msg, inner)
+		{}
+	}
+
+	/// <summary>
+	/// The machine type or the operating system could not be read from the system.
+	/// </summary>
+	public class EgatherException : Exception
+	{
+		public EgatherException(string msg, Exception inner) : base(msg, inner)
+		{}
+	}
+
+	/// <summary>
+	/// The HelloProcess could not read the system properties.
+	/// </summary>
+	public class HelloProcessException : Exception
+	{
+		public HelloProcessException(string msg, Exception inner) : base(msg, inner)
+		{}
+	}
 }

@@ -1,0 +1,13 @@
+namespace Rendavan.Sdk.Event
+{
+	/// <summary>
+	/// The progress a process reports, in percent of its own work.
+	/// </summary>
+	public interface IEvent
+	{
+		int Progress
+		{
+			get;
+		}
+	}
+}
