@@ -1,11 +1,12 @@
 using System;
 using System.Collections;
-using System.Runtime.InteropServices;
+using Microsoft.Win32;
 
 namespace Telrevex.Win32
 {
 	/// <summary>
-	/// Reads the proxy servers of the LAN settings through WinINet.
+	/// Reads the proxy servers of the LAN settings, which WinINet keeps in the user's Internet
+	/// Settings key of the registry.
 	/// </summary>
 	public class Wininet
 	{
@@ -19,20 +20,7 @@ namespace Telrevex.Win32
 			https
 		}
 
-		private const int INTERNET_OPTION_PROXY = 38;
-		private const int INTERNET_OPEN_TYPE_PROXY = 3;
-		private const int ERROR_INSUFFICIENT_BUFFER = 122;
-
-		[StructLayout(LayoutKind.Sequential)]
-		private struct INTERNET_PROXY_INFO
-		{
-			public int		dwAccessType;		// DWORD
-			public IntPtr	lpszProxy;			// LPCSTR
-			public IntPtr	lpszProxyBypass;	// LPCSTR
-		}
-
-		[DllImport("wininet.dll", EntryPoint="InternetQueryOptionA", SetLastError=true)]
-		private static extern bool InternetQueryOption(IntPtr hInternet, int dwOption, IntPtr lpBuffer, ref int lpdwBufferLength);
+		private const string INTERNET_SETTINGS = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
 
 		/// <summary>
 		/// Fills proxy with the server of each proxy type, as "host:port" keyed by "http" and
@@ -41,30 +29,22 @@ namespace Telrevex.Win32
 		/// </summary>
 		public static void GetLanProxy(ref Hashtable proxy, ref ArrayList bypass)
 		{
-			int size = 0;
-			// The first call only tells the size of the buffer that the proxy information needs.
-			if (!InternetQueryOption(IntPtr.Zero, INTERNET_OPTION_PROXY, IntPtr.Zero, ref size)
-				&& Marshal.GetLastWin32Error() != ERROR_INSUFFICIENT_BUFFER)
-				return;
-			if (size <= 0)
+			RegistryKey settings = Registry.CurrentUser.OpenSubKey(INTERNET_SETTINGS);
+			if (settings == null)
 				return;
 
-			IntPtr buffer = Marshal.AllocHGlobal(size);
 			try
 			{
-				if (!InternetQueryOption(IntPtr.Zero, INTERNET_OPTION_PROXY, buffer, ref size))
-					return;
-
-				INTERNET_PROXY_INFO info = (INTERNET_PROXY_INFO)Marshal.PtrToStructure(buffer, typeof(INTERNET_PROXY_INFO));
-				if (info.dwAccessType != INTERNET_OPEN_TYPE_PROXY)
+				object enable = settings.GetValue("ProxyEnable");
+				if (enable == null || Convert.ToInt32(enable) == 0)
 					return;
 
 				// The list is either one server for every scheme, "host:port", or one server per
-				// scheme, "http=host:port https=host:port", separated by spaces or semicolons.
-				string servers = (info.lpszProxy == IntPtr.Zero) ? null : Marshal.PtrToStringAnsi(info.lpszProxy);
+				// scheme, "http=host:port;https=host:port", separated by semicolons or spaces.
+				string servers = settings.GetValue("ProxyServer") as string;
 				if (servers != null)
 				{
-					foreach (string entry in servers.Split(new char[] {' ', ';'}, StringSplitOptions.RemoveEmptyEntries))
+					foreach (string entry in servers.Split(new char[] {';', ' '}, StringSplitOptions.RemoveEmptyEntries))
 					{
 						int equal = entry.IndexOf('=');
 						if (equal < 0)
@@ -82,13 +62,13 @@ namespace Telrevex.Win32
 					}
 				}
 
-				string bypassList = (info.lpszProxyBypass == IntPtr.Zero) ? null : Marshal.PtrToStringAnsi(info.lpszProxyBypass);
+				string bypassList = settings.GetValue("ProxyOverride") as string;
 				if (bypassList != null)
-					bypass.AddRange(bypassList.Split(new char[] {' ', ';'}, StringSplitOptions.RemoveEmptyEntries));
+					bypass.AddRange(bypassList.Split(new char[] {';', ' '}, StringSplitOptions.RemoveEmptyEntries));
 			}
 			finally
 			{
-				Marshal.FreeHGlobal(buffer);
+				settings.Close();
 			}
 		}
 	}
