@@ -144,8 +144,10 @@ namespace Rendavan.Gui
 
         private void OnPause(object sender, EventArgs args)
         {
-            if (progressthread.Pause(!paused))
+            if (progressthread.Pause(!paused)) {
                 paused = !paused;
+                ((InstallProgress) mainframe.CurrentControl).Paused = paused;
+            }
         }
 
         /// <summary>
