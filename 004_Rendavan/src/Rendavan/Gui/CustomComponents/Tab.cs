@@ -153,6 +153,10 @@ namespace Rendavan.Gui.CustomComponents {
 			// Docking goes from the back of the z-order to the front, so a new panel brought to the
 			// front lands below the earlier ones.
 			panel.BringToFront();
+			// A panel that comes ticked (back from the review screen) counts in the selected
+			// total at once.
+			if (details.Checked && diskhandler != null)
+				diskhandler(panel, EventArgs.Empty);
 		}
 
 		/// <summary>

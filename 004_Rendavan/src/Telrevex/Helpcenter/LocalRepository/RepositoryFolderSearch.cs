@@ -129,7 +129,9 @@ namespace Telrevex.Helpcenter.LocalRepository
 					//we ignore the case because the file paths can come in varying cases(e.g.:E:\Repository, e:\repository)
 					string shareLoweredName = file.FullName.ToLower(CultureInfo.InvariantCulture);
 					string repositoryLoweredPath = shareName.ToLower(CultureInfo.InvariantCulture);
-					descriptorPack.Url = shareLoweredName.Substring( repositoryLoweredPath.Length );
+					// The Url is kept with backslashes, as its readers split it there, also where the
+					// file system gives another separator.
+					descriptorPack.Url = shareLoweredName.Substring( repositoryLoweredPath.Length ).Replace(Path.DirectorySeparatorChar, '\\');
 					//we ensure it the path starts with a \ so that our application may reach the file to be downloaded.
 					descriptorPack.Url = (descriptorPack.Url.StartsWith("\\")? 
 						descriptorPack.Url:"\\" + descriptorPack.Url);
