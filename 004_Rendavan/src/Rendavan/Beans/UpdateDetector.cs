@@ -32,7 +32,7 @@ namespace Rendavan.Beans {
 
         /// <summary>
         /// Candidates from GUR2.CandidateUpdates that list this update, matched by package name and
-        /// version, among their co-requisites. The update itself is not its own child.
+        /// version, among their co-requisites. The update itself is always kept.
         /// </summary>
         public Update[] ChildUpdates {
             get {
@@ -57,7 +57,6 @@ namespace Rendavan.Beans {
                         }
                     }
                 }
-                resultUpdates.Remove(update);
                 return resultUpdates.ToArray(typeof(Update)) as Update[];
             }
         }

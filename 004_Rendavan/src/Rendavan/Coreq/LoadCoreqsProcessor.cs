@@ -96,7 +96,8 @@ namespace Rendavan.Coreq {
 
         /// <summary>
         /// Keeps only updates that appear in updates. Each update's children, ordered recursively,
-        /// are moved to the end of the result so they come after their parent.
+        /// are moved to the end of the result so they come after their parent. ChildUpdates holds
+        /// the update itself, which is left out of the recursion so that it ends.
         /// </summary>
         private Update[] OrderUpdatesByCoreq(Update[] ups, Update[] updates) {
             ArrayList result = new ArrayList();
@@ -105,9 +106,12 @@ namespace Rendavan.Coreq {
                     if (update.Equals(upd) && result.IndexOf(upd) < 0)
                         result.Add(upd);
                 }
-                if (upd.Detector != null && upd.Detector.ChildUpdates != null)
+                if (upd.Detector != null && upd.Detector.ChildUpdates != null) {
+                    ArrayList children = new ArrayList(upd.Detector.ChildUpdates);
+                    children.Remove(upd);
                     FilterUpdates(result,
-                        OrderUpdatesByCoreq(upd.Detector.ChildUpdates, updates));
+                        OrderUpdatesByCoreq((Update[])children.ToArray(typeof(Update)), updates));
+                }
             }
             return (Update[])result.ToArray(typeof(Update));
         }
