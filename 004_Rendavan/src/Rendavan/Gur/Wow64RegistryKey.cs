@@ -10,8 +10,8 @@ namespace Rendavan.Gur
 	public class Wow64RegistryKey
 	{
 		/// <summary>
-		/// True if the key exists under the root ("HKEY_LOCAL_MACHINE", ...) and holds the value
-		/// named field; with a null field, true if the key exists.
+		/// True if the key exists under the root ("HKEY_LOCAL_MACHINE" or "HKLM", ...) and holds
+		/// the value named field; with a null field, true if the key exists.
 		/// </summary>
 		public static bool OpenRegKey(string root, string key, string field)
 		{
@@ -61,18 +61,23 @@ namespace Rendavan.Gur
 			RegistryHive hive;
 			switch (root == null ? "" : root.ToUpper()) {
 				case "HKEY_CLASSES_ROOT":
+				case "HKCR":
 					hive = RegistryHive.ClassesRoot;
 					break;
 				case "HKEY_CURRENT_USER":
+				case "HKCU":
 					hive = RegistryHive.CurrentUser;
 					break;
 				case "HKEY_LOCAL_MACHINE":
+				case "HKLM":
 					hive = RegistryHive.LocalMachine;
 					break;
 				case "HKEY_USERS":
+				case "HKU":
 					hive = RegistryHive.Users;
 					break;
 				case "HKEY_CURRENT_CONFIG":
+				case "HKCC":
 					hive = RegistryHive.CurrentConfig;
 					break;
 				default:
