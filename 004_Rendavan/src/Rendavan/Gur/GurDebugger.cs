@@ -62,7 +62,7 @@ namespace Rendavan.Gur
 		/// </summary>
 		public void EvaluateNode(Node node, bool compatiblePackage)
 		{
-			LogIt(node.Id + " of a package " + (compatiblePackage ? "compatible with descriptor version 2.29" : "of descriptor version 2.30"));
+			LogIt(node.Id + " rule, descriptor version " + (compatiblePackage ? "2.29 or earlier" : "2.30"));
 			Evaluate(node, new RuleEvaluator(parser, false));
 		}
 
@@ -175,11 +175,18 @@ namespace Rendavan.Gur
 			{
 				if (rule == null || rule is ILogicalEnclosure || id != rule.GetType().Name)
 					return "";
+				return Values(rule);
+			}
+
+			private static string Values(object values)
+			{
 				StringBuilder text = new StringBuilder();
-				foreach (FieldInfo field in rule.GetType().GetFields()) {
-					object value = field.GetValue(rule);
+				foreach (FieldInfo field in values.GetType().GetFields()) {
+					object value = field.GetValue(values);
 					if (value is Array) {
-						ArrayList items = new ArrayList((Array)value);
+						ArrayList items = new ArrayList();
+						foreach (object item in (Array)value)
+							items.Add((item is string || item.GetType().IsPrimitive) ? item.ToString() : "(" + Values(item).Trim() + ")");
 						value = String.Join(",", (string[])items.ToArray(typeof(string)));
 					}
 					if (value != null)
