@@ -100,13 +100,25 @@ namespace ThinInstaller.Tests
         public void HelloProcessFillsTheEnvironmentLanguagesFromMappingInterface()
         {
             InfoUtilities.ApplicationDirectory = TestPaths.App;
+            EnvironmentManager em = EnvironmentManager.Instance;
+            string[] before = { em.NLSOSLang, em.QOSLang };
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Control Panel\International"))
+            {
+                object language = key.GetValue("sLanguage");
                 key.SetValue("sLanguage", "PTB");
-
-            new HelloProcess().Start();
-
-            Assert.Equal("PTB", EnvironmentManager.Instance.NLSOSLang);
-            Assert.Equal("PT", EnvironmentManager.Instance.QOSLang);
+                try
+                {
+                    new HelloProcess().Start();
+                    Assert.Equal("PTB", em.NLSOSLang);
+                    Assert.Equal("PT", em.QOSLang);
+                }
+                finally
+                {
+                    if (language == null) key.DeleteValue("sLanguage"); else key.SetValue("sLanguage", language);
+                    em.NLSOSLang = before[0];
+                    em.QOSLang = before[1];
+                }
+            }
         }
     }
 }
