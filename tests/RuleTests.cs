@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
 using Rendavan.Beans;
@@ -14,17 +15,18 @@ namespace ThinInstaller.Tests
     /// <summary>Applicability rules of hand-written descriptors, against the machine's inventory report.</summary>
     public class RuleTests
     {
-        private const string Report =
-@"<?xml version='1.0'?><EGATHER>
-<SECTION ID='SMBIOS INFORMATION'><TABLE ID='BIOS Information'><ROW ID=''><ASC ID='Version'>1ZET62WW (1.21 )</ASC></ROW></TABLE></SECTION>
-<SECTION ID='DEVICE MANAGER SETTINGS'><TABLE ID='Device Manager Hardware IDs'>
-<ROW><STR ID='HardwareID'>PCI\VEN_8086&amp;DEV_1C3A,PCI\VEN_8086</STR><STR ID='CompatibleIDs'>PCI\CC_0780</STR></ROW></TABLE></SECTION>
-</EGATHER>";
-
+        /// <summary>
+        /// The inventory report of the sample machine, where EgatherManager reads it; the
+        /// inventory tool writes it again from the same machine whenever the program runs it.
+        /// </summary>
         static RuleTests()
         {
+            string sample = Path.Combine(TestPaths.App, "..", "stubs", "machine.xml");
+            System.Environment.SetEnvironmentVariable("THININSTALLER_MACHINE", sample);
             string egather = TestPaths.NewTempFolder() + Path.DirectorySeparatorChar;
-            File.WriteAllText(egather + "sysreco.XML", Report);
+            Process ia = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestPaths.App, "egather", "ia.exe") + "\" \"-filename" + egather
+                + "sysreco\" -silent -local -section SYSTEM_SUMMARY SMBIOS_INFORMATION Firmware_Information DEVICE_MANAGER_SETTINGS") { UseShellExecute = false });
+            ia.WaitForExit();
             InfoUtilities.EgatherFilePath = egather;
             EgatherManager.InvalidateEgather();
         }
@@ -47,8 +49,9 @@ namespace ThinInstaller.Tests
         }
 
         [Theory]
-        [InlineData("<And><BiosByLevel><Level>1ZET6*</Level></BiosByLevel><PnPID><Id>pci\\ven_8086&amp;dev_1c3a</Id></PnPID></And>", true)]
-        [InlineData("<And><BiosByVersion><Version>1.21^</Version></BiosByVersion><PnPID><Id>USB\\VID_FFFF</Id></PnPID></And>", false)]
+        [InlineData("<And><BiosByLevel><Level>sample12*</Level></BiosByLevel><PnPID><Id>pci\\ven_8086&amp;dev_1502</Id></PnPID></And>", true)]
+        [InlineData("<And><EmbeddedControllerVersionByVersion><Version>1.9^</Version></EmbeddedControllerVersionByVersion><Not><PnPID><Id>USB\\VID_FFFF</Id></PnPID></Not></And>", true)]
+        [InlineData("<And><BiosByLevel><Level>sample12*</Level></BiosByLevel><EmbeddedControllerVersionByVersion><Version>1.20^</Version></EmbeddedControllerVersionByVersion></And>", false)]
         [InlineData("<Or><PnPID><Id>USB\\VID_FFFF</Id></PnPID><FileExists><File>present.txt</File></FileExists></Or>", true)]
         [InlineData("<Or><FileExists><File>absent.txt</File></FileExists><Not><FileExists><File>present.txt</File></FileExists></Not></Or>", false)]
         [InlineData("<And><RegistryKeyValue Key='HKCU\\Software\\RuleTests' ValueName='Level' Value='2'/><Not><RegistryKey Key='HKCU\\Software\\RuleTests\\Absent'/></Not></And>", true)]
@@ -71,8 +74,8 @@ namespace ThinInstaller.Tests
             Assert.True(installed.DetectInstalled);
             Assert.False(installed.DetectDependence);
 
-            Update critical = Package("sev01", "1.0", "<SeverityOverride Type='1'><Or><PnPID><Id>PCI\\CC_07</Id></PnPID></Or></SeverityOverride>");
-            Update unchanged = Package("sev02", "1.0", "<SeverityOverride Type='1'><Or><PnPID><Id>PCI\\CC_08</Id></PnPID></Or></SeverityOverride>");
+            Update critical = Package("sev01", "1.0", "<SeverityOverride Type='1'><Or><PnPID><Id>PCI\\CC_02</Id></PnPID></Or></SeverityOverride>");
+            Update unchanged = Package("sev02", "1.0", "<SeverityOverride Type='1'><Or><PnPID><Id>PCI\\CC_03</Id></PnPID></Or></SeverityOverride>");
             Assert.True(Detect(critical).DetectDependence);
             Detect(unchanged);
             Assert.Equal(1, critical.Package.Severity.Type);
