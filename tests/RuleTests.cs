@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
 using Rendavan.Beans;
@@ -15,19 +14,12 @@ namespace ThinInstaller.Tests
     /// <summary>Applicability rules of hand-written descriptors, against the machine's inventory report.</summary>
     public class RuleTests
     {
-        /// <summary>
-        /// The inventory report of the sample machine, where EgatherManager reads it; the
-        /// inventory tool writes it again from the same machine whenever the program runs it.
-        /// </summary>
+        /// <summary>The program's folder, and the sample machine for the inventory report that EgatherManager has the inventory tool write.</summary>
         static RuleTests()
         {
-            string sample = Path.Combine(TestPaths.App, "..", "stubs", "machine.xml");
-            System.Environment.SetEnvironmentVariable("THININSTALLER_MACHINE", sample);
-            string egather = TestPaths.NewTempFolder() + Path.DirectorySeparatorChar;
-            Process ia = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestPaths.App, "egather", "ia.exe") + "\" \"-filename" + egather
-                + "sysreco\" -silent -local -section SYSTEM_SUMMARY SMBIOS_INFORMATION Firmware_Information DEVICE_MANAGER_SETTINGS") { UseShellExecute = false });
-            ia.WaitForExit();
-            InfoUtilities.EgatherFilePath = egather;
+            System.Environment.SetEnvironmentVariable("THININSTALLER_MACHINE", Path.Combine(TestPaths.App, "..", "stubs", "machine.xml"));
+            InfoUtilities.ApplicationDirectory = TestPaths.App + Path.DirectorySeparatorChar;
+            InfoUtilities.EgatherFilePath = TestPaths.NewTempFolder() + Path.DirectorySeparatorChar;
             EgatherManager.InvalidateEgather();
         }
 
@@ -102,7 +94,6 @@ namespace ThinInstaller.Tests
         [Fact]
         public void HelloProcessFillsTheEnvironmentLanguagesFromMappingInterface()
         {
-            InfoUtilities.ApplicationDirectory = TestPaths.App;
             EnvironmentManager em = EnvironmentManager.Instance;
             string[] before = { em.NLSOSLang, em.QOSLang };
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Control Panel\International"))
