@@ -144,7 +144,7 @@ namespace Rendavan.Gur
         // Splits a command line into the command and its arguments: the space separated tokens are
         // joined until they name an existing file (as is, or with ".exe" or ".com" appended), so that
         // paths containing spaces are kept whole.
-        private static void GetCmdArgs(string cmdLine, ref string cmd, ref string args)
+        internal static void GetCmdArgs(string cmdLine, ref string cmd, ref string args)
         {
             char[] seperator = new char[1] { ' ' };
             string[] tokens = cmdLine.Split(seperator);
