@@ -390,7 +390,7 @@ namespace Rendavan.Environment
 			if(Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Policies\\Control\\FileSystem") !=null 
 				&& Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Policies\\Control\\FileSystem").GetValue("NtfsDisable8dot3NameCreation") != null)
 			{
-				string result = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\FileSystem").GetValue("NtfsDisable8dot3NameCreation").ToString();
+				string result = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Policies\\Control\\FileSystem").GetValue("NtfsDisable8dot3NameCreation").ToString();
 				// Any value other than "0" counts as disabled, e.g. "1" or "2".
 				if (result == "0")
 					bShortnameDisalbed = false;

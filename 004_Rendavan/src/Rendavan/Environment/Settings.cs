@@ -70,8 +70,32 @@ namespace Rendavan.Environment
         {
         }
 
+        /// <summary>
+        /// Writes the settings back to ThinInstaller.exe.configuration in the form ParseDocument
+        /// reads: UTF-16, one element per setting under the root; other elements are kept.
+        /// </summary>
         public static void SetSettings(System.Collections.Hashtable settings)
         {
+            XmlDocument m_xmld = new XmlDocument();
+            if (File.Exists(pathOfXML))
+            {
+                System.IO.TextReader readFile = new StreamReader(pathOfXML, System.Text.Encoding.Unicode);
+                m_xmld.LoadXml(readFile.ReadToEnd());
+                readFile.Close();
+            }
+            if (m_xmld.DocumentElement == null)
+                m_xmld.AppendChild(m_xmld.CreateElement("configuration"));
+            for (int i = 0; i < _settings.Length; i++)
+            {
+                XmlNode node = m_xmld.DocumentElement[_settings[i]._node];
+                if (node == null)
+                    node = m_xmld.DocumentElement.AppendChild(m_xmld.CreateElement(_settings[i]._node));
+                node.InnerText = (string)settings[_settings[i]._name];
+            }
+            XmlTextWriter writer = new XmlTextWriter(pathOfXML, System.Text.Encoding.Unicode);
+            writer.Formatting = Formatting.Indented;
+            m_xmld.Save(writer);
+            writer.Close();
         }
 
         /// <summary>

@@ -56,12 +56,12 @@ namespace Rendavan.GenericPackageInstaller
 			if(InfoUtilities.IsAppCDPath)
 				RegistryUtil.DisableRedirection();
 
-			// The stored command runs the launcher with the installer path, CONTINUEINSTALL and
-			// the repository, plus /SHOWGUI when the GUI was in use.
+			// The stored command runs the launcher with CONTINUEINSTALL and the repository, plus
+			// /SHOWGUI when the GUI was in use.
 			if(showGUI)
-				exitCode = RegistryUtil.ExecuteRegistryOperation("/add /path " + RUN_ONCE+" /key " + MINI_CONTINUE_AFTER_REBOOT + " /value \"" + InfoUtilities.ApplicationDirectory + MINITVSULauncher + "\" " + "\"" + InfoUtilities.ApplicationDirectory + MINITVSU + "\"" + CONTINUE_INSTALL + "\"" + searchRepository + "\"" + SHOWGUI + " /type sz");
+				exitCode = RegistryUtil.ExecuteRegistryOperation("/add /path " + RUN_ONCE+" /key " + MINI_CONTINUE_AFTER_REBOOT + " /value \"" + InfoUtilities.ApplicationDirectory + MINITVSULauncher + "\"" + CONTINUE_INSTALL + "\"" + searchRepository + "\"" + SHOWGUI + " /type sz");
 			else
-				exitCode = RegistryUtil.ExecuteRegistryOperation("/add /path " + RUN_ONCE+" /key " + MINI_CONTINUE_AFTER_REBOOT + " /value \"" + InfoUtilities.ApplicationDirectory + MINITVSULauncher + "\" " + "\"" + InfoUtilities.ApplicationDirectory + MINITVSU + "\"" + CONTINUE_INSTALL + "\"" + searchRepository + "\" /type sz");
+				exitCode = RegistryUtil.ExecuteRegistryOperation("/add /path " + RUN_ONCE+" /key " + MINI_CONTINUE_AFTER_REBOOT + " /value \"" + InfoUtilities.ApplicationDirectory + MINITVSULauncher + "\"" + CONTINUE_INSTALL + "\"" + searchRepository + "\" /type sz");
 
 			if(InfoUtilities.IsAppCDPath)
 				RegistryUtil.EnableRedirection();

@@ -317,10 +317,10 @@ namespace Rendavan.GenericPackageInstaller
 			{
 				int indexOf;
 				indexOf = line.IndexOf(",");
-				// The hardware ID is the text after the first comma; lines without a comma, or
-				// with one at index 0, add nothing.
+				// The hardware IDs are the comma-separated ids after the first comma, each trimmed;
+				// lines without a comma, or with one at index 0, add nothing.
 				if(indexOf > 0)
-					HardwareIDs = HardwareIDs + line.Substring(indexOf+1).Trim()+",";
+					HardwareIDs = HardwareIDs + String.Join(",", Array.ConvertAll(line.Substring(indexOf+1).Split(commaDelimiter), id => id.Trim()))+",";
 			}
 
 			return HardwareIDs;
@@ -422,9 +422,10 @@ namespace Rendavan.GenericPackageInstaller
 			SectionModel pt1 = new SectionModel(tempPivot);
 			SectionModel pt2 = new SectionModel(currentPivot);
 			// A decoration with a field given ranks above one with that field unset. A higher
-			// major version, then a higher minor version, wins.
+			// major version, then a higher minor version of the same major, wins.
 			if(pt1.MajorVersion == -1 && pt2.MajorVersion != -1) return false;
 			if(pt1.MajorVersion > pt2.MajorVersion) return true;
+			if(pt1.MajorVersion < pt2.MajorVersion) return false;
 
 			if(pt1.MinorVersion == -1 && pt2.MinorVersion != -1) return false;
 			if(pt1.MinorVersion > pt2.MinorVersion) return true;
@@ -447,7 +448,7 @@ namespace Rendavan.GenericPackageInstaller
 			// equal product type, every suite bit present, and same architecture. Fields set to -1
 			// or empty are ignored.
 			if(m.MajorVersion != -1 && m.MajorVersion > system.MajorVersion)  return false;
-			if(m.MinorVersion != -1 && m.MinorVersion > system.MinorVersion)  return false;
+			if(m.MinorVersion != -1 && m.MajorVersion == system.MajorVersion && m.MinorVersion > system.MinorVersion)  return false;
 			if(m.ProductType != -1 && m.ProductType != system.ProductType)  return false;
 			if(m.SuiteMask != -1 && ((m.SuiteMask & system.SuiteMask) != m.SuiteMask))  return false;
 			if(!m.Architecture.Equals("") && string.Compare(m.Architecture, system.Architecture, true) != 0)  return false;

@@ -76,9 +76,9 @@ namespace Rendavan.GenericPackageInstaller
 					{
 						logger.Info(String.Format("Installing {0} update with hardware id: {1}", update.Title, id));
 						logger.Logger.Log(Level.Fine, "Values to use for the INF installation -> INF path: " + installCommands.InfFile + ", HardwareID: " + id);
-						// A nonzero result from ExecuteInf counts as success, and the loop stops
-						// at the first success.
-						if (WindowsServiceInstaller.ExecuteInf(InfoUtilities.ApplicationDirectory, installCommands.InfFile, id) != 0)
+						// A positive result from ExecuteInf counts as success (Int32.MinValue means
+						// it could not launch), and the loop stops at the first success.
+						if (WindowsServiceInstaller.ExecuteInf(InfoUtilities.ApplicationDirectory, installCommands.InfFile, id) > 0)
 						{
 							wasInstalled = true;
 							logger.Logger.Log(Level.Info, String.Format("{0}update with hardware ID {1} was installed successfully ", update.Title, id));
@@ -92,7 +92,7 @@ namespace Rendavan.GenericPackageInstaller
 						foreach(string id in hardwareIDsArray)
 						{
 							logger.Info(String.Format("Installing {0} update with compatible id: {1}", update.Title, id));
-							if (WindowsServiceInstaller.ExecuteInfByCompatibleID(InfoUtilities.ApplicationDirectory, installCommands.InfFile, id) != 0)
+							if (WindowsServiceInstaller.ExecuteInfByCompatibleID(InfoUtilities.ApplicationDirectory, installCommands.InfFile, id) > 0)
 							{
 								wasInstalled = true;
 								logger.Logger.Log(Level.Info, String.Format("{0}update with compatible hardware ID {1} was installed successfully", update.Title, id));

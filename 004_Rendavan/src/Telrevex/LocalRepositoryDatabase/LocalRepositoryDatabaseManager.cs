@@ -550,8 +550,8 @@ namespace Telrevex.LocalRepositoryDatabase
 						throw new LocalRepositoryDatabaseException("Invalid XML file");
 					}
 
-					//	The method can be invoked by a user event pressing a button to validate a local repository structure                
-					if (!bValidateLocalRepository)
+					//	The method can be invoked by a user event pressing a button to validate a local repository structure;
+					//	then no machine is given and every package of the database is returned.
 					{
 						DatabaseProcessor.DataEvent += new DatabaseEvent(_Progress);
 						localDescriptors = DatabaseProcessor.getDescriptors(DEC_DATABASE_FILE, mtm, os, oslang, agent);
@@ -680,6 +680,7 @@ namespace Telrevex.LocalRepositoryDatabase
 		*/
 		private const string queryCandidatePackages = "/Database/Package[./Status='Active' and SystemCompatibility/System[telrevex:equals(@mtm,'{0}')] and SystemCompatibility/System/@os='{1}']";
 		private const string queryCandidatePackages_backwardCompatible = "/Database/Package[./Status='Active' and SystemCompatibility/System[telrevex:equals(@mtm,'{0}')] and SystemCompatibility/System/@os='{1}' and SystemCompatibility/System/@oslang='{2}']";
+		private const string queryAllPackages = "/Database/Package";
 		private const string queryTestPackages = "/Database/Package[./Status='Test' and SystemCompatibility/System[telrevex:equals(@mtm,'{0}')] and SystemCompatibility/System/@os='{1}']";
 		private const string queryTestPackages_backwardCompatible = "/Database/Package[./Status='Test' and SystemCompatibility/System[telrevex:equals(@mtm,'{0}')] and SystemCompatibility/System/@os='{1}' and SystemCompatibility/System/@oslang='{2}']";
 
@@ -759,6 +760,9 @@ namespace Telrevex.LocalRepositoryDatabase
 				else
 					sQuery = String.Format(queryCandidatePackages, mtm, os);
 			}
+
+			if (mtm == null)
+				sQuery = queryAllPackages;
 
 			System.Xml.XPath.XPathExpression path = nav.Compile(sQuery);
 			path.SetContext(cntx);

@@ -134,9 +134,7 @@ namespace Rendavan.Engine.Process
 
             updatesResponse = new ArrayList();
 
-            string InstallerFile = string.Empty;
 
-            
             // Cancel is only checked between updates, so the one in progress finishes before the
             // cancel takes effect.
             foreach (Update up in updatesList)
@@ -377,6 +375,7 @@ namespace Rendavan.Engine.Process
                     else
                     {
                         //Setting the PRELOAD status
+                        string InstallerFile = string.Empty;
                         InstallCommands installCmd = pckDescription.GetInstallCommands;
 
                         //Setting the ".inf" or "setup.exe" for command line argument checking.

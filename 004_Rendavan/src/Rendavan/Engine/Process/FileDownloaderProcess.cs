@@ -293,6 +293,7 @@ namespace Rendavan.Engine.Process
                 this.SaveDownloadingStatus();
                 this.cancelled = true;
                 this.paused = false;
+                HttpDownloader.Instance.Continue();
                 this.Downloader.Stop(); 
                 waitEvent.Set();                
             }

@@ -220,13 +220,12 @@ namespace Rendavan.Engine.Process
             this.CANCELED = true;
         }
 
-        private void SaveStatus()
+        private void SaveStatus(int first)
         {
             logger.Info("Saving status of the updates for the reboot");
             DataBase db = DataBase.Instance;
-            // Starts at totalInstall, which counts only visible updates, so this index can differ
-            // from the loop position when hidden packages come first.
-            for (int i = totalInstall; i < InstallUpdates.Count; i++)
+            // Marks the updates after the one that asks for the reboot.
+            for (int i = first; i < InstallUpdates.Count; i++)
             {
                 Update update = (Update)InstallUpdates[i];
                 database.ChangeStatus(update, UpdateStatus.INSTALL_AFTER_REBOOT);
@@ -447,7 +446,7 @@ namespace Rendavan.Engine.Process
                             if (totalInstall < InstallUpdates.Count)
                             {
                                 logger.Logger.Log(Telrevex.Util.Log.Level.Info, string.Format("********The package has reboot type forced or shutdown********"));
-                                SaveStatus();
+                                SaveStatus(i + 1);
                                 WriteInRegistry();
                             }
 

@@ -195,7 +195,7 @@ namespace Rendavan.Engine.Task
 					if (processRunning < ProcessList.Count)
 					{
 						rendavanLogger.Info("The size for the UpdateResponse is " + this.Session.UpdateResponse.Count);
-						this.Session.UpdateResponse.Clear();
+						this.Session.UpdateResponse = new ArrayList();
 					}
 					rendavanLogger.Info("The process " + CurrentProcess.processName + "has been finished."); 
 				}

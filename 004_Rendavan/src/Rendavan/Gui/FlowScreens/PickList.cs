@@ -392,6 +392,7 @@ namespace Rendavan.Gui.FlowScreens
         {
             next.Click += eh[0];
             cancel.Click += eh[1];
+            emptypicklist = eh[1];
         }
 
         void DiskCheck(object sender, EventArgs args)
@@ -419,8 +420,8 @@ namespace Rendavan.Gui.FlowScreens
             recommendedtab.Text = tab2.TabName;
             optionaltab.Text = tab3.TabName;
 
-            // When all three tabs have no updates left, the emptypicklist handler runs so that the
-            // flow can leave this screen.
+            // When all three tabs have no updates left, the emptypicklist handler (the Cancel
+            // action) runs so that the flow can leave this screen.
             if ((tab1.UpdateDetails.Length + tab2.UpdateDetails.Length + tab3.UpdateDetails.Length) == 0)
                 Invoke(emptypicklist);
         }

@@ -207,9 +207,9 @@ namespace Rendavan.Gui.Util
 
         private void SetStepsToDone() {
             TerminateCurrentThread();
-            // Only steps 0 and 1 exist on the search screen, so marking runs from the current step
-            // up to index 1.
-            for (int i=this.currentstep; i<2; i++) {
+            // Marking runs from the current step up to index 1 (the last search step) or to the
+            // current step, when that is install step 2.
+            for (int i=this.currentstep; i<=Math.Max(this.currentstep, 1); i++) {
                 progressscreen.SetBoldStep(i, false);
                 progressscreen.SetStepImage(i, Step.StepImage.DONE);
             }
