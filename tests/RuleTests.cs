@@ -86,9 +86,10 @@ namespace ThinInstaller.Tests
             Assert.True(Detect(child).DetectDependence);
             Assert.Equal(new[] { parent }, child.Detector.CoreqUpdates);
             Assert.False(Detect(orphan).DetectDependence);
-            Assert.Equal(new[] { child, parent }, parent.Detector.ChildUpdates);
+            Assert.Equal(new[] { child }, parent.Detector.ChildUpdates);
             child.LoadUpdateCoreqs();
             Assert.Equal(new[] { parent }, child.Detector.CoreqUpdates);
+            Assert.Equal(new[] { parent, child }, new Rendavan.Coreq.CoreqProcessor().ProcessUpdates(new[] { child, parent }));
         }
 
         [Fact]

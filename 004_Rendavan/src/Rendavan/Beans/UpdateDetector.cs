@@ -41,7 +41,10 @@ namespace Rendavan.Beans {
                 // Remove the updates without this update as coreq
                 for (int i = resultUpdates.Count - 1; i >= 0; i--) {
                     Update upd = (Update)resultUpdates[i];
-                    if (upd != update) {
+                    // An update is not its own child.
+                    if (upd == update)
+                        resultUpdates.RemoveAt(i);
+                    else {
                         // A candidate with no co-requisite list cannot depend on this update, so
                         // it is dropped.
                         if (upd.Detector.CoreqUpdates != null) {
