@@ -96,8 +96,7 @@ namespace Rendavan.Coreq {
 
         /// <summary>
         /// Keeps only updates that appear in updates. Each update's children, ordered recursively,
-        /// are moved to the end of the result so they come after their parent. ChildUpdates holds
-        /// the update itself, which is left out of the recursion so that it ends.
+        /// are moved to the end of the result so they come after their parent.
         /// </summary>
         private Update[] OrderUpdatesByCoreq(Update[] ups, Update[] updates) {
             ArrayList result = new ArrayList();
@@ -106,12 +105,9 @@ namespace Rendavan.Coreq {
                     if (update.Equals(upd) && result.IndexOf(upd) < 0)
                         result.Add(upd);
                 }
-                if (upd.Detector != null && upd.Detector.ChildUpdates != null) {
-                    ArrayList children = new ArrayList(upd.Detector.ChildUpdates);
-                    children.Remove(upd);
+                if (upd.Detector != null && upd.Detector.ChildUpdates != null)
                     FilterUpdates(result,
-                        OrderUpdatesByCoreq((Update[])children.ToArray(typeof(Update)), updates));
-                }
+                        OrderUpdatesByCoreq(upd.Detector.ChildUpdates, updates));
             }
             return (Update[])result.ToArray(typeof(Update));
         }
