@@ -32,7 +32,7 @@ namespace Rendavan.Beans {
 
         /// <summary>
         /// Candidates from GUR2.CandidateUpdates that list this update, matched by package name and
-        /// version, among their co-requisites. The update itself is always kept.
+        /// version, among their co-requisites. The update itself is left out.
         /// </summary>
         public Update[] ChildUpdates {
             get {
