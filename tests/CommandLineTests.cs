@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using Xunit;
 
 namespace ThinInstaller.Tests
@@ -52,11 +53,17 @@ namespace ThinInstaller.Tests
             start.RedirectStandardOutput = true;
             start.RedirectStandardError = true;
             start.EnvironmentVariables["THININSTALLER_MACHINE"] = Machine;
+            StringBuilder text = new StringBuilder();
             using (Process process = Process.Start(start))
             {
+                process.OutputDataReceived += delegate (object sender, DataReceivedEventArgs line) { lock (text) text.AppendLine(line.Data); };
+                process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
-                output = process.StandardOutput.ReadToEnd();
+                // A second copy outside CM waits on its notice; it must not hold the test run.
+                if (!process.WaitForExit(120000))
+                    process.Kill();
                 process.WaitForExit();
+                output = text.ToString();
                 return process.ExitCode;
             }
         }

@@ -19,7 +19,9 @@ namespace ThinInstaller.Tests
         {
             System.Environment.SetEnvironmentVariable("THININSTALLER_MACHINE", Path.Combine(TestPaths.App, "..", "stubs", "machine.xml"));
             InfoUtilities.ApplicationDirectory = TestPaths.App + Path.DirectorySeparatorChar;
-            InfoUtilities.EgatherFilePath = TestPaths.NewTempFolder() + Path.DirectorySeparatorChar;
+            // EgatherExecutor keeps the report path it first saw, so a path another test set stays.
+            if (InfoUtilities.EgatherFilePath.Length == 0)
+                InfoUtilities.EgatherFilePath = TestPaths.NewTempFolder() + Path.DirectorySeparatorChar;
             EgatherManager.InvalidateEgather();
         }
 
