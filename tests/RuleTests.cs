@@ -14,13 +14,9 @@ namespace ThinInstaller.Tests
     /// <summary>Applicability rules of hand-written descriptors, against the machine's inventory report.</summary>
     public class RuleTests
     {
-        /// <summary>The program's folder, and the sample machine for the inventory report that EgatherManager has the inventory tool write.</summary>
         static RuleTests()
         {
-            System.Environment.SetEnvironmentVariable("THININSTALLER_MACHINE", Path.Combine(TestPaths.App, "..", "stubs", "machine.xml"));
-            InfoUtilities.ApplicationDirectory = TestPaths.App + Path.DirectorySeparatorChar;
-            InfoUtilities.EgatherFilePath = TestPaths.NewTempFolder() + Path.DirectorySeparatorChar;
-            EgatherManager.InvalidateEgather();
+            TestPaths.UseSampleMachine();
         }
 
         /// <summary>Writes a descriptor with the given rules (and a file present.txt) into a package folder of its own.</summary>
