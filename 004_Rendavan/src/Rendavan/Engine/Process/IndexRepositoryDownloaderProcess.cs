@@ -8,6 +8,7 @@ using Rendavan.Util.Log;
 using Telrevex.FileDownloader;
 
 using Rendavan.Sdk.Event;
+using Rendavan.Beans;
 
 
 using Level = Telrevex.Util.Log.Level;
