@@ -11,6 +11,33 @@ namespace ThinInstaller.Tests
 {
     public class DownloadTests
     {
+        /// <summary>A local http server at a free port (its url), serving the content once on the thread returned, until closed.</summary>
+        internal static Thread Serve(byte[] content, out HttpListener server, out string url)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            url = "http://localhost:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            HttpListener listener = server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            Thread serving = new Thread(() =>
+            {
+                try
+                {
+                    HttpListenerContext context = listener.GetContext();
+                    context.Response.OutputStream.Write(content, 0, content.Length);
+                    context.Response.Close();
+                }
+                catch (HttpListenerException)
+                {
+                    // Closed without a request.
+                }
+            });
+            serving.Start();
+            return serving;
+        }
+
         // HttpDownloader writes an installer into the temporary file of its FileDownloadInfo, as
         // LocalDownload asks it to; End then puts the file in place and leaves no temporary file.
         [Fact]
@@ -18,24 +45,13 @@ namespace ThinInstaller.Tests
         {
             byte[] content = new byte[10000];
             for (int i = 0; i < content.Length; i++) content[i] = (byte)i;
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            HttpListener server = new HttpListener();
-            server.Prefixes.Add("http://localhost:" + port + "/");
-            server.Start();
-            Thread serving = new Thread(() =>
-            {
-                HttpListenerContext context = server.GetContext();
-                context.Response.OutputStream.Write(content, 0, content.Length);
-                context.Response.Close();
-            });
-            serving.Start();
+            HttpListener server;
+            string url;
+            Thread serving = Serve(content, out server, out url);
 
             string dir = TestPaths.NewTempFolder();
             FileToDownloadBean bean = new FileToDownloadBean();
-            bean.ServerPath = "http://localhost:" + port + "/pkg/setup.exe";
+            bean.ServerPath = url + "pkg/setup.exe";
             bean.LocalPath = Path.Combine(dir, "pkg", "setup.exe");
             FileDownloadInfo info = new FileDownloadInfo(bean);
             info.Begin();

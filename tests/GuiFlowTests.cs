@@ -58,15 +58,7 @@ namespace ThinInstaller.Tests
         {
             // A copy of the application folder as built, for the status store and the settings
             // this run writes, and a repository with one command package not installed yet.
-            string app = TestPaths.NewTempFolder();
-            foreach (string file in Directory.GetFiles(TestPaths.App, "*", SearchOption.AllDirectories))
-            {
-                string copy = app + file.Substring(TestPaths.App.Length);
-                if (copy.EndsWith("updates.ser") || copy.EndsWith(".configuration") || copy.Contains("/logs/"))
-                    continue;
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
+            string app = TestPaths.CopyOfApp();
             string package = Path.Combine(TestPaths.NewTempFolder(), "gui01");
             Directory.CreateDirectory(package);
             string install = Path.Combine(package, "install.sh");

@@ -1,10 +1,18 @@
+using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using Microsoft.Win32;
+using Rendavan.Beans;
+using Rendavan.Engine;
 using Rendavan.Environment;
 using Rendavan.GenericPackageInstaller;
+using Rendavan.Sdk;
+using Rendavan.Util;
+using Telrevex.Web;
 using Xunit;
 
 namespace ThinInstaller.Tests
@@ -84,6 +92,132 @@ namespace ThinInstaller.Tests
                 em.DisplayLicenseNotice = notice;
                 pathOfXML.SetValue(null, shipped);
             }
+        }
+    
+        /// <summary>
+        /// A repository folder with a command package per name, each applying to the sample
+        /// machine, whose install.sh writes name.done beside the package folder. The first letter
+        /// of the name tells the kind: h hidden, r forcing a reboot, b forcing a reboot with an
+        /// installer too big for the disk, l with a long installer, any other plain.
+        /// </summary>
+        private static string Repository(params string[] names)
+        {
+            string repository = TestPaths.NewTempFolder();
+            foreach (string name in names)
+            {
+                string folder = Directory.CreateDirectory(Path.Combine(repository, name)).FullName;
+                string script = Path.Combine(folder, "install.sh");
+                File.WriteAllText(script, "echo installed > ../" + name + ".done\n" + new string('#', name[0] == 'l' ? 1 << 20 : 0));
+                File.WriteAllText(Path.Combine(folder, name + ".xml"),
+                    "<Package Id='" + name + "' Name='" + name + "' Version='1.0' PCDDescriptorVersion='230' Hide='" + (name[0] == 'h' ? "true" : "false") + "'>" +
+                    "<Title Default='EN'><Desc Id='EN'>" + name + "</Desc></Title><Severity Type='1'/>" +
+                    "<Files><Installers><File Name='install.sh' CRC='" + Telrevex.Util.CrcGenerator.GetCrc(script) + "' Size='" + (name[0] == 'b' ? long.MaxValue / 2 : new FileInfo(script).Length) + "'/></Installers></Files>" +
+                    "<Install Type='cmd' ReturnType='rc' RC='0' Default='EN'><Cmdline Id='EN'>/bin/sh install.sh</Cmdline></Install>" +
+                    (name[0] == 'r' || name[0] == 'b' ? "<Reboot Type='RebootForced'/>" : "") + "</Package>");
+            }
+            return repository;
+        }
+
+        /// <summary>
+        /// The engine on a copy of the application folder with a fresh status store, set as
+        /// Startup sets it for a folder repository, and the updates its search finds, by id.
+        /// </summary>
+        private static Update[] Search(string repository, out SuSdk sdk)
+        {
+            TestPaths.UseSampleMachine();
+            InfoUtilities.ApplicationDirectory = TestPaths.CopyOfApp() + "\\";
+            InfoUtilities.IsAppDirWritable = true;
+            InfoUtilities.SearchRepository = InfoUtilities.InstallRepository = repository + "\\";
+            InfoUtilities.IsRepositoryWritable = true;
+            Static(typeof(DataBase), "instance").SetValue(null, null);
+            Static(typeof(SuSdk), "instance").SetValue(null, null);
+            sdk = SuSdk.Instance;
+            sdk.GetSystemProperties();
+            return sdk.GetApplicableUpdates(null, null).OrderBy(update => update.Id).ToArray();
+        }
+
+        /// <summary>The command line that the Run key holds to continue after the reboot, taken out of it.</summary>
+        private static string TakeContinuation()
+        {
+            using (RegistryKey run = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run"))
+            {
+                object value = run.GetValue("MiniContinueAfterReboot");
+                run.DeleteValue("MiniContinueAfterReboot", false);
+                return (string)value;
+            }
+        }
+
+        /// <summary>
+        /// The repository from now on as Startup sets one that is not writable (a CD): packages
+        /// are copied into a folder of their own before they install. (The search of such a
+        /// repository stops on Linux in IndexRepositoryDownloader.SetTotalSize, so the updates
+        /// come from a search of the writable folder.)
+        /// </summary>
+        private static void NotWritable()
+        {
+            InfoUtilities.IsRepositoryWritable = false;
+            InfoUtilities.InstallRepository = TestPaths.NewTempFolder() + "\\";
+        }
+
+        // Updates that force a reboot install last: the first one, after two hidden packages,
+        // leaves only the other for after the reboot, and the continuation installs that one
+        // from a CD with its list left whole.
+        [Fact]
+        public void ForcedRebootLeavesOnlyTheLaterUpdateWhichInstallsAfterItFromACd()
+        {
+            SuSdk sdk;
+            Update[] found = Search(Repository("h1", "h2", "r3", "r4"), out sdk);
+            sdk.InstallUpdates(found, null);
+            TakeContinuation();
+            Update[] remaining = sdk.GetUpdatesByStatus(UpdateStatus.INSTALL_AFTER_REBOOT);
+            Assert.Equal(new[] { "r3" }, remaining.Select(update => update.Id));
+
+            NotWritable();
+            sdk.InstallRemainUpdates(remaining);
+
+            Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, Assert.Single(remaining).Status);
+        }
+    
+        // After the reboot the continuation finds too little disk space for the rest and writes
+        // itself back into the Run key, in the form Startup reads.
+        [Fact]
+        public void ContinuationThatFailsWritesItselfBackForTheNextStart()
+        {
+            SuSdk sdk;
+            string repository = Repository("r1", "b2");
+            Update[] found = Search(repository, out sdk);
+            sdk.InstallUpdates(found, null);
+            TakeContinuation();
+
+            NotWritable();
+            new ContinueAfterReboot().StartAfterReboot(new string[0]);
+
+            Assert.Equal("\"" + InfoUtilities.ApplicationDirectory + "ThinInstallerLauncher.exe\" CONTINUEINSTALL \"" + repository + "\"", TakeContinuation());
+        }
+    
+        // Cancelling while the copy of a package from a CD is paused leaves later http downloads
+        // of the run free to go.
+        [Fact]
+        public void CancelWhilePausedLeavesTheHttpDownloaderFree()
+        {
+            SuSdk sdk;
+            Update[] found = Search(Repository("l1"), out sdk);
+            NotWritable();
+            ManualResetEvent copying = new ManualResetEvent(false);
+            Thread install = new Thread(() => sdk.InstallUpdates(found, bytes => { copying.Set(); Thread.Sleep(20); }));
+            install.Start();
+            copying.WaitOne();
+            Assert.True(sdk.PauseCurrentTask(true));
+            sdk.CancelCurrentTask();
+            install.Join();
+
+            System.Net.HttpListener server;
+            string url;
+            DownloadTests.Serve(new byte[] { 1 }, out server, out url);
+            HttpDownloaderReturnCode code = HttpDownloader.Instance.SetParams(url + "a.bin", Path.Combine(TestPaths.NewTempFolder(), "a.bin"),
+                TelrevexCredentialCache.DstCred, TelrevexCredentialCache.ProxyCred).Download();
+            server.Close();
+            Assert.Equal(HttpDownloaderReturnCode.Success, code);
         }
     }
 }

@@ -18,8 +18,25 @@ namespace ThinInstaller.Tests
         {
             System.Environment.SetEnvironmentVariable("THININSTALLER_MACHINE", Path.Combine(App, "..", "stubs", "machine.xml"));
             InfoUtilities.ApplicationDirectory = App + Path.DirectorySeparatorChar;
-            InfoUtilities.EgatherFilePath = NewTempFolder() + Path.DirectorySeparatorChar;
+            // The inventory tool's arguments keep the report folder of the first run.
+            if (InfoUtilities.EgatherFilePath.Length == 0)
+                InfoUtilities.EgatherFilePath = NewTempFolder() + Path.DirectorySeparatorChar;
             EgatherManager.InvalidateEgather();
+        }
+
+        /// <summary>A copy of the application folder as built, without a status store, settings or logs of earlier runs.</summary>
+        public static string CopyOfApp()
+        {
+            string app = NewTempFolder();
+            foreach (string file in Directory.GetFiles(App, "*", SearchOption.AllDirectories))
+            {
+                string copy = app + file.Substring(App.Length);
+                if (copy.EndsWith("updates.ser") || copy.EndsWith(".configuration") || copy.Contains("/logs/"))
+                    continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            return app;
         }
 
         public static string NewTempFolder()
