@@ -12,6 +12,8 @@ using Rendavan.Environment;
 using Rendavan.GenericPackageInstaller;
 using Rendavan.Sdk;
 using Rendavan.Util;
+using Rendavan.Util.Log;
+using Telrevex.LocalRepositoryDatabase;
 using Telrevex.Web;
 using Xunit;
 
@@ -93,12 +95,14 @@ namespace ThinInstaller.Tests
                 pathOfXML.SetValue(null, shipped);
             }
         }
-    
+
         /// <summary>
         /// A repository folder with a command package per name, each applying to the sample
         /// machine, whose install.sh writes name.done beside the package folder. The first letter
         /// of the name tells the kind: h hidden, r forcing a reboot, b forcing a reboot with an
-        /// installer too big for the disk, l with a long installer, any other plain.
+        /// installer too big for the disk, l with a long installer, p with its installer not in the
+        /// repository (preloaded on the machine), n the same without an install command, any
+        /// other plain.
         /// </summary>
         private static string Repository(params string[] names)
         {
@@ -111,8 +115,8 @@ namespace ThinInstaller.Tests
                 File.WriteAllText(Path.Combine(folder, name + ".xml"),
                     "<Package Id='" + name + "' Name='" + name + "' Version='1.0' PCDDescriptorVersion='230' Hide='" + (name[0] == 'h' ? "true" : "false") + "'>" +
                     "<Title Default='EN'><Desc Id='EN'>" + name + "</Desc></Title><Severity Type='1'/>" +
-                    "<Files><Installers><File Name='install.sh' CRC='" + Telrevex.Util.CrcGenerator.GetCrc(script) + "' Size='" + (name[0] == 'b' ? long.MaxValue / 2 : new FileInfo(script).Length) + "'/></Installers></Files>" +
-                    "<Install Type='cmd' ReturnType='rc' RC='0' Default='EN'><Cmdline Id='EN'>/bin/sh install.sh</Cmdline></Install>" +
+                    "<Files><Installers><File Name='" + (name[0] == 'p' || name[0] == 'n' ? "preloaded.bin" : "install.sh") + "' CRC='" + Telrevex.Util.CrcGenerator.GetCrc(script) + "' Size='" + (name[0] == 'b' ? long.MaxValue / 2 : new FileInfo(script).Length) + "'/></Installers></Files>" +
+                    (name[0] == 'n' ? "" : "<Install Type='cmd' ReturnType='rc' RC='0' Default='EN'><Cmdline Id='EN'>/bin/sh install.sh</Cmdline></Install>") +
                     (name[0] == 'r' || name[0] == 'b' ? "<Reboot Type='RebootForced'/>" : "") + "</Package>");
             }
             return repository;
@@ -120,9 +124,9 @@ namespace ThinInstaller.Tests
 
         /// <summary>
         /// The engine on a copy of the application folder with a fresh status store, set as
-        /// Startup sets it for a folder repository, and the updates its search finds, by id.
+        /// Startup sets it for a folder repository, after its hello step.
         /// </summary>
-        private static Update[] Search(string repository, out SuSdk sdk)
+        private static SuSdk Engine(string repository)
         {
             TestPaths.UseSampleMachine();
             InfoUtilities.ApplicationDirectory = TestPaths.CopyOfApp() + "\\";
@@ -131,9 +135,30 @@ namespace ThinInstaller.Tests
             InfoUtilities.IsRepositoryWritable = true;
             Static(typeof(DataBase), "instance").SetValue(null, null);
             Static(typeof(SuSdk), "instance").SetValue(null, null);
-            sdk = SuSdk.Instance;
-            sdk.GetSystemProperties();
+            SuSdk.Instance.GetSystemProperties();
+            return SuSdk.Instance;
+        }
+
+        /// <summary>The updates the search finds, by id.</summary>
+        private static Update[] Search(SuSdk sdk)
+        {
             return sdk.GetApplicableUpdates(null, null).OrderBy(update => update.Id).ToArray();
+        }
+
+        /// <summary>
+        /// A database.xml listing the packages in this order for the machine the engine found,
+        /// and a database.xsd that takes any package list.
+        /// </summary>
+        private static void Database(string repository, params string[] names)
+        {
+            // The search asks for the first 4 characters of the model (7788 of 7788AB1).
+            EnvironmentManager em = EnvironmentManager.Instance;
+            string mtm = em.MTM == null ? "" : em.MTM.Substring(0, 4);
+            File.WriteAllText(Path.Combine(repository, "database.xsd"), "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='Database'><xs:complexType>"
+                + "<xs:sequence><xs:any processContents='skip' maxOccurs='unbounded'/></xs:sequence><xs:anyAttribute processContents='skip'/></xs:complexType></xs:element></xs:schema>");
+            File.WriteAllText(Path.Combine(repository, "database.xml"), "<Database version='301'>" + string.Concat(names.Select(name =>
+                "<Package name='" + name + "'><Status>Active</Status><LocalPath>\\" + name + "\\" + name + ".xml</LocalPath><FileName>" + name + ".xml</FileName>"
+                + "<SystemCompatibility><System mtm='" + mtm + "' os='" + em.QOS + "'/></SystemCompatibility></Package>")) + "</Database>");
         }
 
         /// <summary>The command line that the Run key holds to continue after the reboot, taken out of it.</summary>
@@ -165,9 +190,8 @@ namespace ThinInstaller.Tests
         [Fact]
         public void ForcedRebootLeavesOnlyTheLaterUpdateWhichInstallsAfterItFromACd()
         {
-            SuSdk sdk;
-            Update[] found = Search(Repository("h1", "h2", "r3", "r4"), out sdk);
-            sdk.InstallUpdates(found, null);
+            SuSdk sdk = Engine(Repository("h1", "h2", "r3", "r4"));
+            sdk.InstallUpdates(Search(sdk), null);
             TakeContinuation();
             Update[] remaining = sdk.GetUpdatesByStatus(UpdateStatus.INSTALL_AFTER_REBOOT);
             Assert.Equal(new[] { "r3" }, remaining.Select(update => update.Id));
@@ -177,16 +201,15 @@ namespace ThinInstaller.Tests
 
             Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, Assert.Single(remaining).Status);
         }
-    
+
         // After the reboot the continuation finds too little disk space for the rest and writes
         // itself back into the Run key, in the form Startup reads.
         [Fact]
         public void ContinuationThatFailsWritesItselfBackForTheNextStart()
         {
-            SuSdk sdk;
             string repository = Repository("r1", "b2");
-            Update[] found = Search(repository, out sdk);
-            sdk.InstallUpdates(found, null);
+            SuSdk sdk = Engine(repository);
+            sdk.InstallUpdates(Search(sdk), null);
             TakeContinuation();
 
             NotWritable();
@@ -194,14 +217,14 @@ namespace ThinInstaller.Tests
 
             Assert.Equal("\"" + InfoUtilities.ApplicationDirectory + "ThinInstallerLauncher.exe\" CONTINUEINSTALL \"" + repository + "\"", TakeContinuation());
         }
-    
+
         // Cancelling while the copy of a package from a CD is paused leaves later http downloads
         // of the run free to go.
         [Fact]
         public void CancelWhilePausedLeavesTheHttpDownloaderFree()
         {
-            SuSdk sdk;
-            Update[] found = Search(Repository("l1"), out sdk);
+            SuSdk sdk = Engine(Repository("l1"));
+            Update[] found = Search(sdk);
             NotWritable();
             ManualResetEvent copying = new ManualResetEvent(false);
             Thread install = new Thread(() => sdk.InstallUpdates(found, bytes => { copying.Set(); Thread.Sleep(20); }));
@@ -218,6 +241,29 @@ namespace ThinInstaller.Tests
                 TelrevexCredentialCache.DstCred, TelrevexCredentialCache.ProxyCred).Download();
             server.Close();
             Assert.Equal(HttpDownloaderReturnCode.Success, code);
+        }
+
+        // In a database.xml repository a package without an install command, listed after a
+        // preloaded one, is not taken for preloaded as well.
+        [Fact]
+        public void PackageWithoutInstallCommandIsNotTakenForPreloaded()
+        {
+            string repository = Repository("p1", "n2");
+            SuSdk sdk = Engine(repository);
+            Database(repository, "p1", "n2");
+
+            Assert.Equal(new[] { "p1" }, Search(sdk).Select(update => update.Id));
+        }
+
+        // Checking a drive for %XMEDIA% or %ANYDRV% finds the packages of its database.xml.
+        [Fact]
+        public void ValidationOfADatabaseRepositoryReturnsItsPackages()
+        {
+            string repository = TestPaths.NewTempFolder();
+            Database(repository, "v1", "v2");
+            LocalRepositoryDatabaseManager.Logger = RendavanLogger.Instance.Logger;
+
+            Assert.Equal(new[] { "v1.xml", "v2.xml" }, LocalRepositoryDatabaseManager.GetDescriptors(repository, null, null, null, null, true).Select(descriptor => descriptor.FileName));
         }
     }
 }
