@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Rendavan.Egather;
+using Rendavan.Util;
 
 namespace ThinInstaller.Tests
 {
@@ -9,6 +11,32 @@ namespace ThinInstaller.Tests
         public static string App
         {
             get { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(TestPaths).Assembly.Location), "..", "..", "app")); }
+        }
+
+        /// <summary>The program's folder, and the sample machine for the inventory report that EgatherManager has the inventory tool write.</summary>
+        public static void UseSampleMachine()
+        {
+            System.Environment.SetEnvironmentVariable("THININSTALLER_MACHINE", Path.Combine(App, "..", "stubs", "machine.xml"));
+            InfoUtilities.ApplicationDirectory = App + Path.DirectorySeparatorChar;
+            // The inventory tool's arguments keep the report folder of the first run.
+            if (InfoUtilities.EgatherFilePath.Length == 0)
+                InfoUtilities.EgatherFilePath = NewTempFolder() + Path.DirectorySeparatorChar;
+            EgatherManager.InvalidateEgather();
+        }
+
+        /// <summary>A copy of the application folder as built, without a status store, settings or logs of earlier runs.</summary>
+        public static string CopyOfApp()
+        {
+            string app = NewTempFolder();
+            foreach (string file in Directory.GetFiles(App, "*", SearchOption.AllDirectories))
+            {
+                string copy = app + file.Substring(App.Length);
+                if (copy.EndsWith("updates.ser") || copy.EndsWith(".configuration") || copy.Contains("/logs/"))
+                    continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            return app;
         }
 
         public static string NewTempFolder()
