@@ -190,7 +190,7 @@ namespace Telrevex.FileDownloader {
 			}
 
 			//verify the total size of the bytes to be downloaded
-			if(beanToDownload != null && TotalBytes >= DiskUtilities.AvailableDiskSpace(Path.GetPathRoot(beanToDownload.LocalPath).Remove(2,1)))
+			if(beanToDownload != null && TotalBytes >= DiskUtilities.AvailableDiskSpace(Path.GetPathRoot(beanToDownload.LocalPath).TrimEnd('\\')))
 			{
 				//in a network share the AvailableDiskSpacecan't be calculated
 				if(beanToDownload.LocalPath.StartsWith(DOUBLE_SLASHES))

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 
 namespace Telrevex.Util
 {
@@ -10,9 +11,25 @@ namespace Telrevex.Util
 	{
 		private const string SESSION_FOLDER = "session";
 
+		/// <summary>
+		/// A local file, or a web file (http or https) that its server answers for.
+		/// </summary>
 		public static bool IsFileExist(string path)
 		{
-			return File.Exists(path);
+			if (!path.ToUpper().StartsWith("HTTP"))
+				return File.Exists(path);
+			try
+			{
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(path.Replace('\\', '/'));
+				request.Method = "HEAD";
+				request.Credentials = CredentialCache.DefaultCredentials;
+				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+					return response.StatusCode == HttpStatusCode.OK;
+			}
+			catch (WebException)
+			{
+				return false;
+			}
 		}
 
 		/// <summary>
