@@ -11,5 +11,29 @@ namespace Rendavan.Gui.CustomComponents {
 		public SULabel() : base() {
 			this.Font = Tools.PlainFont;
 		}
+
+		/// <summary>
+		/// The progress threads set texts and fonts from their own threads; the change is handed
+		/// to the window's thread, where Mono's drawing must make it.
+		/// </summary>
+		public override string Text {
+			get { return base.Text; }
+			set {
+				if (InvokeRequired)
+					BeginInvoke(new MethodInvoker(delegate { base.Text = value; }));
+				else
+					base.Text = value;
+			}
+		}
+
+		public override System.Drawing.Font Font {
+			get { return base.Font; }
+			set {
+				if (InvokeRequired)
+					BeginInvoke(new MethodInvoker(delegate { base.Font = value; }));
+				else
+					base.Font = value;
+			}
+		}
 	}
 }

@@ -59,6 +59,11 @@ namespace Rendavan.Gui.CustomComponents {
 
 		public StepImage Image {
 			set {
+				// Loaded and shown on the window's thread, like the texts of SULabel.
+				if (InvokeRequired) {
+					BeginInvoke(new MethodInvoker(delegate { Image = value; }));
+					return;
+				}
 				switch (value) {
 					case StepImage.PROCESSING:
 						picture.Image = ResourceManager.ProcessingStatus;
