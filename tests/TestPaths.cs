@@ -8,6 +8,16 @@ namespace ThinInstaller.Tests
     /// <summary>Where the build laid the application folder, and fresh scratch folders.</summary>
     internal static class TestPaths
     {
+        static TestPaths()
+        {
+            // The program runs with the legacy unhandled-exception policy of its .config (an
+            // exception left on a worker thread, such as a progress thread aborted while it loads
+            // an image, ends only that thread); the runner has it too (.ci/run), but its own
+            // handler would end the process, so that handler goes.
+            typeof(AppDomain).GetField("UnhandledException", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(AppDomain.CurrentDomain, null);
+        }
+
         public static string App
         {
             get { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(TestPaths).Assembly.Location), "..", "..", "app")); }
