@@ -6,8 +6,8 @@
  *
  * The machine is the machine description file named by the environment variable
  * THININSTALLER_MACHINE. A driver installs when the .inf file exists and the machine has a device
- * with that hardware or compatible id (the id is a value of the machine description: "id" or
- * >id<, ignoring case). The install is recorded in the machine description
+ * with that hardware or compatible id (the id is a value of the machine description, or an item of
+ * a comma-separated one: "id" or >id<, ignoring case). The install is recorded in the machine description
  * as <DriverInstall HardwareId="..." InfFile="..." Flags="..."/> before its closing root tag.
  * No restart is ever required.
  */
@@ -82,7 +82,8 @@ static size_t spells(const char *at, const char *id)
 	return at - start;
 }
 
-/* True when the XML text holds the id ignoring case as a whole value, "id" or >id<. */
+/* True when the XML text holds the id ignoring case as a whole value, "id" or >id<, or as an item
+   of a comma-separated list of such a value (a device's ids as the inventory report lists them). */
 static int holds(const char *text, const char *id)
 {
 	if (*id == 0)
@@ -92,7 +93,7 @@ static int holds(const char *text, const char *id)
 		if (length == 0)
 			continue;
 		char before = (at == text) ? 0 : at[-1], after = at[length];
-		if ((before == '"' && after == '"') || (before == '>' && after == '<'))
+		if ((before == '"' || before == '>' || before == ',') && (after == '"' || after == '<' || after == ','))
 			return 1;
 	}
 	return 0;
