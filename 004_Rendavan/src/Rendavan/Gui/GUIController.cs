@@ -81,6 +81,10 @@ namespace Rendavan.Gui
         public void StartGUI(bool fromPackageFolder)
         {
             logger.Info("Starting the GUI on the screen " + model.CurrentScreen);
+            // Started on the install screen (CONTINUEINSTALL /SHOWGUI): it installs the updates
+            // left for after the reboot.
+            if (model.CurrentScreen.Equals(ScreenNames.INSTALL_PROGRESS) && model.UpdatesToInstall == null)
+                model.UpdatesToInstall = sdk.GetUpdatesByStatus(UpdateStatus.INSTALL_AFTER_REBOOT);
             mainframe = new MainFrame();
             mainframe.SetController(this);
             ResourceManager.MainFrame = mainframe;
