@@ -16,11 +16,6 @@ namespace ThinInstaller.Tests
     {
         private const string CommandInstall = "<Install Type='cmd' ReturnType='rc' RC='0' Default='EN'><Cmdline Id='EN'>/bin/sh install.sh</Cmdline></Install>";
 
-        private static FieldInfo Static(System.Type type, string name)
-        {
-            return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
-        }
-
         /// <summary>A package folder with its one installer file and a descriptor of the version given, with these elements after its files.</summary>
         private static string Package(string repository, string name, string version, string installer, string installerText, string elements)
         {
@@ -41,20 +36,6 @@ namespace ThinInstaller.Tests
             return Package(repository, name, "230", "install.sh", "echo installed > ../" + name + ".done\nexit " + exitCode + "\n", CommandInstall + elements);
         }
 
-        /// <summary>The engine on a copy of the application folder with a fresh status store, set as Startup sets it for a folder repository.</summary>
-        private static SuSdk Engine(string repository)
-        {
-            TestPaths.UseSampleMachine();
-            InfoUtilities.ApplicationDirectory = TestPaths.CopyOfApp() + "\\";
-            InfoUtilities.IsAppDirWritable = true;
-            InfoUtilities.SearchRepository = InfoUtilities.InstallRepository = repository + "\\";
-            InfoUtilities.IsRepositoryWritable = true;
-            Static(typeof(DataBase), "instance").SetValue(null, null);
-            Static(typeof(SuSdk), "instance").SetValue(null, null);
-            SuSdk.Instance.GetSystemProperties();
-            return SuSdk.Instance;
-        }
-
         private static string[] Ids(System.Collections.IEnumerable updates)
         {
             return updates.Cast<Update>().Select(update => update.Id).OrderBy(id => id).ToArray();
@@ -66,12 +47,12 @@ namespace ThinInstaller.Tests
             string repository = TestPaths.NewTempFolder();
             Command(repository, "ok01", 0);
             Command(repository, "bad01", 5);
-            SuSdk sdk = Engine(repository);
+            SuSdk sdk = TestPaths.Engine(repository);
 
             sdk.InstallUpdates(sdk.GetApplicableUpdates(null, null), null);
 
             Assert.True(File.Exists(Path.Combine(repository, "ok01.done")));
-            Static(typeof(DataBase), "instance").SetValue(null, null);
+            TestPaths.Static(typeof(DataBase), "instance").SetValue(null, null);
             Assert.Equal(new[] { "ok01" }, Ids(DataBase.Instance.GetUpdateWithStatus(UpdateStatus.INSTALL_SUCCESSFUL)));
             Assert.Equal(new[] { "bad01" }, Ids(DataBase.Instance.GetUpdateWithStatus(UpdateStatus.INSTALL_FAILED)));
         }
@@ -82,7 +63,7 @@ namespace ThinInstaller.Tests
         public void NextRunReadsTheStatusStoreBackWithItsDescriptors()
         {
             string repository = TestPaths.NewTempFolder();
-            SuSdk sdk = Engine(repository);
+            SuSdk sdk = TestPaths.Engine(repository);
             string[] paths = { Command(repository, "kept01", 0), Command(repository, "gone01", 0),
                 Command(repository, "pend01", 0, "<DetectInstall><And><FileExists><File>install.sh</File></FileExists></And></DetectInstall>") };
             foreach (string path in paths)
@@ -108,7 +89,7 @@ namespace ThinInstaller.Tests
             Command(repository, "good01", 0);
             Command(repository, "broken01", 0, "<Unknown/>");
             Package(repository, "future01", "240", "install.sh", "exit 0\n", CommandInstall);
-            SuSdk sdk = Engine(repository);
+            SuSdk sdk = TestPaths.Engine(repository);
             CommandLineParameters.AppReturnCode = 0;
 
             Assert.Equal(new[] { "good01" }, Ids(sdk.GetApplicableUpdates(null, null)));
@@ -122,7 +103,7 @@ namespace ThinInstaller.Tests
             string repository = TestPaths.NewTempFolder();
             Package(repository, "inf01", "230", "net.inf", "[Manufacturer]\n%Mfg% = Models\n[Models]\n%Dev% = Install, USB\\VID_FFFF, PCI\\VEN_8086&DEV_1502\n",
                 "<Install Type='inf' Default='EN'><INFCmd Id='EN' INFfile='net.inf' MFG='%Mfg%'><DeviceDesc>%Dev%</DeviceDesc></INFCmd></Install>");
-            SuSdk sdk = Engine(repository);
+            SuSdk sdk = TestPaths.Engine(repository);
             Update[] found = sdk.GetApplicableUpdates(null, null);
             string machine = Path.Combine(TestPaths.NewTempFolder(), "machine.xml");
             File.Copy(System.Environment.GetEnvironmentVariable("THININSTALLER_MACHINE"), machine);
@@ -143,7 +124,7 @@ namespace ThinInstaller.Tests
         {
             string repository = TestPaths.NewTempFolder();
             Command(repository, "can01", 0);
-            SuSdk sdk = Engine(repository);
+            SuSdk sdk = TestPaths.Engine(repository);
             try
             {
                 Assert.ThrowsAny<UserCancelException>(() => sdk.GetApplicableUpdates(folder => { if (folder != null) sdk.CancelCurrentTask(); }, null));

@@ -27,11 +27,6 @@ namespace ThinInstaller.Tests
             TestPaths.UseSampleMachine();
         }
 
-        private static FieldInfo Static(System.Type type, string name)
-        {
-            return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
-        }
-
         // The INF decorations are taken against the running system as INFParser sees it. Each
         // decorated section lists the machine's id second; the plain section lists none.
         [Theory]
@@ -59,14 +54,14 @@ namespace ThinInstaller.Tests
                 key.SetValue("NtfsDisable8dot3NameCreation", "1");
             try
             {
-                Static(typeof(EnvironmentManager), "bShortnameDisalbedSet").SetValue(null, false);
+                TestPaths.Static(typeof(EnvironmentManager), "bShortnameDisalbedSet").SetValue(null, false);
                 Assert.True(EnvironmentManager.IsShortnameDisabled());
             }
             finally
             {
                 Registry.LocalMachine.DeleteSubKey(policy);
-                Static(typeof(EnvironmentManager), "bShortnameDisalbedSet").SetValue(null, false);
-                Static(typeof(EnvironmentManager), "bShortnameDisalbed").SetValue(null, false);
+                TestPaths.Static(typeof(EnvironmentManager), "bShortnameDisalbedSet").SetValue(null, false);
+                TestPaths.Static(typeof(EnvironmentManager), "bShortnameDisalbed").SetValue(null, false);
             }
         }
 
@@ -74,7 +69,7 @@ namespace ThinInstaller.Tests
         [Fact]
         public void SettingsClosedByTheEnvironmentManagerAreReadOnTheNextRun()
         {
-            FieldInfo pathOfXML = Static(typeof(Settings), "pathOfXML");
+            FieldInfo pathOfXML = TestPaths.Static(typeof(Settings), "pathOfXML");
             object shipped = pathOfXML.GetValue(null);
             string file = Path.Combine(TestPaths.NewTempFolder(), "ThinInstaller.exe.configuration");
             File.WriteAllText(file, "<configuration><DisplayLicenseNotice>YES</DisplayLicenseNotice></configuration>", Encoding.Unicode);
@@ -120,23 +115,6 @@ namespace ThinInstaller.Tests
                     (name[0] == 'r' || name[0] == 'b' ? "<Reboot Type='RebootForced'/>" : "") + "</Package>");
             }
             return repository;
-        }
-
-        /// <summary>
-        /// The engine on a copy of the application folder with a fresh status store, set as
-        /// Startup sets it for a folder repository, after its hello step.
-        /// </summary>
-        private static SuSdk Engine(string repository)
-        {
-            TestPaths.UseSampleMachine();
-            InfoUtilities.ApplicationDirectory = TestPaths.CopyOfApp() + "\\";
-            InfoUtilities.IsAppDirWritable = true;
-            InfoUtilities.SearchRepository = InfoUtilities.InstallRepository = repository + "\\";
-            InfoUtilities.IsRepositoryWritable = true;
-            Static(typeof(DataBase), "instance").SetValue(null, null);
-            Static(typeof(SuSdk), "instance").SetValue(null, null);
-            SuSdk.Instance.GetSystemProperties();
-            return SuSdk.Instance;
         }
 
         /// <summary>The updates the search finds, by id.</summary>
@@ -190,7 +168,7 @@ namespace ThinInstaller.Tests
         [Fact]
         public void ForcedRebootLeavesOnlyTheLaterUpdateWhichInstallsAfterItFromACd()
         {
-            SuSdk sdk = Engine(Repository("h1", "h2", "r3", "r4"));
+            SuSdk sdk = TestPaths.Engine(Repository("h1", "h2", "r3", "r4"));
             sdk.InstallUpdates(Search(sdk), null);
             TakeContinuation();
             Update[] remaining = sdk.GetUpdatesByStatus(UpdateStatus.INSTALL_AFTER_REBOOT);
@@ -208,7 +186,7 @@ namespace ThinInstaller.Tests
         public void ContinuationThatFailsWritesItselfBackForTheNextStart()
         {
             string repository = Repository("r1", "b2");
-            SuSdk sdk = Engine(repository);
+            SuSdk sdk = TestPaths.Engine(repository);
             sdk.InstallUpdates(Search(sdk), null);
             TakeContinuation();
 
@@ -223,7 +201,7 @@ namespace ThinInstaller.Tests
         [Fact]
         public void CancelWhilePausedLeavesTheHttpDownloaderFree()
         {
-            SuSdk sdk = Engine(Repository("l1"));
+            SuSdk sdk = TestPaths.Engine(Repository("l1"));
             Update[] found = Search(sdk);
             NotWritable();
             ManualResetEvent copying = new ManualResetEvent(false);
@@ -249,7 +227,7 @@ namespace ThinInstaller.Tests
         public void PackageWithoutInstallCommandIsNotTakenForPreloaded()
         {
             string repository = Repository("p1", "n2");
-            SuSdk sdk = Engine(repository);
+            SuSdk sdk = TestPaths.Engine(repository);
             Database(repository, "p1", "n2");
 
             Assert.Equal(new[] { "p1" }, Search(sdk).Select(update => update.Id));

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Rendavan.Egather;
+using Rendavan.Engine;
+using Rendavan.Sdk;
 using Rendavan.Util;
 
 namespace ThinInstaller.Tests
@@ -54,6 +57,29 @@ namespace ThinInstaller.Tests
             string dir = Path.Combine(Path.GetTempPath(), "ti-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
+        }
+
+        /// <summary>A private static field, to reset a cached value or instance.</summary>
+        public static FieldInfo Static(Type type, string name)
+        {
+            return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
+        }
+
+        /// <summary>
+        /// The engine on a copy of the application folder with a fresh status store, set as
+        /// Startup sets it for a folder repository, after its hello step.
+        /// </summary>
+        public static SuSdk Engine(string repository)
+        {
+            UseSampleMachine();
+            InfoUtilities.ApplicationDirectory = CopyOfApp() + "\\";
+            InfoUtilities.IsAppDirWritable = true;
+            InfoUtilities.SearchRepository = InfoUtilities.InstallRepository = repository + "\\";
+            InfoUtilities.IsRepositoryWritable = true;
+            Static(typeof(DataBase), "instance").SetValue(null, null);
+            Static(typeof(SuSdk), "instance").SetValue(null, null);
+            SuSdk.Instance.GetSystemProperties();
+            return SuSdk.Instance;
         }
     }
 }

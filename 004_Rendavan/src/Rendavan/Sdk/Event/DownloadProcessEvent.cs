@@ -3,14 +3,11 @@ namespace Rendavan.Sdk.Event
 	/// <summary>
 	/// Progress of a download process, with the byte counts the GUI shows.
 	/// </summary>
-	public class DownloadProcessEvent : IEvent
+	public class DownloadProcessEvent : CommonProcessEvent
 	{
 		private long bytesDownloaded;
 		private long bytesRemainig;
 		private long totalBytesToDownload;
-		private string processName;
-		private string groupProcessName;
-		private int progress;
 
 		public long BytesDownloaded
 		{
@@ -28,24 +25,6 @@ namespace Rendavan.Sdk.Event
 		{
 			get { return totalBytesToDownload; }
 			set { totalBytesToDownload = value; }
-		}
-
-		public string ProcessName
-		{
-			get { return processName; }
-			set { processName = value; }
-		}
-
-		public string GroupProcessName
-		{
-			get { return groupProcessName; }
-			set { groupProcessName = value; }
-		}
-
-		public int Progress
-		{
-			get { return progress; }
-			set { progress = value; }
 		}
 	}
 }

@@ -3,14 +3,11 @@ namespace Rendavan.Sdk.Event
 	/// <summary>
 	/// Progress of the install process: the update being installed and how many are done.
 	/// </summary>
-	public class InstallProcessEvent : IEvent
+	public class InstallProcessEvent : CommonProcessEvent
 	{
 		private string currentDescriptionInstalling;
 		private int currentUpdateInstalled;
 		private int totalUpdatesToInstall;
-		private string processName;
-		private string groupProcessName;
-		private int progress;
 
 		public string CurrentDescriptionInstalling
 		{
@@ -28,24 +25,6 @@ namespace Rendavan.Sdk.Event
 		{
 			get { return totalUpdatesToInstall; }
 			set { totalUpdatesToInstall = value; }
-		}
-
-		public string ProcessName
-		{
-			get { return processName; }
-			set { processName = value; }
-		}
-
-		public string GroupProcessName
-		{
-			get { return groupProcessName; }
-			set { groupProcessName = value; }
-		}
-
-		public int Progress
-		{
-			get { return progress; }
-			set { progress = value; }
 		}
 	}
 }
