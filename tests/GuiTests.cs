@@ -151,7 +151,7 @@ namespace ThinInstaller.Tests
         {
             UseRepository(TestPaths.NewTempFolder());
             // The engine as a new process has it, with no task of an earlier search or install.
-            typeof(SuSdk).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            TestPaths.Static(typeof(SuSdk), "instance").SetValue(null, null);
             string[] texts = null;
             Open(GUIManager.StartSearchProgressGUI);
             // Read as soon as the screen shows: the search names the folders it reads in the step.

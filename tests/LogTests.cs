@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Rendavan.Util;
 using Rendavan.Util.Log;
 using Xunit;
@@ -16,7 +15,7 @@ namespace ThinInstaller.Tests
             InfoUtilities.LogDirectory = logDir;
             InfoUtilities.LogName = string.Empty;
             // A fresh logger, so that it is built on this log directory whatever ran before.
-            typeof(RendavanLogger).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            TestPaths.Static(typeof(RendavanLogger), "instance").SetValue(null, null);
 
             RendavanLogger logger = RendavanLogger.Instance;
             logger.Info("shown at the default level");
