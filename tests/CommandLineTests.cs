@@ -101,6 +101,23 @@ namespace ThinInstaller.Tests
             Assert.False(File.Exists(Path.Combine(repository, "nope01.done")));
         }
 
+        // A relative log location stays in the folder the program started in, although the search
+        // works in each package's folder.
+        [Fact]
+        public void ListsWithARelativeLogLocation()
+        {
+            string repository = Repository(TestPaths.NewTempFolder(), 0);
+            string log = "logs/" + System.Guid.NewGuid().ToString("N") + "/ti.txt";
+            string output;
+
+            Assert.Equal(0, ThinInstaller("CM -repository " + repository + " -log " + log, out output));
+
+            Assert.Contains("crit01  CRITICAL", output);
+            Assert.Contains("opt01  OPTIONAL", output);
+            Assert.True(File.Exists(Path.Combine(TestPaths.App, log)));
+            Directory.Delete(Path.GetDirectoryName(Path.Combine(TestPaths.App, log)), true);
+        }
+
         [Theory]
         [InlineData("-repository /tmp/no-such-repository -action LIST", 2)]   // ERROR_GET_LIST
         [InlineData("-action REMOVE", 3)]                                      // ERROR_PARAMETERS

@@ -23,6 +23,14 @@ namespace Telrevex.Util
 				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(path.Replace('\\', '/'));
 				request.Method = "HEAD";
 				request.Credentials = CredentialCache.DefaultCredentials;
+				// Through the LAN proxy, as HttpDownloader downloads the file.
+				Telrevex.Web.Proxy proxy = new Telrevex.Web.Proxy();
+				if (proxy.IfLanProxyApplied((Telrevex.Win32.Wininet.ProxyTypes)Enum.Parse(typeof(Telrevex.Win32.Wininet.ProxyTypes), request.RequestUri.Scheme, true)))
+				{
+					WebProxy lanProxy = new WebProxy(request.RequestUri.Scheme == Uri.UriSchemeHttp ? "http://" + proxy.Http : "https://" + proxy.Https, true);
+					lanProxy.Credentials = new NetworkCredential(Telrevex.Web.TelrevexCredentialCache.ProxyCred.Username, Telrevex.Web.TelrevexCredentialCache.ProxyCred.Password);
+					request.Proxy = lanProxy;
+				}
 				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
 					return response.StatusCode == HttpStatusCode.OK;
 			}

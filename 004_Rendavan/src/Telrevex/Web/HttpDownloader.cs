@@ -492,11 +492,9 @@ namespace Telrevex.Web
 					if ( proxyCred != null )
 					{
 						logger.Info("HttpDownloader: Credential of proxy server is applied.");
-						CredentialCache proxyCache = new CredentialCache();
-						proxyCache.Add(wProxy.Address, "Basic", new NetworkCredential(proxyCred.Username, proxyCred.Password));
-						proxyCache.Add(wProxy.Address, "Digest", new NetworkCredential(proxyCred.Username, proxyCred.Password));
-						proxyCache.Add(wProxy.Address, "NTLM", new NetworkCredential(proxyCred.Username, proxyCred.Password));
-						wProxy.Credentials = proxyCache;
+						// One NetworkCredential serves Basic, Digest and NTLM alike; Mono would look a
+						// CredentialCache up by the request's address, not the proxy's.
+						wProxy.Credentials = new NetworkCredential(proxyCred.Username, proxyCred.Password);
 					}
 					// Local addresses go directly to the server and skip the proxy.
 					wProxy.BypassProxyOnLocal = true;

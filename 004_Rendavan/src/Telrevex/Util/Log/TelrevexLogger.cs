@@ -16,9 +16,13 @@ namespace Telrevex.Util.Log
 		private readonly object fileLock = new object();
 		private Level currentLevel = Level.Info;
 
+		/// <summary>
+		/// A relative logFile is fixed here against the current folder, which a search later
+		/// changes to each package's folder.
+		/// </summary>
 		public TelrevexLogger(string logFile)
 		{
-			this.logFile = logFile;
+			this.logFile = Path.GetFullPath(logFile);
 		}
 
 		public Level CurrentLevel
