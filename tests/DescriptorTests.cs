@@ -57,6 +57,24 @@ namespace ThinInstaller.Tests
             Assert.Equal(new[] { "PCI\\VEN_1234", "PCI\\VEN_5678" }, ((PnPID)((And)package.Dependencies.Rule).Rules[0]).Id);
         }
 
+        // A descriptor named without a folder loads from the current folder, with an empty LocalPath.
+        [Fact]
+        public void DescriptorNamedWithoutAFolderLoads()
+        {
+            string current = System.Environment.CurrentDirectory;
+            System.Environment.CurrentDirectory = Path.GetDirectoryName(Write(Descriptor));
+            try
+            {
+                Rendavan.Beans.Update update = new Rendavan.Beans.Update("aud01.xml");
+                Assert.Equal("aud01.xml", update.FileName);
+                Assert.Equal("", update.LocalPath);
+            }
+            finally
+            {
+                System.Environment.CurrentDirectory = current;
+            }
+        }
+
         [Theory]
         [InlineData("<Severity Type='2'/>", "")]                            // a required element left out
         [InlineData("<Or>", "<Orr>")]                                       // a rule node no schema knows

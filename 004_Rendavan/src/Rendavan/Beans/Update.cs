@@ -98,7 +98,7 @@ namespace Rendavan.Beans {
             LocalPath = path.Substring(0, path.LastIndexOf("\\") + 1);
             // Everything after the last backslash, e.g. "C:\\pkg\\a.xml" gives "a.xml" with
             // LocalPath "C:\\pkg\\".
-            FileName = path.Substring(path.LastIndexOf("\\") + 1, path.Length - path.Substring(0, path.LastIndexOf("\\")).Length - 1);
+            FileName = path.Substring(path.LastIndexOf("\\") + 1);
         }
 
         public Update(SerializationInfo info, StreamingContext context) {
