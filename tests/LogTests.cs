@@ -30,5 +30,20 @@ namespace ThinInstaller.Tests
             Assert.Contains("inner cause", text);
             Assert.DoesNotContain("left out at the default level", text);
         }
+
+        // One output file cannot be opened: the others are still written, and closed at Dispose.
+        [Fact]
+        public void MultiWriterWritesTheFilesItCouldOpen()
+        {
+            string folder = TestPaths.NewTempFolder();
+            string opened = Path.Combine(folder, "a.txt");
+            Type type = typeof(RendavanLogger).Assembly.GetType("Rendavan.Util.MultiWriter");
+            object writer = Activator.CreateInstance(type, new string[] { opened, Path.Combine(folder, "missing", "b.txt") }, false);
+
+            type.GetMethod("WriteLine").Invoke(writer, new object[] { "line" });
+            ((IDisposable)writer).Dispose();
+
+            Assert.Equal("line" + System.Environment.NewLine, File.ReadAllText(opened));
+        }
     }
 }

@@ -25,8 +25,8 @@ namespace Rendavan.Util
                 names = (string[])fileNames.Clone();
                 streamCount = fileNames.Length;
                 streams = new FileStream[streamCount];
-                // If opening one file throws, the slots after it stay null, and WriteLine or
-                // Dispose will throw on them.
+                // If opening one file throws, the slots from it on stay null, and WriteLine and
+                // Dispose skip them.
                 for (int i = 0; i < streams.Length; i++)
                     streams[i] = new FileStream(names[i], FileMode.Create, FileAccess.ReadWrite, FileShare.None);
             }
@@ -44,7 +44,8 @@ namespace Rendavan.Util
             // written through in UTF-8.
             Byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);
             for (int i = 0; i < streams.Length; i++)
-                streams[i].Write(bytes, 0, bytes.Length);
+                if (streams[i] != null)
+                    streams[i].Write(bytes, 0, bytes.Length);
             if (outputToConsole)
             {
                 // Replaces Console.Out on every call that writes to the console, so other Console
@@ -84,7 +85,8 @@ namespace Rendavan.Util
                     if (disposing)
                     {
                         for (int i = 0; i < streams.Length; i++)
-                            streams[i].Close();
+                            if (streams[i] != null)
+                                streams[i].Close();
                         // signal that the object has been disposed of
                         disposed = true;
                     }
