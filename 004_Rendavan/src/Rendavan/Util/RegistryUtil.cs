@@ -91,7 +91,7 @@ namespace Rendavan.Util
 
 		private static void WriteInRegistry(string root, string subkey, string key, string val, string type)
 		{
-			CreateRegKey(root, subkey, key, val);
+			CreateRegKey(root, subkey, key, val, type);
 		}
 
 
@@ -243,7 +243,7 @@ namespace Rendavan.Util
 
 		// Method for writing in registry 
 
-		public static bool CreateRegKey(string keyName, string subKeyName, string valueName, string val) 
+		public static bool CreateRegKey(string keyName, string subKeyName, string valueName, string val, string type) 
 		{ 		
 			UIntPtr subKey = TransferKeyName(keyName);
 			IntPtr result = System.IntPtr.Zero;
@@ -251,9 +251,21 @@ namespace Rendavan.Util
 			// Encoded with the ANSI code page to match the A entry point; no terminating null is
 			// added to the count.
 			byte[] temp = System.Text.Encoding.Default.GetBytes(val);
-			// Value type 1 is REG_SZ, so every value is written as a string whatever /type was
-			// given.
+			// Value type 1 is REG_SZ; /type dword writes type 4 from the number and /type binary
+			// type 3 from its hex digits.
 			uint regValType = 0x00000001;
+			if (type.ToLower() == "dword")
+			{
+				regValType = 0x00000004;
+				temp = BitConverter.GetBytes(Convert.ToUInt32(val));
+			}
+			else if (type.ToLower() == "binary")
+			{
+				regValType = 0x00000003;
+				temp = new byte[val.Length / 2];
+				for (int n = 0; n < temp.Length; n++)
+					temp[n] = Convert.ToByte(val.Substring(n * 2, 2), 16);
+			}
 			int byteCnt = temp.Length;
 			
 			// With redirection off, the 64-bit view is opened so 64-bit keys are not redirected
