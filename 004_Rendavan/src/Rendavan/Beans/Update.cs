@@ -123,7 +123,7 @@ namespace Rendavan.Beans {
 
         /// <summary>
         /// Names must match the field names because DeSerialize looks fields up by name;
-        /// displayLicense and isSpecified are not written, so they come back as false.
+        /// isSpecified is not written, so it comes back as false.
         /// </summary>
         public void GetObjectData(SerializationInfo info, StreamingContext context) {
             info.AddValue("status", status);
@@ -141,6 +141,7 @@ namespace Rendavan.Beans {
             info.AddValue("xMLFileSize", xMLFileSize);
             info.AddValue("repositoryType", repositoryType);
             info.AddValue("repositoryLocation", repositoryLocation);
+            info.AddValue("displayLicense", displayLicense);
         }
 
         public bool IsSpecified {
@@ -739,7 +740,7 @@ namespace Rendavan.Beans {
             updateString.Append(LicenseAvailable.ToString() + System.Environment.NewLine);
             updateString.Append(LocalPath + System.Environment.NewLine);
             updateString.Append(ServerURL + System.Environment.NewLine);
-            updateString.Append(ServerURL + System.Environment.NewLine);
+            updateString.Append(RepositoryLocation + System.Environment.NewLine);
             updateString.Append(Status.ToString() + System.Environment.NewLine);
             updateString.Append(Title + System.Environment.NewLine);
 
