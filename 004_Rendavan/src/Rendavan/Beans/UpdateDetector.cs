@@ -117,6 +117,8 @@ namespace Rendavan.Beans {
             }
             catch(Exception ex) {
                 rendavanLog.Logger.Log(Level.Severe, "Problem processing update. " + update.Id, ex);
+                changedSeverity = false;
+                severityOverride = severity;
             }
             if (changedSeverity)
                 rendavanLog.Logger.Log(Level.Info, "Severity override changed severity. Update: " + update.Package.Name + " id: " + update.Id + 
@@ -152,6 +154,8 @@ namespace Rendavan.Beans {
             }
             catch (Exception e) {
                 rendavanLog.Logger.Log(Level.Info, "An exception occur when loading coreq dependency.", e);
+                // Rules that cannot be evaluated leave the update neither installed nor installable.
+                detectInstalled = detectDependence = false;
             }
             finally {
                 System.Environment.CurrentDirectory = aux;
