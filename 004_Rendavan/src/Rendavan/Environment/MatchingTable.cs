@@ -149,9 +149,15 @@ namespace Rendavan.Environment
 						// Example: root "HKEY_LOCAL_MACHINE" with key "Software\Evritra\System
 						// Update\UCSettings\log" gives level 3.
 						string reg = root.ToLower ().Trim () + "\\" + key.ToLower ().Trim ();
-						if (reg.StartsWith ("HKEY_LOCAL_MACHINE\\Software\\Policies\\Evritra\\System Update".ToLower ().Trim ()))
+						// A User Defaults subkey is tested before the key that holds it.
+						if (reg.StartsWith ("HKEY_LOCAL_MACHINE\\Software\\Policies\\Evritra\\System Update\\User Defaults".ToLower ().Trim ()))
 						{
 							// Only the first matching entry is updated because of the break.
+							KeyLevel[i] = 4;
+							break;
+						}
+						else if (reg.StartsWith ("HKEY_LOCAL_MACHINE\\Software\\Policies\\Evritra\\System Update".ToLower ().Trim ()))
+						{
 							KeyLevel[i] = 6;
 							break;
 						}
@@ -160,9 +166,9 @@ namespace Rendavan.Environment
 							KeyLevel[i] = 5;
 							break;
 						}
-						else if (reg.StartsWith ("HKEY_LOCAL_MACHINE\\Software\\Policies\\Evritra\\System Update\\User Defaults".ToLower ().Trim ()))
+						else if (reg.StartsWith ("HKEY_LOCAL_MACHINE\\Software\\Evritra\\System Update\\User Defaults".ToLower ().Trim ()))
 						{
-							KeyLevel[i] = 4;
+							KeyLevel[i] = 1;
 							break;
 						}
 						else if (reg.StartsWith ("HKEY_LOCAL_MACHINE\\Software\\Evritra\\System Update".ToLower ().Trim ()))
@@ -173,11 +179,6 @@ namespace Rendavan.Environment
 						else if (reg.StartsWith ("HKEY_CURRENT_USER\\Software\\Evritra\\System Update".ToLower ().Trim ()))
 						{
 							KeyLevel[i] = 2;
-							break;
-						}
-						else if (reg.StartsWith ("HKEY_LOCAL_MACHINE\\Software\\Evritra\\System Update\\User Defaults".ToLower ().Trim ()))
-						{
-							KeyLevel[i] = 1;
 							break;
 						}
 					}
