@@ -357,7 +357,8 @@ namespace Rendavan.Environment
                     catch (Exception)
                     {
                         // The conversion failure is rethrown with a fixed message, and the outer
-                        // catch logs it.
+                        // catch logs it; redirection is turned back on first.
+                        Rendavan.Gur.Wow64.EnableRedirection();
                         throw new Exception(" The convert is not exist");
                     }
                 }
@@ -406,6 +407,7 @@ namespace Rendavan.Environment
                 {
                     if (val.Equals(null))
                         val = 0;
+                    key_temp.Close();
                     key_sub = key_temp_ex.OpenSubKey(key, true);
                     key_sub.SetValue(field, val);
                 }
@@ -414,13 +416,13 @@ namespace Rendavan.Environment
                     System.Console.WriteLine("Creating sub Key...");
                     // CreateSubKey creates any missing path levels. The key is reopened with write
                     // access because OpenSubKey(key) without true is read-only.
-                    key_temp_ex.CreateSubKey(key);//sub key will not be created automatically!!
+                    key_temp_ex.CreateSubKey(key).Close();//sub key will not be created automatically!!
                     if (val.Equals(null))
                         val = 0;
                     key_sub = key_temp_ex.OpenSubKey(key, true);
                     key_sub.SetValue(field, val);
                 }
-                // Only the hive handle is closed here.
+                key_sub.Close();
                 key_temp_ex.Close();
             }
         }
@@ -479,18 +481,20 @@ namespace Rendavan.Environment
                 {
                     if (val.Equals(null))
                         val[0] = 0;
+                    key_temp.Close();
                     key_sub = key_temp_ex.OpenSubKey(key, true);
                     key_sub.SetValue(field, val);
                 }
                 else
                 {
                     Console.WriteLine("Creating sub Key...");
-                    key_temp_ex.CreateSubKey(key);//sub key will not be created automatically!!
+                    key_temp_ex.CreateSubKey(key).Close();//sub key will not be created automatically!!
                     if (val.Equals(null))
                         val[0] = 0;
                     key_sub = key_temp_ex.OpenSubKey(key, true);
                     key_sub.SetValue(field, val);
                 }
+                key_sub.Close();
                 key_temp_ex.Close();
             }
         }
