@@ -385,20 +385,22 @@ namespace Rendavan.Environment
 
 			// The policy key is checked before the Control key; when both hold the value, the
 			// second block runs last and decides. If neither holds it, the result stays false.
-			if(Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Policies\\Control\\FileSystem") !=null 
-				&& Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Policies\\Control\\FileSystem").GetValue("NtfsDisable8dot3NameCreation") != null)
+			using (RegistryKey policy = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Policies\\Control\\FileSystem"))
+			if(policy !=null 
+				&& policy.GetValue("NtfsDisable8dot3NameCreation") != null)
 			{
-				string result = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Policies\\Control\\FileSystem").GetValue("NtfsDisable8dot3NameCreation").ToString();
+				string result = policy.GetValue("NtfsDisable8dot3NameCreation").ToString();
 				// Any value other than "0" counts as disabled, e.g. "1" or "2".
 				if (result == "0")
 					bShortnameDisalbed = false;
 				else
 					bShortnameDisalbed = true;
 			}
-			if(Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\FileSystem")!=null
-				&& Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\FileSystem").GetValue("NtfsDisable8dot3NameCreation") != null)
+			using (RegistryKey control = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\FileSystem"))
+			if(control!=null
+				&& control.GetValue("NtfsDisable8dot3NameCreation") != null)
 			{
-				string result = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\FileSystem").GetValue("NtfsDisable8dot3NameCreation").ToString();
+				string result = control.GetValue("NtfsDisable8dot3NameCreation").ToString();
 				if (result == "0")
 					bShortnameDisalbed = false;
 				else
