@@ -102,7 +102,9 @@ namespace Rendavan.Util.Log
             // Each run gets a time-stamped name, for example Update_log_240131142530.txt, unless
             // InfoUtilities.LogName overrides it.
             logName = GetCurrentLogName();
-            logLevel = "INFO";
+            // A level a caller set before the first use is kept.
+            if (logLevel == null)
+                logLevel = "INFO";
             if (InfoUtilities.LogName == string.Empty)
                 logger = new TelrevexLogger(logDir + LogName);
             else
