@@ -180,6 +180,22 @@ namespace ThinInstaller.Tests
             Assert.Equal(UpdateStatus.INSTALL_SUCCESSFUL, Assert.Single(remaining).Status);
         }
 
+        // A stored update whose descriptor no longer loads is dropped from the status store when
+        // the next run reads it back, and is not left for after the reboot without its package.
+        [Fact]
+        public void StoredUpdateWhoseDescriptorNoLongerLoadsIsDropped()
+        {
+            string repository = Repository("r1", "r2");
+            SuSdk sdk = TestPaths.Engine(repository);
+            sdk.InstallUpdates(Search(sdk), null);
+            TakeContinuation();
+            string remaining = Assert.Single(sdk.GetUpdatesByStatus(UpdateStatus.INSTALL_AFTER_REBOOT)).Id;
+            File.WriteAllText(Path.Combine(repository, remaining, remaining + ".xml"), "<Package");
+            sdk.ShutDownApplication();
+
+            Assert.Empty(SuSdk.Instance.GetUpdatesByStatus(UpdateStatus.INSTALL_AFTER_REBOOT));
+        }
+
         // After the reboot the continuation finds too little disk space for the rest and writes
         // itself back into the Run key, in the form Startup reads.
         [Fact]

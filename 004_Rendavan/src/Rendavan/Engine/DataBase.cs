@@ -132,6 +132,8 @@ namespace Rendavan.Engine
 					foreach(Update update in IPendings)
 					{
 	                        curdir = System.Environment.CurrentDirectory;
+						try
+						{
                             if(!update.ServerURL.ToUpper().StartsWith("HTTP"))
 						        System.Environment.CurrentDirectory = update.ServerURL;
 							InfoUtilities.ExternalFilePath = update.LocalPath;
@@ -141,7 +143,15 @@ namespace Rendavan.Engine
 								ChangeStatus(update, UpdateStatus.INSTALL_SUCCESSFUL);
 							else
 								ChangeStatus(update, UpdateStatus.INSTALL_FAILED);
+						}
+						catch(Exception e)
+						{
+							rendavanLogger.Severe("Unable to detect the install result of the update " + update.ServerURL + update.FileName, e);
+						}
+						finally
+						{
                         System.Environment.CurrentDirectory = curdir;
+						}
 					}					
 				}
 			}
@@ -444,6 +454,7 @@ namespace Rendavan.Engine
 				catch(Exception e)
 				{
 					rendavanLogger.Severe("Unable to load the update" + tmpUpdate.ServerURL + tmpUpdate.FileName, e);
+					listTemp.Add(de);
 				}
 				
 			}
