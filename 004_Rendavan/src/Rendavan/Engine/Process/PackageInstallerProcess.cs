@@ -442,7 +442,7 @@ namespace Rendavan.Engine.Process
                     if (update1.Package.Reboot != null)
                         if ((update1.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.RebootForced) ||
                             (update1.Package.Reboot.Type == Telrevex.XmlPackageProcessor.RebootType.Shutdown))
-                            if (totalInstall < InstallUpdates.Count)
+                            if (i + 1 < InstallUpdates.Count)
                             {
                                 logger.Logger.Log(Telrevex.Util.Log.Level.Info, string.Format("********The package has reboot type forced or shutdown********"));
                                 SaveStatus(i + 1);
@@ -533,10 +533,22 @@ namespace Rendavan.Engine.Process
                     catch (FileNotFoundException)
                     {
                         logger.Logger.Log(Telrevex.Util.Log.Level.Severe, string.Format("File not found"));
+                        EnvironmentManager.BNeedReboot = false;
+                        this.CleanRegistry();
+                        CommandLineParameters.AppReturnCode = 1;
+                        database.ChangeStatus(update1, UpdateStatus.INSTALL_FAILED);
+                        database.ChangeInstallDate(update1);
+                        persistLogger.LogUpdate(update1, false);
                     }
                     catch (Exception ex)
                     {
                         logger.Logger.Log(Telrevex.Util.Log.Level.Severe, string.Format("Unknown error ocurred while installing {0}", currentUpdateName), ex);
+                        EnvironmentManager.BNeedReboot = false;
+                        this.CleanRegistry();
+                        CommandLineParameters.AppReturnCode = 1;
+                        database.ChangeStatus(update1, UpdateStatus.INSTALL_FAILED);
+                        database.ChangeInstallDate(update1);
+                        persistLogger.LogUpdate(update1, false);
                     }
                     finally
                     {
