@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using Rendavan.Beans;
 using Rendavan.Engine;
 using Rendavan.GenericPackageInstaller;
@@ -34,6 +35,24 @@ namespace ThinInstaller.Tests
             Assert.IsType<CmdInstaller>(installer);
             Assert.Equal(installed, installer.InstallUpdate());
             Assert.True(File.Exists(Path.Combine(folder, "ran.txt")));
+        }
+
+        // A manual install whose extract command cannot run is not reported as installed.
+        [Fact]
+        public void ManualInstallFailsWhenItsExtractCommandCannotRun()
+        {
+            string folder = TestPaths.NewTempFolder();
+            File.WriteAllText(Path.Combine(folder, "cmd01.xml"), Descriptor.Replace("RETURNCODES", "").Replace("</Package>",
+                "<ManualInstall Type='cmd' Default='EN'><Cmdline Id='EN'>setup.sh</Cmdline></ManualInstall><ExtractCommand>extract.sh</ExtractCommand></Package>"));
+
+            Assert.False(GenericPackageInstallerFactory.GetManualInstaller(new Update(folder + "\\cmd01.xml")).InstallUpdate());
+        }
+
+        // GetSystemInfo writes the whole Windows SYSTEM_INFO into the managed struct.
+        [Fact]
+        public void SystemInfoHasTheSizeOfTheWindowsStructure()
+        {
+            Assert.Equal(IntPtr.Size == 8 ? 48 : 36, Marshal.SizeOf(typeof(SystemArchitecture.SYSTEM_INFO)));
         }
 
         [Fact]

@@ -18,8 +18,8 @@ namespace Rendavan.GenericPackageInstaller
 		}
 
 		/// <summary>
-		/// Returns true after any exception or command, and false only for a User Context refusal
-		/// or a missing file.
+		/// Returns true after the command has run, and false for a User Context refusal, a missing
+		/// file or an exception.
 		/// </summary>
 		public override bool InstallUpdate()
 		{
@@ -72,6 +72,7 @@ namespace Rendavan.GenericPackageInstaller
 			catch (Exception)
 			{
 				logger.Logger.Log(Level.Warning, String.Format("An error occurred trying to install {0} update", update.Title));
+				return false;
 			}
 			return true;
 		}

@@ -31,18 +31,18 @@ namespace Rendavan.GenericPackageInstaller
 			internal _PROCESSOR_INFO_UNION uProcessorInfo;
 			public uint dwPageSize;
 			/// <summary>
-			/// The address and mask fields are declared as uint, so the layout matches the native
-			/// structure only in a 32-bit process.
+			/// The address and mask fields are pointer-sized, so the layout matches the native
+			/// structure in a 32-bit and a 64-bit process.
 			/// </summary>
-			public uint lpMinimumApplicationAddress;
-			public uint lpMaximumApplicationAddress;
-			public uint dwActiveProcessorMask;
+			public System.IntPtr lpMinimumApplicationAddress;
+			public System.IntPtr lpMaximumApplicationAddress;
+			public System.UIntPtr dwActiveProcessorMask;
 			public uint dwNumberOfProcessors;
 			public uint dwProcessorType;
 			public uint dwAllocationGranularity;
-			public uint dwProcessorLevel;
+			public ushort dwProcessorLevel;
 		
-			public uint dwProcessorRevision;
+			public ushort dwProcessorRevision;
 		};
 
 		//------------------------------------------------------------
