@@ -19,7 +19,7 @@ using Xunit;
 
 namespace ThinInstaller.Tests
 {
-    /// <summary>The slips of issue 11, each on the path of a job.</summary>
+    /// <summary>The slips of issue 11 and later issues, each on the path of a job.</summary>
     public class SlipTests
     {
         static SlipTests()
