@@ -112,7 +112,7 @@ namespace ThinInstaller.Tests
             serving.Start();
             RegistryKey settings = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings");
             settings.SetValue("ProxyEnable", 1);
-            settings.SetValue("ProxyServer", "127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
+            settings.SetValue("ProxyServer", "http=127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
             // As the search keeps what the user gives in the proxy credential dialog.
             TelrevexCredentialCache.ProxyCred.Username = "proxyuser";
             TelrevexCredentialCache.ProxyCred.Password = "proxypass";
@@ -124,6 +124,8 @@ namespace ThinInstaller.Tests
                 code = HttpDownloader.Instance.SetParams("http://0.0.0.0:1/database.xml", file, TelrevexCredentialCache.DstCred, TelrevexCredentialCache.ProxyCred).Download(null, null);
                 // The check that a package's installer is on the server goes the same way.
                 exists = IOUtilities.IsFileExist("http://0.0.0.0:1/pkg/setup.exe");
+                // An https address, for which the LAN settings name no proxy, goes to its server.
+                Assert.False(IOUtilities.IsFileExist("https://0.0.0.0:1/pkg/setup.exe"));
             }
             finally
             {

@@ -30,10 +30,9 @@ namespace Telrevex.Web
 		/// <returns>yes if proxy is set. Otherwise no</returns>
 		public bool IfLanProxyApplied( Wininet.ProxyTypes type )
 		{
-			// The entry is dereferenced without a check, so if it is missing while other entries
-			// exist, ToString throws NullReferenceException.
+			// A type missing from the LAN settings, while other types are set, reads as null.
 			if ( proxy.Count > 0 )
-				return !StringUtilities.IsNullOrEmpty( proxy[type.ToString()].ToString() );
+				return !StringUtilities.IsNullOrEmpty( (string)proxy[type.ToString()] );
 
 			return false;
 		}
