@@ -42,6 +42,113 @@ namespace ThinInstaller.Tests
             return serving;
         }
 
+        /// <summary>A local server at a free port (its url) answering every request with the status after the delay in ms, counting the requests; stopped by Stop.</summary>
+        private static TcpListener Answer(string status, int delay, int[] requests, out string url)
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            url = "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/";
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (TcpClient client = server.AcceptTcpClient())
+                        using (NetworkStream stream = client.GetStream())
+                        {
+                            StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                            while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                            requests[0]++;
+                            Thread.Sleep(delay);
+                            byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok");
+                            stream.Write(answer, 0, answer.Length);
+                        }
+                }
+                catch (Exception)
+                {
+                    // The server was stopped.
+                }
+            }).Start();
+            return server;
+        }
+
+        // HttpDownloader's timeouts are set in seconds (15 to 300; through the LAN proxy 30 to 600).
+        // The settings stay on the shared downloader, which is made anew afterwards.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void HttpDownloadWaitsTheTimeOutInSeconds(bool throughProxy)
+        {
+            int[] requests = new int[1];
+            string url;
+            TcpListener server = Answer("200 OK", 300, requests, out url);
+            RegistryKey settings = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings");
+            settings.SetValue("ProxyEnable", throughProxy ? 1 : 0);
+            settings.SetValue("ProxyServer", url.Substring(7, url.Length - 8));
+            HttpDownloaderReturnCode code;
+            try
+            {
+                HttpDownloader.Instance.TimeOut = 20;
+                HttpDownloader.Instance.ProxyTimeOut = 40;
+                HttpDownloader.Instance.RetryMax = 1;
+                HttpDownloader.Instance.RetryWaitingTime = 0;
+                code = HttpDownloader.Instance.SetParams((throughProxy ? "http://0.0.0.0:1/" : url) + "setup.exe", Path.Combine(TestPaths.NewTempFolder(), "setup.exe"),
+                    TelrevexCredentialCache.DstCred, TelrevexCredentialCache.ProxyCred).Download(null, null);
+            }
+            finally
+            {
+                TestPaths.Static(typeof(HttpDownloader), "instance").SetValue(null, null);
+                settings.DeleteValue("ProxyEnable");
+                settings.DeleteValue("ProxyServer");
+                settings.Close();
+                server.Stop();
+            }
+
+            Assert.Equal(HttpDownloaderReturnCode.Success, code);
+        }
+
+        // More retries than 5 are 5.
+        [Fact]
+        public void HttpDownloadRetriesAtMostFiveTimes()
+        {
+            int[] requests = new int[1];
+            string url;
+            TcpListener server = Answer("502 Bad Gateway", 0, requests, out url);
+            try
+            {
+                HttpDownloader.Instance.RetryMax = 6;
+                HttpDownloader.Instance.RetryWaitingTime = 0;
+                HttpDownloader.Instance.SetParams(url + "setup.exe", Path.Combine(TestPaths.NewTempFolder(), "setup.exe"),
+                    TelrevexCredentialCache.DstCred, TelrevexCredentialCache.ProxyCred).Download(null, null);
+            }
+            finally
+            {
+                TestPaths.Static(typeof(HttpDownloader), "instance").SetValue(null, null);
+                server.Stop();
+            }
+
+            Assert.Equal(5, requests[0]);
+        }
+
+        // A download into a temporary file (as LocalDownload asks, "<file>.$tmp") deletes its
+        // destination without the suffix before the move, and no other file.
+        [Fact]
+        public void HttpDownloadIntoATemporaryFileLeavesOtherFiles()
+        {
+            HttpListener server;
+            string url;
+            Thread serving = Serve(Encoding.ASCII.GetBytes("notes"), out server, out url);
+            string dir = TestPaths.NewTempFolder();
+            File.WriteAllText(Path.Combine(dir, "notes.tx"), "another file");
+            HttpDownloaderReturnCode code = HttpDownloader.Instance.SetParams(url + "notes.txt", Path.Combine(dir, "notes.txt.$tmp"),
+                TelrevexCredentialCache.DstCred, TelrevexCredentialCache.ProxyCred).Download(null, null);
+            serving.Join(5000);
+            server.Close();
+
+            Assert.Equal(HttpDownloaderReturnCode.Success, code);
+            Assert.True(File.Exists(Path.Combine(dir, "notes.tx")));
+        }
+
         // HttpDownloader writes an installer into the temporary file of its FileDownloadInfo, as
         // LocalDownload asks it to; End then puts the file in place and leaves no temporary file.
         [Fact]

@@ -282,9 +282,8 @@ namespace Telrevex.Web
 			else
 			{
 				isDstTemp = true;
-				// TrimEnd strips any trailing run of the characters '.', '$', 't', 'm' and 'p',
-				// not just the suffix; for example "setup.$tmp" becomes "setu", not "setup".
-				localPath = dst.TrimEnd(DOWNLOADTEMP_EXT.ToCharArray());
+				// The destination without the suffix; for example "setup.$tmp" becomes "setup".
+				localPath = dst.Substring(0, dst.Length - DOWNLOADTEMP_EXT.Length);
 				localTempPath = dst;
 			}
 
@@ -320,14 +319,13 @@ namespace Telrevex.Web
 
 		public int TimeOut
 		{
-			get { return timeOut; }
+			get { return timeOut / 1000; }
 			set {
-				// The value is treated as seconds, while the field is used as milliseconds in
-				// Download; for example setting 120 makes the request time out after 120 ms.
+				// The value is in seconds, while the field is used as milliseconds in Download.
 				if (value > 300)
-					timeOut = 300;
+					timeOut = 300 * 1000;
 				else if ( value > 15)
-					timeOut = value;
+					timeOut = value * 1000;
 				else
 					throw new ArgumentOutOfRangeException("value", "The time out value should in the range of 15 and 300 seconds.");
 			}
@@ -335,14 +333,13 @@ namespace Telrevex.Web
 
 		public int ProxyTimeOut
 		{
-			get { return proxyTimeOut; }
+			get { return proxyTimeOut / 1000; }
 			set {
-				// Same unit as TimeOut: the clamped value of 30 to 600 is later used directly as
-				// milliseconds.
+				// Same units as TimeOut: the value of 30 to 600 seconds is kept as milliseconds.
 				if ( value > 600)
-					proxyTimeOut = 600;
+					proxyTimeOut = 600 * 1000;
 				else if ( value > 30)
-					proxyTimeOut = value;
+					proxyTimeOut = value * 1000;
 				else
 					throw new ArgumentOutOfRangeException("value", "The proxy time out value should in the range of 30 and 600 seconds.");
 			}
@@ -350,14 +347,13 @@ namespace Telrevex.Web
 
 		public int RetryWaitingTime
 		{
-			get { return retryWaitingTime; }
+			get { return retryWaitingTime / 1000; }
 			set {
-				// The value is treated as seconds, but Thread.Sleep reads the field as
-				// milliseconds.
+				// The value is in seconds, while Thread.Sleep reads the field as milliseconds.
 				if (value > 300)
-					retryWaitingTime = 300;
+					retryWaitingTime = 300 * 1000;
 				else if ( value > -1)
-					retryWaitingTime = value;
+					retryWaitingTime = value * 1000;
 				else
 					throw new ArgumentOutOfRangeException("value", "The waiting time between retries should in the range of 0 and 300 seconds.");
 			}
@@ -367,9 +363,9 @@ namespace Telrevex.Web
 		{
 			get { return retryMax; }
 			set {
-				// Values from 0 to 5 are stored as given, and anything above 5 is stored as 600.
+				// Values from 0 to 5 are stored as given, and anything above 5 is stored as 5.
 				if ( value > 5 )
-					retryMax = 10 * 60;
+					retryMax = 5;
 				else if ( value > -1 )
 					retryMax = value;
 				else
