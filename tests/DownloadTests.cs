@@ -249,5 +249,28 @@ namespace ThinInstaller.Tests
             Assert.True(exists);
             Assert.Equal(4, requests);
         }
+
+        // The credentials the user gave are kept for the next run, their passwords not in clear.
+        [Fact]
+        public void SavedCredentialsKeepNoPasswordInClearAndReadBack()
+        {
+            string file = Path.Combine(Path.GetDirectoryName(typeof(TelrevexCredentialCache).Assembly.Location), "Credential.cred");
+            TelrevexCredentialCache.DstCred.Username = "serveruser";
+            TelrevexCredentialCache.DstCred.Password = "serverpass";
+            try
+            {
+                TelrevexCredentialCache.Save();
+                Assert.DoesNotContain("serverpass", File.ReadAllText(file));
+                TelrevexCredentialCache.DstCred.Password = string.Empty;
+                TelrevexCredentialCache.Initialize();
+                Assert.Equal("serverpass", TelrevexCredentialCache.DstCred.Password);
+                Assert.Equal(string.Empty, TelrevexCredentialCache.ProxyCred.Password);
+            }
+            finally
+            {
+                TelrevexCredentialCache.DstCred.Username = TelrevexCredentialCache.DstCred.Password = string.Empty;
+                File.Delete(file);
+            }
+        }
     }
 }

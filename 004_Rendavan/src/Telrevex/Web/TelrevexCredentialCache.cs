@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using Telrevex.Util;
 
 namespace Telrevex.Web
@@ -32,17 +34,17 @@ namespace Telrevex.Web
 			FileSystemUtilities.CreateFolder(curDir);
 
 			// The file layout is four lines, in this order: server username, server password,
-			// proxy username, proxy password. Save writes them in plain text.
+			// proxy username, proxy password. Save protects the passwords for the current user.
 			if (File.Exists(curDir + "\\Credential.cred"))
 			{
 				StreamReader reader = new StreamReader(curDir + "\\Credential.cred");
 				dstCred.Username = reader.ReadLine();
 				// ReadLine returns null once the file runs out, so a short file leaves the later
 				// fields null.
-				dstCred.Password = reader.ReadLine();
+				dstCred.Password = Unprotect(reader.ReadLine());
 
 				proxyCred.Username = reader.ReadLine();
-				proxyCred.Password = reader.ReadLine();
+				proxyCred.Password = Unprotect(reader.ReadLine());
 
 				reader.Close();
 			}
@@ -61,14 +63,26 @@ namespace Telrevex.Web
 				StreamWriter writer = new StreamWriter(curDir + "\\Credential.cred", false);
 
 				writer.WriteLine(dstCred.Username);
-				writer.WriteLine(dstCred.Password);
+				writer.WriteLine(Protect(dstCred.Password));
 
 				writer.WriteLine(proxyCred.Username);
-				writer.WriteLine(proxyCred.Password);
+				writer.WriteLine(Protect(proxyCred.Password));
 
 				writer.Close();
 			}
 
+		}
+
+		private static string Protect(string password)
+		{
+			return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+		}
+
+		private static string Unprotect(string line)
+		{
+			if (line == null)
+				return null;
+			return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(line), null, DataProtectionScope.CurrentUser));
 		}
 	}
 }
