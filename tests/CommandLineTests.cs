@@ -1,6 +1,9 @@
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using Rendavan.Util.Log;
+using Telrevex.LocalRepositoryDatabase;
+using Telrevex.Util;
 using Xunit;
 
 namespace ThinInstaller.Tests
@@ -152,6 +155,22 @@ namespace ThinInstaller.Tests
             Assert.Contains("APPLICABLE  " + folder + "crit01\\crit01.xml", lines);
             Assert.Contains("APPLICABLE  " + folder + "opt01\\opt01.xml", lines);
             Assert.Contains("NOT APPLICABLE  " + folder + "nope01\\nope01.xml", lines);
+        }
+
+        // CM's -repository defaults to the application folder, whose search skips a folder that is
+        // no repository, also after another folder was searched.
+        [Fact]
+        public void ApplicationFolderSearchSkipsAFolderWithoutItsSchemaAfterAnotherSearch()
+        {
+            string app = TestPaths.NewTempFolder();
+            Repository(app, 0);
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(app, "old")).FullName, "database.xml"), "<Database/>");
+            LocalRepositoryDatabaseManager.Logger = RendavanLogger.Instance.Logger;
+            EnvironmentUtilities.AppDirectory = app + "\\";
+
+            LocalRepositoryDatabaseManager.GetDescriptors(Repository(TestPaths.NewTempFolder(), 0), null, null, null, null);
+
+            Assert.Equal(3, LocalRepositoryDatabaseManager.GetDescriptors(app + "\\", null, null, null, null).Length);
         }
     }
 }

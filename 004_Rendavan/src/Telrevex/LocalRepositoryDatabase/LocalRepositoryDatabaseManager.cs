@@ -344,6 +344,7 @@ namespace Telrevex.LocalRepositoryDatabase
 				//	one of the subdirectories, then only current directory needs to be searched.
 				if (StringUtilities.Compare(shareName.Trim(new char[] { '\\' }), EnvironmentUtilities.AppDirectory.Trim(new char[] { '\\' }), true))
 				{
+					searchCurrentDirectory = true;
 					//	We get all subdirectories under the application source
 					string[] subDirs = Directory.GetDirectories(shareName);
 					if (subDirs.Length == 0 ) {
@@ -555,6 +556,7 @@ namespace Telrevex.LocalRepositoryDatabase
 					{
 						DatabaseProcessor.DataEvent += new DatabaseEvent(_Progress);
 						localDescriptors = DatabaseProcessor.getDescriptors(DEC_DATABASE_FILE, mtm, os, oslang, agent);
+						DatabaseProcessor.DataEvent -= new DatabaseEvent(_Progress);
 					}
 				}
 				else
