@@ -171,7 +171,7 @@ namespace Telrevex.Helpcenter.LocalRepository
 
 			foreach (FileInfo file in fileInfoArray)
 			{
-				if(file.Extension == XML_EXTENSION )
+				if(file.Extension.ToLower(CultureInfo.InvariantCulture) == XML_EXTENSION )
 				{
 					descriptorPack = new  Descriptor();
 					descriptorPack.Url = file.FullName.ToLower();
