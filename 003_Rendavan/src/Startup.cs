@@ -393,11 +393,12 @@ namespace Rendavan
 		#region GET BUILD DATE VERSION
 		private static void GetBuildDateVersion()
 		{
+			TextReader fileReader = null;
 			try
 			{
 				string applicationDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\') + "\\";
 				string path = applicationDirectory + "ApplicationInfo.txt";
-				TextReader fileReader  = new StreamReader(path);
+				fileReader  = new StreamReader(path);
 				string[,] data = new string[2,2];
 				for (int index = 0; index < 2; index ++)
 				{
@@ -421,6 +422,11 @@ namespace Rendavan
 			catch(Exception exception)
 			{
 				System.Console.WriteLine(exception.Message.ToString());
+			}
+			finally
+			{
+				if (fileReader != null)
+					fileReader.Close();
 			}
 		}
 		#endregion
@@ -547,7 +553,7 @@ namespace Rendavan
 				}
 				else {
 				    
-					System.Console.Error.WriteLine( "Send the following parameters to the application: " + realArgs );
+					PrintArray( "Send the following parameters to the application:", (string[]) realArgs.ToArray( typeof( string ) ) );
 					// Removes the raw first argument; if the first Remove already took it (no
 					// prefix), this removes nothing, or removes a later equal argument.
 					realArgs.Remove( args[ 0 ] );
@@ -560,7 +566,7 @@ namespace Rendavan
 					LaunchGuiLog( extraParameters );
 				else if( StringUtilities.Compare( COMMANDLINE, invocationMode, true ) )
 					LaunchCommandLine( extraParameters );
-                else if (CONTINUE_INSTALLING == invocationMode)
+                else if (StringUtilities.Compare(CONTINUE_INSTALLING, invocationMode, true))
                     LaunchContinueInstallingAfterReboot(extraParameters);
 				else if( StringUtilities.Compare( RELEVANCY, invocationMode, true ) )
 					LaunchRelevancy( extraParameters );
