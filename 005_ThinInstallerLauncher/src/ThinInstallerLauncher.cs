@@ -58,8 +58,10 @@ namespace ThinInstallerLauncher
                 proc.WaitForExit();
 
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                Console.Error.WriteLine(exception.Message);
+                System.Environment.ExitCode = 1;
             }
         }
 
