@@ -223,11 +223,14 @@ int GetVersionEx(struct os_version_info *info)
     return 1;
 }
 
-/* The layout of SystemArchitecture.SYSTEM_INFO (every field 32 bits wide). */
+/* The Windows SYSTEM_INFO layout, as SystemArchitecture.SYSTEM_INFO declares it. */
 struct system_info {
     uint16_t processorArchitecture, reserved;
-    uint32_t pageSize, minimumAddress, maximumAddress, activeProcessorMask, numberOfProcessors,
-        processorType, allocationGranularity, processorLevel, processorRevision;
+    uint32_t pageSize;
+    void *minimumAddress, *maximumAddress;
+    uintptr_t activeProcessorMask;
+    uint32_t numberOfProcessors, processorType, allocationGranularity;
+    uint16_t processorLevel, processorRevision;
 };
 
 /* Architecture from Win32_OperatingSystem.OSArchitecture, processors from
