@@ -1,9 +1,12 @@
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Rendavan.Beans;
 using Rendavan.CommandLine;
 using Rendavan.Engine;
+using Rendavan.Engine.Process;
+using Rendavan.Environment;
 using Rendavan.Sdk;
 using Rendavan.Util;
 using Telrevex.Helpcenter.LocalRepository;
@@ -95,6 +98,63 @@ namespace ThinInstaller.Tests
             Assert.Equal(new[] { "good01" }, Ids(sdk.GetApplicableUpdates(null, null)));
             Assert.Equal(1, CommandLineParameters.AppReturnCode);   // set by the failed validation alone
             CommandLineParameters.AppReturnCode = 0;
+        }
+
+        // A machine type the hello step stored empty is not cut to four characters.
+        [Fact]
+        public void SearchGoesOnWithAnEmptyMachineType()
+        {
+            string repository = TestPaths.NewTempFolder();
+            Command(repository, "mtm01", 0);
+            SuSdk sdk = TestPaths.Engine(repository);
+            string mtm = EnvironmentManager.Instance.MTM;
+            EnvironmentManager.Instance.MTM = string.Empty;
+            try
+            {
+                Assert.Equal(new[] { "mtm01" }, Ids(sdk.GetApplicableUpdates(null, null)));
+            }
+            finally
+            {
+                EnvironmentManager.Instance.MTM = mtm;
+            }
+        }
+
+        [Fact]
+        public void SearchWithoutARepositoryReturnsNoUpdates()
+        {
+            string repository = TestPaths.NewTempFolder();
+            SuSdk sdk = TestPaths.Engine(repository);
+            InfoUtilities.SearchRepository = null;
+
+            Update[] found = sdk.GetApplicableUpdates(null, null);
+            InfoUtilities.SearchRepository = repository + "\\";
+            Assert.Empty(found);
+        }
+
+        // Built as its entry point builds it, without a folder delegate, the help-center step
+        // passes each descriptor of the help center on as an update.
+        [Fact]
+        public void HelpCenterStepPassesItsDescriptorsOn()
+        {
+            TestPaths.UseSampleMachine();
+            HelpCenterQuestProcess process = new HelpCenterQuestProcess();
+            process.session = new Session();
+            SortedList descriptors = new Telrevex.Helpcenter.Quest.QuestResponse().GetDescriptors();
+            Telrevex.Helpcenter.Quest.Descriptor descriptor = new Telrevex.Helpcenter.Quest.Descriptor();
+            descriptor.Url = @"packages\hc01\hc01.xml";
+            descriptor.FileName = "hc01.xml";
+            descriptors.Add(descriptor.FileName, descriptor);
+            try
+            {
+                process.PreProcess();
+                process.Start();
+                process.PostProcess();
+                Assert.Equal(@"packages\hc01\", ((Update)Assert.Single(process.session.UpdateResponse)).ServerURL);
+            }
+            finally
+            {
+                descriptors.Clear();
+            }
         }
 
         [Fact]

@@ -324,12 +324,11 @@ namespace Rendavan.Engine.Process
                     Telrevex.LocalRepositoryDatabase.LocalRepositoryDatabaseManager.Logger = logger.Logger;
 
 					// A 5-character MTM is passed whole; any other length is cut to its first 4
-					// characters. This throws when the MTM is shorter than 4, including the empty
-					// string.
+					// characters, and one shorter than 4, the empty string included, is passed whole.
 					if(env.MTM.Length==5)
 						descriptors = Telrevex.LocalRepositoryDatabase.LocalRepositoryDatabaseManager.GetDescriptors(shareName, env.MTM, env.QOS, env.QOSLang, "");
 					else
-						descriptors = Telrevex.LocalRepositoryDatabase.LocalRepositoryDatabaseManager.GetDescriptors(shareName, env.MTM.Substring(0, 4), env.QOS, env.QOSLang, "");
+						descriptors = Telrevex.LocalRepositoryDatabase.LocalRepositoryDatabaseManager.GetDescriptors(shareName, env.MTM.Substring(0, Math.Min(4, env.MTM.Length)), env.QOS, env.QOSLang, "");
 
 					IsFinished();						
 				}

@@ -76,9 +76,9 @@ namespace Rendavan.Engine.Process
 		public override void PreProcess()
 		{
             
-            // The delegate is called without a null check, so the parameterless constructor throws
-            // here.
-            sfolderDelegate(string.Format("{0} ({1} of {2})", EVRITRA_HELP_CENTER, indexRep, totalReps));
+            // The parameterless constructor leaves no delegate to call.
+            if (sfolderDelegate != null)
+                sfolderDelegate(string.Format("{0} ({1} of {2})", EVRITRA_HELP_CENTER, indexRep, totalReps));
 
 			// Rethrows a cancel recorded by Cancel before this point.
 			if(exFlag)
@@ -173,8 +173,19 @@ namespace Rendavan.Engine.Process
 				Console.WriteLine("Descriptor List contain " + descriptorList.Count + " elements.");
 				
 				if( (descriptorList.Count != 0) && !exFlag )
+				{
+					// One bare update per descriptor, its server URL the folder of the descriptor's Url.
+					updates = new Update[descriptorList.Count];
+					for(int i=0; i<updates.Length; i++)
+					{
+						Descriptor descriptor = (Descriptor)descriptorList.GetByIndex(i);
+						updates[i] = new Update();
+						updates[i].ServerURL = descriptor.Url.Substring(0, descriptor.Url.LastIndexOf(@"\") + 1);
+						updates[i].FileName = descriptor.FileName;
+					}
 					foreach(Update tmpUpdate in updates)
 						session.UpdateResponse.Add(tmpUpdate);
+				}
 			}
 			catch(Exception e)
 			{

@@ -211,7 +211,7 @@ namespace Rendavan.Engine.Task
 					else throw e;
 				}
 			}
-			this.Response = new ArrayList(this.CurrentProcess.session.UpdateResponse);
+			this.Response = new ArrayList(sess.UpdateResponse);
 		}
 	}
 
