@@ -178,16 +178,13 @@ namespace Rendavan.Engine.Process
                         int ProxyCredRetryCount = 0;
                         bool cont = true;
                         // The loop ends on success, on an unhandled return code, or after three
-                        // destination credential attempts.
+                        // destination or three proxy credential attempts.
                         while (res != HttpDownloaderReturnCode.Success && DstCredRetryCount < 3 
                             && ProxyCredRetryCount < 3 && cont != false )
                         {
                             rendavanLogger.Logger.Log(Log.Level.Severe, "DescriptorLoaderProcess: Fail to get file:"+up.ServerURL+" ReturnCode:"+res);
                             switch ( res )
                             {
-                                // ProxyCredRetryCount is never incremented, so repeated proxy
-                                // failures keep prompting until the user cancels or the code
-                                // changes.
                                 case HttpDownloaderReturnCode.ProxyAuthenticationRequired:
 
                                     // Command line mode cannot prompt, so an authentication demand
@@ -212,6 +209,7 @@ namespace Rendavan.Engine.Process
                                         TelrevexCredentialCache.ProxyCred.Password = CredDialogProxy.Password;
                                         res = HttpDownloader.Instance.SetParams(up.ServerURL + up.FileName, savePath, TelrevexCredentialCache.DstCred, 
                                             TelrevexCredentialCache.ProxyCred).Download();
+                                        ProxyCredRetryCount ++;
                                     }
                                     else
                                         throw new UserCancelException("User cancel exception");
@@ -259,8 +257,8 @@ namespace Rendavan.Engine.Process
                                 case HttpDownloaderReturnCode.ServerProtocolViolation:
                                     throw new ConnectException();
 
-                                // Other failures leave the loop; the descriptor load below then
-                                // fails and the update is skipped by the general catch.
+                                // Other failures leave the loop; the update is then skipped by
+                                // the general catch.
                                 default:
                                     cont = false;
                                     break;
@@ -268,10 +266,12 @@ namespace Rendavan.Engine.Process
                             }
                         }
                         // Only the exhausted retry case becomes a connection error; other failures
-                        // fall through to loading the file.
+                        // skip the update, so a copy left from before is not loaded.
                         if (res!=HttpDownloaderReturnCode.Success)
                             if (DstCredRetryCount == 3 || ProxyCredRetryCount == 3)
                                 throw new ConnectException();
+                            else
+                                throw new Exception("Fail to get file:" + up.ServerURL + up.FileName + " ReturnCode:" + res);
 
                         pckDescription = new Update(up.LocalPath+up.FileName);
 

@@ -129,7 +129,7 @@ namespace Rendavan.Engine.Process
 		/// <summary>
 		/// Each step throws its own typed exception, and the outer catch wraps any failure of the
 		/// first three steps in a HelloProcessException. A UserCancelException thrown inside that
-		/// block is wrapped the same way.
+		/// block is rethrown as it is.
 		/// </summary>
 		public override void Start()
 		{
@@ -191,6 +191,10 @@ namespace Rendavan.Engine.Process
 					logger.Logger.Log(Level.Severe, "An error occurred while using the MappingParser", mpe);
 					throw new MappingInterfaceException("Error getting MappingParser properties", mpe);
 				}
+			}
+			catch(UserCancelException)
+			{
+				throw;
 			}
 			catch (Exception mpe)
 			{

@@ -165,7 +165,8 @@ namespace Rendavan.Engine.Process
                 System.Console.WriteLine("PROGRESS: " + progress + " %");
                 Thread.Sleep(500);
             }
-            while (progress < 100);
+            while (progress < 100 && thread.IsAlive);
+            thread.Join();
 
             p.PostProcess();
 

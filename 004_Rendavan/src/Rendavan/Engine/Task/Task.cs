@@ -150,6 +150,7 @@ namespace Rendavan.Engine.Task
 			}
 			catch(Exception e)
 			{
+				this.running = false;
 				if(this.CurrentProcess == null)
 					rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, "An error occurred while the task: " + this.Name + " was executed the message from exception is" + e.Message, e);
 				else
