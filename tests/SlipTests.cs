@@ -65,6 +65,27 @@ namespace ThinInstaller.Tests
             }
         }
 
+        // An add operation writes the value as the type its /type option names.
+        [Fact]
+        public void RegistryAddWritesTheTypeItsOptionNames()
+        {
+            Registry.CurrentUser.CreateSubKey(@"Software\SlipTests").Close();
+            try
+            {
+                Assert.Equal(0, RegistryUtil.ExecuteRegistryOperation(@"/add /path HKEY_CURRENT_USER\Software\SlipTests /key Count /value 7 /type dword"));
+                Assert.Equal(0, RegistryUtil.ExecuteRegistryOperation(@"/add /path HKEY_CURRENT_USER\Software\SlipTests /key Data /value 0a0b /type binary"));
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\SlipTests"))
+                {
+                    Assert.Equal(7, key.GetValue("Count"));
+                    Assert.Equal(new byte[] { 10, 11 }, key.GetValue("Data"));
+                }
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\SlipTests");
+            }
+        }
+
         // closeEM saves the choice not to show the licence notice again; the next run reads it.
         [Fact]
         public void SettingsClosedByTheEnvironmentManagerAreReadOnTheNextRun()

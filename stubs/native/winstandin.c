@@ -31,6 +31,8 @@
 #define DRIVE_FIXED 3
 #define REG_SZ 1
 #define REG_EXPAND_SZ 2
+#define REG_BINARY 3
+#define REG_DWORD 4
 #define VER_PLATFORM_WIN32_NT 2
 #define PROCESSOR_ARCHITECTURE_INTEL 0
 #define PROCESSOR_ARCHITECTURE_AMD64 9
@@ -340,7 +342,21 @@ static void write_escaped(FILE *f, const char *s, size_t n)
     }
 }
 
-/* Rewrites values.xml without the named value and, when data is given, with it as a string. */
+/* Writes data in base64, as Mono's store keeps a binary value. */
+static void write_base64(FILE *f, const unsigned char *data, size_t n)
+{
+    static const char digits[] = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/";
+    for (size_t i = 0; i < n; i += 3) {
+        uint32_t b = data[i] << 16 | (i + 1 < n ? data[i + 1] << 8 : 0) | (i + 2 < n ? data[i + 2] : 0);
+        fputc(digits[b >> 18 & 63], f);
+        fputc(digits[b >> 12 & 63], f);
+        fputc(i + 1 < n ? digits[b >> 6 & 63] : '=', f);
+        fputc(i + 2 < n ? digits[b & 63] : '=', f);
+    }
+}
+
+/* Rewrites values.xml without the named value and, when data is given, with it as a string,
+   a DWORD (int) or binary (bytearray) value of Mono's store. */
 static uint32_t rewrite_value(void *key, const char *name, uint32_t type, const char *data, size_t length)
 {
     char *path = values_path(key);
@@ -370,12 +386,21 @@ static uint32_t rewrite_value(void *key, const char *name, uint32_t type, const 
         }
     }
     if (data) {
-        while (length > 0 && data[length - 1] == 0)
-            length--;
         fputs("<value name=\"", f);
         write_escaped(f, name, strlen(name));
-        fprintf(f, "\"\ntype=\"%s\">", type == REG_EXPAND_SZ ? "expand" : "string");
-        write_escaped(f, data, length);
+        if (type == REG_DWORD) {
+            uint32_t number;
+            memcpy(&number, data, sizeof number);
+            fprintf(f, "\"\ntype=\"int\">%d", (int32_t)number);
+        } else if (type == REG_BINARY) {
+            fputs("\"\ntype=\"bytearray\">", f);
+            write_base64(f, (const unsigned char *)data, length);
+        } else {
+            while (length > 0 && data[length - 1] == 0)
+                length--;
+            fprintf(f, "\"\ntype=\"%s\">", type == REG_EXPAND_SZ ? "expand" : "string");
+            write_escaped(f, data, length);
+        }
         fputs("</value>\n", f);
     }
     fputs("</values>\n", f);
@@ -384,10 +409,11 @@ static uint32_t rewrite_value(void *key, const char *name, uint32_t type, const 
     return ERROR_SUCCESS;
 }
 
-/* Strings only (REG_SZ, REG_EXPAND_SZ): the program writes nothing else. */
+/* Strings (REG_SZ, REG_EXPAND_SZ), a DWORD (four bytes) or binary data. */
 uint32_t RegSetValueExA(void *key, const char *name, uint32_t reserved, uint32_t type, const char *data, int32_t length)
 {
-    if (type != REG_SZ && type != REG_EXPAND_SZ)
+    if ((type != REG_SZ && type != REG_EXPAND_SZ && type != REG_DWORD && type != REG_BINARY)
+        || (type == REG_DWORD && (!data || length != 4)))
         return ERROR_INVALID_PARAMETER;
     return rewrite_value(key, name, type, data ? data : "", data ? length : 0);
 }
