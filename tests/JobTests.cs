@@ -8,8 +8,11 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using Rendavan.FileDownloader;
 using Rendavan.Gui.Util;
 using Rendavan.Util;
+using Rendavan.Util.Log;
+using Telrevex.FileDownloader;
 using Xunit;
 
 namespace ThinInstaller.Tests
@@ -148,6 +151,70 @@ namespace ThinInstaller.Tests
                 server.Kill();
                 server.WaitForExit();
             }
+        }
+
+        // An installer that the server lists but then refuses (404) is not downloaded, and the
+        // part that a download stopped in an earlier run left is not put in its place.
+        [Fact]
+        public void RefusedHttpDownloadIsNotTakenForFinished()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://localhost:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = server.GetContext();
+                        context.Response.StatusCode = context.Request.HttpMethod == "HEAD" ? 200 : 404;
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                    // Closed.
+                }
+            }).Start();
+            FileToDownloadBean bean = new FileToDownloadBean();
+            bean.ServerPath = url + "pkg/setup.exe";
+            bean.LocalPath = Path.Combine(TestPaths.NewTempFolder(), "setup.exe");
+            File.WriteAllText(bean.LocalPath + ".$tmp", "part");
+            File.WriteAllText(bean.LocalPath + ".$log", "4");
+            try
+            {
+                Assert.False(new GeneralDownloader().Download(bean, null));
+            }
+            finally
+            {
+                server.Close();
+            }
+            Assert.False(File.Exists(bean.LocalPath));
+        }
+
+        // The search of a repository that is not writable copies each descriptor; a copy whose
+        // CRC is not the one listed is deleted and marked failed.
+        [Fact]
+        public void RepositoryCopyWithAnotherCrcIsMarkedFailed()
+        {
+            string folder = TestPaths.NewTempFolder();
+            FileToDownloadBean bean = new FileToDownloadBean();
+            bean.ServerPath = Path.Combine(folder, "p1.xml");
+            File.WriteAllText(bean.ServerPath, "<Package/>");
+            bean.LocalPath = Path.Combine(folder, "copy", "p1.xml");
+            bean.CRC = "00000000";
+            IndexRepositoryDownloader downloader = new IndexRepositoryDownloader();
+            downloader.Logger = RendavanLogger.Instance.Logger;
+
+            downloader.GeneralDownload(bean, null);
+
+            Assert.False(File.Exists(bean.LocalPath));
+            Assert.Equal(DownloadStatus.Failed, bean.Status);
         }
 
         // While a CM install runs, a second copy exits with 1: in CM mode at once, otherwise after

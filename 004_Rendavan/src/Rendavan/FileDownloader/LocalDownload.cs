@@ -320,7 +320,9 @@ namespace Rendavan.FileDownloader
                     }
                 }
 
-                fileInfo.DlStatus = FileDownloadStatus.DownLoadFinished;
+                // A file the switch marked Failed stays Failed.
+                if (fileInfo.DlStatus != FileDownloadStatus.Failed)
+                    fileInfo.DlStatus = FileDownloadStatus.DownLoadFinished;
             }
             catch (Exception e)
             {

@@ -177,6 +177,9 @@ namespace Telrevex.FileDownloader {
 		public void SetTotalSize()
 		{
 			FileToDownloadBean beanToDownload = null;
+			//Each run counts its own files from zero
+			TotalBytes = 0;
+			DownloadedBytes = 0;
 			//Calculating the total size
 			for (int i=0; i < filetodownloadbeanlist.Count; i++)
 			{								
@@ -262,6 +265,7 @@ namespace Telrevex.FileDownloader {
 					if(!StringUtilities.Compare(bean.CRC,bean_crc,true))
 					{
 						File.Delete(bean.LocalPath);
+						bean.Status = DownloadStatus.Failed;
 						Logger.Log(Level.Info,"the File "+ bean.LocalPath +" was deleted after being downloaded because didn't matched with the CRC reveived from the local repository");
 					}
 				}
@@ -628,6 +632,7 @@ namespace Telrevex.FileDownloader {
 
 			IndexRepositoryDownloader downloader = new IndexRepositoryDownloader(true);
 			downloader.FileToDownloadBeanList = filetodownloadarray;
+			downloader.Logger = Rendavan.Util.Log.RendavanLogger.Instance.Logger;
 
 			downloader.StartDownLoader();
 		}
