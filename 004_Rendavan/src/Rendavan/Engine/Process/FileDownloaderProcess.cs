@@ -160,6 +160,7 @@ namespace Rendavan.Engine.Process
                         {
                             logger.Info("****************************** Pause: ");
                             doingdownload = false;
+                            returnEvent.Set();
                             waitEvent.WaitOne();
                             doingdownload = true;
                             logger.Info("******************************Continue: ");	
@@ -205,6 +206,7 @@ namespace Rendavan.Engine.Process
                         {
                             logger.Info("***************************** Pause: ");
                             doingdownload = false;
+                            returnEvent.Set();
                             waitEvent.WaitOne();
                             doingdownload = true;
                             logger.Info("***************************** Continue: ");
@@ -253,6 +255,8 @@ namespace Rendavan.Engine.Process
             bool ret = false;
             if (bPause)
             {
+                // A signal left from before the pause does not count.
+                returnEvent.Reset();
                 if (doingdownload)
                 {
                     // Pause only takes effect while a download runs, and resume only while it is
