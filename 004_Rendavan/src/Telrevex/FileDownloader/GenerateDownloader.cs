@@ -104,8 +104,14 @@ namespace Telrevex.FileDownloader
 				return false;
 
 			BeginLocalDownload();
-			LocalDownloader.GeneralDownload(bean, downDelegate);
-			LeaveDownload();
+			try
+			{
+				LocalDownloader.GeneralDownload(bean, downDelegate);
+			}
+			finally
+			{
+				LeaveDownload();
+			}
 			return true;
 		}
 
