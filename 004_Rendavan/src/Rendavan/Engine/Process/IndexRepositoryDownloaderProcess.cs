@@ -117,8 +117,8 @@ namespace Rendavan.Engine.Process
 		}
 
 		/// <summary>
-		/// Finished is treated as a cancel, so a completed download also throws UserCancelException
-		/// from Start.
+		/// Finished is set only by Cancel, so a cancelled download throws UserCancelException from
+		/// Start; a completed one does not.
 		/// </summary>
 		public void IsFinished()
 		{
