@@ -15,6 +15,7 @@ namespace Rendavan.Coreq {
     public class LoadCoreqsProcessor : Rendavan.Coreq.AbstractUpdateProcessor {
 
         private static RendavanLogger rendavanLog = RendavanLogger.Instance;
+        private ArrayList ordering = new ArrayList();
 
         /// <summary>
         /// Order matters: updates with children are moved last, then reboot type (forced reboot and
@@ -58,16 +59,12 @@ namespace Rendavan.Coreq {
         }
 
         /// <summary>
-        /// Returns only updates without a co-requisite list. The recursive call's result is
-        /// discarded.
+        /// Returns only updates without a co-requisite list.
         /// </summary>
         private Update[] GetUncoreqUpdates(Update[] ups) {
             ArrayList result = new ArrayList();
             foreach (Update update in ups) {
-                if (update.Detector != null && update.Detector.CoreqUpdates != null) {
-                    GetUncoreqUpdates(update.Detector.CoreqUpdates);
-                }
-                else {
+                if (update.Detector == null || update.Detector.CoreqUpdates == null) {
                     result.Add(update);
                 }
             }
@@ -96,18 +93,25 @@ namespace Rendavan.Coreq {
 
         /// <summary>
         /// Keeps only updates that appear in updates. Each update's children, ordered recursively,
-        /// are moved to the end of the result so they come after their parent.
+        /// are moved to the end of the result so they come after their parent. An update whose
+        /// children are being ordered further up is skipped, so co-requisites that list each other
+        /// end the recursion.
         /// </summary>
         private Update[] OrderUpdatesByCoreq(Update[] ups, Update[] updates) {
             ArrayList result = new ArrayList();
             foreach (Update upd in ups) {
+                if (ordering.IndexOf(upd) >= 0)
+                    continue;
                 foreach (Update update in updates) {
                     if (update.Equals(upd) && result.IndexOf(upd) < 0)
                         result.Add(upd);
                 }
-                if (upd.Detector != null && upd.Detector.ChildUpdates != null)
+                if (upd.Detector != null && upd.Detector.ChildUpdates != null) {
+                    ordering.Add(upd);
                     FilterUpdates(result,
                         OrderUpdatesByCoreq(upd.Detector.ChildUpdates, updates));
+                    ordering.Remove(upd);
+                }
             }
             return (Update[])result.ToArray(typeof(Update));
         }
