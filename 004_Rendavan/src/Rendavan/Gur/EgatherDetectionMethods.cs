@@ -195,9 +195,8 @@ namespace Rendavan.Gur
 				return result;
 			}
 			try {
-				// Only the first 10 characters of the driver timestamp are used, which is the
-				// longest form FormatDate accepts.
-				string innerDate = FormatDate(timeStampDate.Substring(0, 10));
+				// Only the date part of the driver timestamp, before any time part, is used.
+				string innerDate = FormatDate(timeStampDate.Split(' ')[0]);
 				string [] pattern = innerDate.Split('-');
 				string [] dateSplit = date.Split('-');
 				// The parts are compared as integers, so "2005-3-7" in the descriptor still equals
@@ -485,9 +484,11 @@ namespace Rendavan.Gur
 		/// <returns>True if the OS national Languages match the current host Configuraton</returns>
 		public bool EvalOsNLangs(string[] osLangs)
 		{
-			string osLang = EnvironmentManager.Instance.NLSOSNLang.Trim();
+			string osLang = EnvironmentManager.Instance.NLSOSNLang;
 			if( osLang==null )
 				osLang="null";
+			else
+				osLang=osLang.Trim();
 			bool result=false;
 
 			for (int i = 0; i < osLangs.Length; i++)
