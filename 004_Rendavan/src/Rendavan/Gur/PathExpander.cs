@@ -115,18 +115,20 @@ namespace Rendavan.Gur {
 									temp.Append(path[start++]);
 									extra++;
 								}
-								// Substring(0, len - 1) drops the substituted folder's trailing
-								// backslash before the closing quote is added.
-								int len = substitute(subStrArr[cStrIndex + 0]).Length;
+								// Substring(0, len) drops the substituted folder's trailing
+								// backslash, if it has one, before the closing quote is added.
+								string sub = substitute(subStrArr[cStrIndex + 0]);
+								int len = sub.EndsWith("\\") ? sub.Length - 1 : sub.Length;
 								subStrArr[cStrIndex + 0] =
-									"\"" + substitute(subStrArr[cStrIndex + 0]).Substring(0, len - 1)
+									"\"" + sub.Substring(0, len)
 									+ temp.ToString() + "\"";
 							}
 						}
 						else {
-							int len = substitute(subStrArr[cStrIndex + 0]).Length;
+							string sub = substitute(subStrArr[cStrIndex + 0]);
+							int len = sub.EndsWith("\\") ? sub.Length - 1 : sub.Length;
 							subStrArr[cStrIndex + 0] = "\"" 
-								+ substitute(subStrArr[cStrIndex + 0]).Substring(0, len - 1) + "\"";
+								+ sub.Substring(0, len) + "\"";
 						}
 						longCMD = false;
 					}
@@ -162,11 +164,9 @@ namespace Rendavan.Gur {
 					for (int a = 0; a < length; a++)
 						path += subStrArr[a];
 					// Substituted folders end in "\\", and input usually adds another, as in
-					// "%TEMP%\\x". Repeated replacement collapses every run to one backslash. This
-					// affects UNC prefixes too.
-					while (path.IndexOf("\\\\") != -1) {
-						path = path.Replace("\\\\", "\\");
-					}
+					// "%TEMP%\\x". Every run is collapsed to one backslash, except a run at the start
+					// of the path or after a space or quote, which keeps a UNC prefix whole.
+					path = System.Text.RegularExpressions.Regex.Replace(path, "(?<=[^\\s\"])\\\\{2,}", "\\");
 				}
 				
 				Console.WriteLine("Return Path: \"" + path + "\"");
@@ -228,13 +228,14 @@ namespace Rendavan.Gur {
 					try {						
 						// The plain ProgramFiles folder is used unless this is a 64-bit OS with
 						// redirection turned off. In that case redirection is switched back on
-						// first.
+						// while the folder is read, and off again after.
 						if (Wow64.Is64bitOS == false
 							|| Wow64.Is64bitOS == true && Wow64.IsWow64RedirectionEnabled == true)
 							subPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + "\\";
 						else {
 							Wow64.EnableRedirection();
 							subPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
+							Wow64.DisableRedirection();
 							// Drops the last six characters of the ProgramFiles path reported with
 							// redirection on.
 							subPath = subPath.Substring(0, subPath.Length - 6) + "\\";						
@@ -383,16 +384,15 @@ namespace Rendavan.Gur {
 			if (Environment.EnvironmentManager.IsShortnameDisabled() == true)
 				return path;
 
-			// The buffer is 255 characters. The API's return value is ignored, so a failed or
-			// oversized lookup yields whatever the buffer holds, normally an empty string.
+			// The buffer is 255 characters. A failed or oversized lookup keeps the path as given.
 			int MAX_PATH = 255;
 			string returnValue = string.Empty;
 			System.Text.StringBuilder sb = new System.Text.StringBuilder(MAX_PATH);
 
 			try {
-				GetShortPathName(path,sb,MAX_PATH);
+				int length = GetShortPathName(path,sb,MAX_PATH);
 
-				returnValue = sb.ToString();
+				returnValue = (length == 0 || length >= MAX_PATH) ? path : sb.ToString();
 			}
 			catch (Exception err)
 			{
