@@ -632,9 +632,9 @@ namespace Rendavan.Egather
 
             try
             {
-                // Convert.ToInt16 limits values to -32768..32767; larger, non-numeric or missing
-                // values are logged and give 0, while a null value gives 0 with no log.
-                i = Convert.ToInt16(value);
+                // Values outside the int range, non-numeric or missing values are logged and
+                // give 0, while a null value gives 0 with no log.
+                i = Convert.ToInt32(value);
             }
             catch(Exception e)
             {

@@ -490,9 +490,9 @@ namespace Rendavan.Sdk
 			String path = "";
 			if (ReadmeFile)
 			{
-				// Index 0 is read without checking the count, so an empty readme list throws
-				// instead of returning null.
-				fileBean = (FileToDownloadBean)update.GetReadmeFiles()[0];
+				// An empty readme list gives no bean, so null is returned.
+				System.Collections.IList readmes = update.GetReadmeFiles();
+				fileBean = (readmes.Count > 0) ? (FileToDownloadBean)readmes[0] : null;
 				if (fileBean == null)
 				{
 					rendavanLogger.Fine("the readme file bean is null");
@@ -502,8 +502,9 @@ namespace Rendavan.Sdk
 			}
 			else
 			{
-				// The same rule applies here: an empty license list throws.
-				fileBean = (FileToDownloadBean)update.GetLicenseFiles()[0];
+				// The same rule applies here: an empty license list returns null.
+				System.Collections.IList licenses = update.GetLicenseFiles();
+				fileBean = (licenses.Count > 0) ? (FileToDownloadBean)licenses[0] : null;
 				if (fileBean == null)
 				{
 
@@ -702,9 +703,8 @@ namespace Rendavan.Sdk
 			// makes the buffer hold hex language IDs, which are parsed in base 16 below.
 			uint MUI_LANGUAGE_NAME = 0x8;
 			uint MUI_LANGUAGE_ID = 0x4;
-			// The buffer is created with its default capacity while 1024 characters are declared
-			// to the API.
-			StringBuilder pwszLanguagesBuffer = new StringBuilder();
+			// The buffer holds the 1024 characters declared to the API.
+			StringBuilder pwszLanguagesBuffer = new StringBuilder(1024);
 			ulong pulNumLanguages = 0;
 			ulong pcchLanguagesBuffer = 1024;
 			String localCode = String.Empty;
