@@ -89,6 +89,72 @@ namespace ThinInstaller.Tests
         }
 
         [Fact]
+        public void CoreqsThatListEachOtherFollowTheirParentOnce()
+        {
+            Update parent = Package("roo01", "1.0", "");
+            Update a = Package("coa01", "1.0", "<Dependencies><And><CoreqByVersion Name='cob01' Version='1.0'/><CoreqByVersion Name='roo01' Version='1.0'/></And></Dependencies>");
+            Update b = Package("cob01", "1.0", "<Dependencies><And><CoreqByVersion Name='coa01' Version='1.0'/></And></Dependencies>");
+            Assert.Equal(new[] { "roo01", "coa01", "cob01" }, Array.ConvertAll(new Rendavan.Coreq.LoadCoreqsProcessor().ProcessUpdates(new[] { a, b, parent }), u => u.Package.Name));
+        }
+
+        [Fact]
+        public void DriverDateAndMissingNativeLanguageAreEvaluated()
+        {
+            string report = Path.Combine(TestPaths.NewTempFolder(), "report.xml");
+            File.WriteAllText(report, "<EGATHER><SECTION ID='DEVICE DRIVERS AND SERVICES'><TABLE ID='Device Drivers'><ROW ID=''>" +
+                "<STR ID='Service'>drv01</STR><STR ID='Version'>1.0</STR><STR ID='Path'>drv01.sys</STR><STR ID='Timestamp'>3/7/2005 10:00:00</STR></ROW></TABLE></SECTION></EGATHER>");
+            EgatherDetectionMethods methods = new EgatherDetectionMethods(new EgatherParser(report));
+            Assert.True(methods.EvalDriverByServiceNameByVersion("drv01", "1.0", "2005-03-07"));
+
+            EnvironmentManager em = EnvironmentManager.Instance;
+            string nativeLanguage = em.NLSOSNLang;
+            em.NLSOSNLang = null;
+            try
+            {
+                Assert.False(methods.EvalOsNLangs(new[] { "1033" }));
+            }
+            finally
+            {
+                em.NLSOSNLang = nativeLanguage;
+            }
+        }
+
+        [Theory]
+        [InlineData(@"%THI_SHARE%\setup.exe", false, @"\\srv\pkgs\setup.exe")]
+        [InlineData(@"setup.exe /d %THI_SHARE%\y", true, @"setup.exe /d ""\\srv\pkgs\y""")]
+        [InlineData(@"setup.exe /d %THI_REG%\y", true, @"setup.exe /d ""C:\Tools\y""")]
+        [InlineData(@"setup.exe /d %THI_NONE%", true, @"setup.exe /d """"")]
+        public void CommandTokensExpandWithTheirWholeValue(string command, bool commandLine, string expanded)
+        {
+            const string environment = @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
+            System.Environment.SetEnvironmentVariable("THI_SHARE", @"\\srv\pkgs");
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(environment))
+                key.SetValue("THI_REG", @"C:\Tools");
+            TestPaths.Static(typeof(EnvironmentManager), "bShortnameDisalbedSet").SetValue(null, true);
+            TestPaths.Static(typeof(EnvironmentManager), "bShortnameDisalbed").SetValue(null, true);
+            try
+            {
+                Assert.Equal(expanded, PathExpander.getExpandedPath(command, commandLine));
+            }
+            finally
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(environment, true))
+                    key.DeleteValue("THI_REG");
+                TestPaths.Static(typeof(EnvironmentManager), "bShortnameDisalbedSet").SetValue(null, false);
+                TestPaths.Static(typeof(EnvironmentManager), "bShortnameDisalbed").SetValue(null, false);
+            }
+        }
+
+        [Fact]
+        public void PackageWithoutReadmeOrLicenseHasNone()
+        {
+            Update update = Package("nrd01", "1.0", "<Files/>");
+            Rendavan.Sdk.SuSdk sdk = Rendavan.Sdk.SuSdk.Instance;
+            Assert.Null(sdk.GetReadme(update));
+            Assert.Null(sdk.GetLicense(update));
+        }
+
+        [Fact]
         public void HelloProcessFillsTheEnvironmentLanguagesFromMappingInterface()
         {
             EnvironmentManager em = EnvironmentManager.Instance;
