@@ -95,6 +95,10 @@ namespace ThinInstaller.Tests
             Update a = Package("coa01", "1.0", "<Dependencies><And><CoreqByVersion Name='cob01' Version='1.0'/><CoreqByVersion Name='roo01' Version='1.0'/></And></Dependencies>");
             Update b = Package("cob01", "1.0", "<Dependencies><And><CoreqByVersion Name='coa01' Version='1.0'/></And></Dependencies>");
             Assert.Equal(new[] { "roo01", "coa01", "cob01" }, Array.ConvertAll(new Rendavan.Coreq.LoadCoreqsProcessor().ProcessUpdates(new[] { a, b, parent }), u => u.Package.Name));
+            GUR2.CandidateUpdates = new[] { a, b, parent };
+            Detect(parent);
+            Detect(b);
+            Assert.True(Detect(a).DetectDependence);
         }
 
         [Fact]

@@ -22,6 +22,7 @@ namespace Rendavan.Beans {
         private Update[] coreqUpdates = null;
         private bool detectInstalled = true;
         private bool detectDependence = false;
+        private bool checkingDependence = false;
 
         private RendavanLogger rendavanLog;
 
@@ -72,17 +73,24 @@ namespace Rendavan.Beans {
 
         /// <summary>
         /// Each read ANDs the stored flag with every co-requisite's state, so once it turns false
-        /// it stays false until LoadCoreqDependency sets it again.
+        /// it stays false until LoadCoreqDependency sets it again. A read while this one's
+        /// co-requisites are being checked gives the stored flag.
         /// </summary>
         public bool DetectDependence {
             get {
-		        if (CoreqUpdates != null && CoreqUpdates.Length > 0) {
-		            for (int i = 0; i < CoreqUpdates.Length; i++) {
-		                // A co-requisite is satisfied when it is already installed or can itself
-		                // be installed. Co-requisites that depend on each other in a loop would
-		                // recurse without end here.
-		                detectDependence = detectDependence && (CoreqUpdates[i].Detector.DetectInstalled || CoreqUpdates[i].Detector.DetectDependence);
-		                if (!detectDependence) break;
+		        if (CoreqUpdates != null && CoreqUpdates.Length > 0 && !checkingDependence) {
+		            checkingDependence = true;
+		            try {
+		                for (int i = 0; i < CoreqUpdates.Length; i++) {
+		                    // A co-requisite is satisfied when it is already installed or can itself
+		                    // be installed. Co-requisites that depend on each other in a loop come
+		                    // back here and get the stored flag.
+		                    detectDependence = detectDependence && (CoreqUpdates[i].Detector.DetectInstalled || CoreqUpdates[i].Detector.DetectDependence);
+		                    if (!detectDependence) break;
+		                }
+		            }
+		            finally {
+		                checkingDependence = false;
 		            }
                 }
                 return detectDependence;

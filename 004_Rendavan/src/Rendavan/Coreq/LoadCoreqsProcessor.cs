@@ -59,12 +59,21 @@ namespace Rendavan.Coreq {
         }
 
         /// <summary>
-        /// Returns only updates without a co-requisite list.
+        /// Returns only updates without a co-requisite list. The recursive call's result is
+        /// discarded; an update whose co-requisites are being walked further up is not walked
+        /// again, so co-requisites that list each other end the recursion.
         /// </summary>
         private Update[] GetUncoreqUpdates(Update[] ups) {
             ArrayList result = new ArrayList();
             foreach (Update update in ups) {
-                if (update.Detector == null || update.Detector.CoreqUpdates == null) {
+                if (update.Detector != null && update.Detector.CoreqUpdates != null) {
+                    if (ordering.IndexOf(update) < 0) {
+                        ordering.Add(update);
+                        GetUncoreqUpdates(update.Detector.CoreqUpdates);
+                        ordering.Remove(update);
+                    }
+                }
+                else {
                     result.Add(update);
                 }
             }
