@@ -60,6 +60,21 @@ namespace ThinInstaller.Tests
             Assert.Equal(new[] { "bad01" }, Ids(DataBase.Instance.GetUpdateWithStatus(UpdateStatus.INSTALL_FAILED)));
         }
 
+        // Co-requisites that list each other install after the update they name.
+        [Fact]
+        public void CoreqsThatListEachOtherInstallTogether()
+        {
+            string repository = TestPaths.NewTempFolder();
+            Command(repository, "roo01", 0);
+            Command(repository, "coa01", 0, "<Dependencies><And><CoreqByVersion Name='cob01' Version='1.0'/><CoreqByVersion Name='roo01' Version='1.0'/></And></Dependencies>");
+            Command(repository, "cob01", 0, "<Dependencies><And><CoreqByVersion Name='coa01' Version='1.0'/></And></Dependencies>");
+            SuSdk sdk = TestPaths.Engine(repository);
+
+            sdk.InstallUpdates(sdk.GetApplicableUpdates(null, null), null);
+
+            Assert.Equal(new[] { "coa01", "cob01", "roo01" }, Ids(DataBase.Instance.GetUpdateWithStatus(UpdateStatus.INSTALL_SUCCESSFUL)));
+        }
+
         // The store keeps no descriptor: the next run loads it again, drops an update whose
         // descriptor is gone and judges one left pending by its DetectInstall.
         [Fact]

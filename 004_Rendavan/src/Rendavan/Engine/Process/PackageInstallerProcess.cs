@@ -354,6 +354,10 @@ namespace Rendavan.Engine.Process
         /// Recurses through nested coreq lists and returns true on the first download or install
         /// failure at any depth.
         /// </summary>
+        // The updates whose co-requisites CoreqInstallFailed is walking, so that co-requisites
+        // that list each other are not walked again.
+        private ArrayList checkingCoreqs = new ArrayList();
+
         private bool CoreqInstallFailed(Rendavan.Beans.Update[] up)
         {
             bool result = false;
@@ -364,9 +368,11 @@ namespace Rendavan.Engine.Process
                     if(up[i].Status == Rendavan.Beans.UpdateStatus.DOWNLOAD_FAILED || up[i].Status == Rendavan.Beans.UpdateStatus.INSTALL_FAILED)
                         return true;
 
-                    if (up[i].Detector.CoreqUpdates != null)
+                    if (up[i].Detector.CoreqUpdates != null && checkingCoreqs.IndexOf(up[i]) < 0)
                     {
+                        checkingCoreqs.Add(up[i]);
                         result = CoreqInstallFailed(up[i].Detector.CoreqUpdates);
+                        checkingCoreqs.Remove(up[i]);
                         if (result)
                             return true;
                     }
