@@ -233,6 +233,36 @@ namespace ThinInstaller.Tests
         }
 
         [Fact]
+        public void LicenceFileThatIsMissingIsShownEmptyAndCannotBeAccepted()
+        {
+            OpenOnWelcome();
+            TextDialog.Choice choice = TextDialog.Choice.ACCEPT;
+            frame.BeginInvoke((MethodInvoker) delegate { choice = TextDialog.ShowTextDialog(Path.Combine(TestPaths.NewTempFolder(), "license.txt"), "lic02", true, frame); });
+            Form licence = WaitForDialog("TextDialog");
+            object[] shown = null;
+            OnScreen(delegate { shown = new object[] { Text(licence, "richtext"), licence.Controls.Find("accept", true)[0].Enabled }; });
+            Click(licence, "decline");
+            WaitUntilClosed(licence);
+            OnScreen(delegate { Assert.Equal(new object[] { "", false, TextDialog.Choice.FILENOTFOUND }, shown.Concat(new object[] { choice })); });
+            Close();
+        }
+
+        [Fact]
+        public void TickingOneOfTwoUpdatesThatAreEachOthersCorequisitesInstallsBoth()
+        {
+            string repository = TestPaths.NewTempFolder();
+            Update[] both = new[] { "mut01", "mut02" }.Select(name => new Update(Package(repository, name, "</Files><Dependencies><And><CoreqByVersion Name='" +
+                (name == "mut01" ? "mut02" : "mut01") + "' Version='1.0^'/></And></Dependencies>") + "\\" + name + ".xml")).ToArray();
+            Rendavan.Gur.GUR2.CandidateUpdates = both;
+            foreach (Update update in both)
+                update.LoadUpdateCoreqs();
+            Type handling = typeof(GUIController).Assembly.GetType("Rendavan.Gui.Util.LicenseHandling");
+            object licenses = Activator.CreateInstance(handling, new object[] { new[] { both[0] }, both, null });
+            handling.GetMethod("ProcessUpdates").Invoke(licenses, null);
+            Assert.Equal(both, handling.GetProperty("InstallDetails").GetValue(licenses));
+        }
+
+        [Fact]
         public void InstallManuallyLinkOfAFailedPackageRunsItsManualInstallCommand()
         {
             string package = Package(TestPaths.NewTempFolder(), "man01", "</Files>" +

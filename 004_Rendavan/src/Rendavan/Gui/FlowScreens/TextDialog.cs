@@ -152,9 +152,13 @@ namespace Rendavan.Gui.FlowScreens
 							Telrevex.Web.HttpDownloader.Instance.SetParams(filepath, path, Telrevex.Web.TelrevexCredentialCache.DstCred, Telrevex.Web.TelrevexCredentialCache.ProxyCred).Download();
 						if(System.IO.File.Exists(path))
 							richtext.LoadFile(path,RichTextBoxStreamType.RichText);
+						else
+							throw new System.IO.FileNotFoundException("The file was not downloaded.", path);
 					}
 					else if(System.IO.File.Exists(filepath))
 						richtext.LoadFile(filepath,RichTextBoxStreamType.RichText);
+					else
+						throw new System.IO.FileNotFoundException("The file does not exist.", filepath);
 				}
 				catch (System.IO.FileNotFoundException err) {
 					logger.Severe("File was not found!",err);
@@ -250,8 +254,9 @@ namespace Rendavan.Gui.FlowScreens
 		public Choice ShowTextDialog(IWin32Window owner)
 		{	
 			// Blocks until closed. Decline carries DialogResult.Cancel, so it closes the dialog
-			// without a handler.
+			// without a handler. The closed dialog is not shown again.
 			textdialog.ShowDialog(owner);
+			textdialog.Dispose();
 			return choice;
 		}
 	}

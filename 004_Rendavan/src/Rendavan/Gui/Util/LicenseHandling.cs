@@ -21,6 +21,7 @@ namespace Rendavan.Gui.Util
 		ArrayList installupdateslist = null;
 		ArrayList allupdateslist = null;
 		Hashtable index = null;
+		Hashtable checking = new Hashtable();
 		bool[] askedlicense = null;
 		bool[] acceptedlicense = null;
 
@@ -136,17 +137,19 @@ namespace Rendavan.Gui.Util
 			Coreq[] coreq = ((Coreq)allupdateslist[pos]).CoreqList;
 			if (coreq.Length!=0) {
 				for (int i=0; i<coreq.Length; i++) {
-					AddCorequiredUpdates(coreq[i]);
+					// A corequisite already in the list is visited by the loop over the list.
+					if (AddCoreq(coreq[i]))
+						AddCorequiredUpdates(coreq[i]);
 				}
 			}
 		}
 
-		private void AddCoreq(Coreq current) {
+		private bool AddCoreq(Coreq current) {
 			int size = installupdateslist.Count;
 			int pos=0;
 			bool found = false;
-			// A linear search by name keeps the list free of duplicates. A circular corequisite
-			// chain would still recurse without end.
+			// A linear search by name keeps the list free of duplicates. True when the entry was
+			// added.
 			while((!found) && (pos < size)) {
 				if (((Coreq) installupdateslist[pos]).Name.Equals(current.Name)) {
 					found = true;
@@ -156,23 +159,29 @@ namespace Rendavan.Gui.Util
 				}
 			}
 			if (!found) installupdateslist.Add(current);
+			return !found;
 		}
 
 		private bool ConditionSatisfied(Coreq current) {
 			bool result = false;
 			// An update is accepted only if every corequisite is accepted first, in list order.
-			// The first refusal stops the check.
+			// The first refusal stops the check. An update already being checked further up a
+			// circular chain counts as accepted here; its own check decides it.
+			if (checking.Contains(current.Name))
+				return true;
 			if (current.CoreqList.Length==0) {
 				result = DisplayPackageLicense(current);
 			}
 			else {
 				Coreq[] list = current.CoreqList;
 				bool stillvalid = true;
+				checking.Add(current.Name, null);
 				for (int i=0; stillvalid && (i < list.Length); i++) {
 					if (!ConditionSatisfied((Coreq)allupdateslist[int.Parse((string)index[list[i].Name])])) { 
 						stillvalid = false;
 					}
 				}                        
+				checking.Remove(current.Name);
 				if (stillvalid) {
 					result = DisplayPackageLicense(current);
 				}
