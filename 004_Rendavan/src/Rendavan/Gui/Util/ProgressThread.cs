@@ -299,7 +299,7 @@ namespace Rendavan.Gui.Util
                 if (myProgress > max) myProgress = max - 1;
 
                 // te is still null here if the task stopped between the two IsTaskRunning checks.
-                if (te.Event.DownloadEvent != null)
+                if (te != null && te.Event.DownloadEvent != null)
                     progressscreen.SetPercentaje(
                         initial + (int) Math.Ceiling(myProgress * factor),
                         Tools.GetByteSize(te.Event.DownloadEvent.BytesDownloaded),
@@ -378,6 +378,9 @@ namespace Rendavan.Gui.Util
                     progressscreen.SetStepImage(currentstep, Step.StepImage.FAILED);
                     controller.ShowErrorMessage(e);
                     progressscreen.InvokeMethod(controller.BackToMain);
+                } else if (threadstatus.Equals(ThreadStatus.CancelingCriticalProcess)) {
+                	TerminateCurrentThread();
+                    controller.ShutdownApplication();
                 }
             }
         }
@@ -439,8 +442,9 @@ namespace Rendavan.Gui.Util
                 logger.Info("GUI reporting progress \n\t*****MyProgress=" + myProgress + "\n\t*****Current=" + current);
                 diff = current - myProgress;
                 // The end test uses the task's total progress, while the animation follows the
-                // per-event progress that resets for each group.
-                if (te.Progress == max)
+                // per-event progress that resets for each group. te is still null here if the task
+                // stopped before the first IsTaskRunning check of the loop.
+                if (te == null || te.Progress == max)
                     processfinished = true;
                 else if (diff > 20) {
                     myProgress += 3;
@@ -464,10 +468,10 @@ namespace Rendavan.Gui.Util
                 else
                     currentProgress = (int) (initial + ((currentstep-1)*step_percent + current/2*factor));
 
-                if (te.Event.DownloadEvent != null)
+                if (te != null && te.Event.DownloadEvent != null)
                     OnDownload(initial + (int) Math.Ceiling(myProgress * factor),
                                te.Event.DownloadEvent.BytesDownloaded);
-                else if (te.Event.InstallEvent != null) {
+                else if (te != null && te.Event.InstallEvent != null) {
                     progressscreen.InstallingUpdate = te.Event.InstallEvent.CurrentDescriptionInstalling;
                     progressscreen.SetInstallNumber(te.Event.InstallEvent.CurrentUpdateInstalled,
                                                     te.Event.InstallEvent.TotalUpdatesToInstall, myProgress);
