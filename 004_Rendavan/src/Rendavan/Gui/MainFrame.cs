@@ -211,6 +211,7 @@ namespace Rendavan.Gui {
 		  	} else {
 		  	  this.Size = new Size(680, 510);
 		  	}
+		  	graphics.Dispose();
 		}
 
 		/// <summary>
@@ -249,10 +250,11 @@ namespace Rendavan.Gui {
 		private void SetActionPanel(Control uc) {
 			logger.Fine("Adding " + uc + " to Action Pane");
 			this.actionpanel.SuspendLayout();	      
-			// Old screens are removed but not disposed, so their controls stay alive until
-			// collected.
+			// Old screens are removed and disposed; each screen shown is a new one, built before
+			// this call from what the old one holds.
 			if (currentcontrol != null) {
 				this.actionpanel.Controls.Remove(currentcontrol);
+				currentcontrol.Dispose();
 			}
 			this.actionpanel.Controls.Add(uc);
 		  	currentcontrol = uc;

@@ -93,7 +93,7 @@ namespace Rendavan.Gui.CustomComponents {
 		[
 			Category("Quinn Custom Properties"),
 			Description("Sets this step's status text."),
-			DefaultValue("DescriptionText")
+			DefaultValue("Mtm Text Box")
 		]
 		/// <summary>
 		/// Sets the status text of this step
@@ -136,12 +136,11 @@ namespace Rendavan.Gui.CustomComponents {
 		/// </summary>
 		public bool BoldStatus {
 			set {
-				// Like Bold, this changes only the label's font, so whichever of the two is set
-				// last wins.
+				// Only the text box's font changes here, and the label keeps the one Bold gave it.
 				if (value)
-					descriptionText.Font = Tools.BoldFont;
+					mtmTextBox.Font = Tools.BoldFont;
 				else
-					descriptionText.Font = Tools.PlainFont;
+					mtmTextBox.Font = Tools.PlainFont;
 			}
 		}
 
