@@ -167,6 +167,8 @@ namespace ThinInstaller.Tests
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(app, "old")).FullName, "database.xml"), "<Database/>");
             LocalRepositoryDatabaseManager.Logger = RendavanLogger.Instance.Logger;
             EnvironmentUtilities.AppDirectory = app + "\\";
+            // As in a new process: no search screen of an earlier GUI test is told of the folders.
+            Telrevex.Helpcenter.LocalRepository.RepositoryFolderSearch.sfolderDelegate = null;
 
             LocalRepositoryDatabaseManager.GetDescriptors(Repository(TestPaths.NewTempFolder(), 0), null, null, null, null);
 
