@@ -384,6 +384,20 @@ namespace Rendavan.Engine.Process
             return result;
         }
 
+        /// <summary>
+        /// Records a failed install. It removes the continuation, so no resume happens after a
+        /// reboot.
+        /// </summary>
+        private void InstallFailed(Update update1)
+        {
+            EnvironmentManager.BNeedReboot = false;
+            this.CleanRegistry();
+            CommandLineParameters.AppReturnCode = 1;
+            database.ChangeStatus(update1, UpdateStatus.INSTALL_FAILED);
+            database.ChangeInstallDate(update1);
+            persistLogger.LogUpdate(update1, false);
+        }
+
         private void InstallNewUpdates()
         {
             totalInstall = 0;
@@ -525,36 +539,19 @@ namespace Rendavan.Engine.Process
                         }
                         else
                         {
-                            EnvironmentManager.BNeedReboot = false;
-                            // A failed install removes the continuation, so no resume happens
-                            // after a reboot.
-                            this.CleanRegistry();
-                            CommandLineParameters.AppReturnCode = 1;
-                            database.ChangeStatus(update1, UpdateStatus.INSTALL_FAILED);
-                            database.ChangeInstallDate(update1);
                             logger.Logger.Log(Telrevex.Util.Log.Level.Info, string.Format("Update {0} installation failed", update1.Title));
-                            persistLogger.LogUpdate(update1, false);
+                            InstallFailed(update1);
                         }
                     }
                     catch (FileNotFoundException)
                     {
                         logger.Logger.Log(Telrevex.Util.Log.Level.Severe, string.Format("File not found"));
-                        EnvironmentManager.BNeedReboot = false;
-                        this.CleanRegistry();
-                        CommandLineParameters.AppReturnCode = 1;
-                        database.ChangeStatus(update1, UpdateStatus.INSTALL_FAILED);
-                        database.ChangeInstallDate(update1);
-                        persistLogger.LogUpdate(update1, false);
+                        InstallFailed(update1);
                     }
                     catch (Exception ex)
                     {
                         logger.Logger.Log(Telrevex.Util.Log.Level.Severe, string.Format("Unknown error ocurred while installing {0}", currentUpdateName), ex);
-                        EnvironmentManager.BNeedReboot = false;
-                        this.CleanRegistry();
-                        CommandLineParameters.AppReturnCode = 1;
-                        database.ChangeStatus(update1, UpdateStatus.INSTALL_FAILED);
-                        database.ChangeInstallDate(update1);
-                        persistLogger.LogUpdate(update1, false);
+                        InstallFailed(update1);
                     }
                     finally
                     {
