@@ -13,11 +13,6 @@ namespace ThinInstaller.Tests
     {
         private static readonly string Machine = Path.Combine(TestPaths.App, "..", "stubs", "machine.xml");
 
-        static CommandLineTests()
-        {
-            Run("bash", "\"" + Path.Combine(TestPaths.App, "..", "stubs", "prepare-machine.sh") + "\"");
-        }
-
         /// <summary>A repository of three command packages: crit01 (critical) and opt01 (optional) apply to the sample machine, nope01 does not.</summary>
         private static string Repository(string parent, int opt01ExitCode)
         {

@@ -22,12 +22,6 @@ namespace ThinInstaller.Tests
     {
         private static readonly string SampleMachine = Path.Combine(TestPaths.App, "..", "stubs", "machine.xml");
 
-        static JobTests()
-        {
-            // The HKLM Run key that the continuation is written under.
-            Finish(Start("bash", TestPaths.App, SampleMachine, "\"" + Path.Combine(TestPaths.App, "..", "stubs", "prepare-machine.sh") + "\""));
-        }
-
         private static Process Start(string program, string folder, string machine, string arguments)
         {
             ProcessStartInfo start = new ProcessStartInfo(program, arguments);

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using Rendavan.Egather;
@@ -19,6 +20,10 @@ namespace ThinInstaller.Tests
             // handler would end the process, so that handler goes.
             typeof(AppDomain).GetField("UnhandledException", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .SetValue(AppDomain.CurrentDomain, null);
+            // The sample machine's registry values and files, once, before any test reads them.
+            ProcessStartInfo prepare = new ProcessStartInfo("bash", "\"" + Path.Combine(App, "..", "stubs", "prepare-machine.sh") + "\"") { UseShellExecute = false };
+            prepare.EnvironmentVariables["THININSTALLER_MACHINE"] = Path.Combine(App, "..", "stubs", "machine.xml");
+            Process.Start(prepare).WaitForExit();
         }
 
         public static string App
