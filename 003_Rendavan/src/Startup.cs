@@ -77,7 +77,7 @@ namespace Rendavan
 				}
 				catch ( Exception exception ) {
                     
-					Console.WriteLine(exception.Message.ToString());
+					Console.WriteLine(exception.Message);
 				}
 
                 // Directory defaults have to be set before LaunchApplication, which overrides them
@@ -94,7 +94,7 @@ namespace Rendavan
 			}
 			catch( Exception exception ) {
 				
-				Console.WriteLine(exception.Message.ToString());				
+				Console.WriteLine(exception.Message);				
 				return 1;
 
 			}
@@ -166,14 +166,14 @@ namespace Rendavan
 		}
 	
 
-		private static void ShowSingletonMessage( string[] mode )
+		private static void ShowSingletonMessage( string[] args )
 		{
 			string invocationMode = "";
-			if( mode.Length > 0 )
+			if( args.Length > 0 )
 			{
 				// Only the first argument is checked, with every '/' and '-' removed, so "-CM" and
 				// "/cm" both count as command-line mode.
-				invocationMode = mode[ 0 ].Replace( "/", "");
+				invocationMode = args[ 0 ].Replace( "/", "");
 				invocationMode = invocationMode.Replace( "-", "");
 			}
 			
@@ -193,8 +193,7 @@ namespace Rendavan
 			get
 			{
 				try{
-					string currentDir = System.Environment.CurrentDirectory;
-					return currentDir;
+					return System.Environment.CurrentDirectory;
 				}catch(Exception exception){
 					// Only the stack trace is printed; the property returns an empty string when
 					// reading fails.
@@ -421,7 +420,7 @@ namespace Rendavan
 			}
 			catch(Exception exception)
 			{
-				System.Console.WriteLine(exception.Message.ToString());
+				System.Console.WriteLine(exception.Message);
 			}
 			finally
 			{
