@@ -17,7 +17,7 @@ namespace brariMex
         [DllImport("kernel32.dll", SetLastError = true)]
         static extern void IsWow64Process(
                 [In]        int hProcess,
-                ref bool lpSystemInfo);
+                ref bool wow64Process);
 
 
         [DllImport("kernel32.dll", SetLastError = true)]
@@ -120,7 +120,7 @@ namespace brariMex
 
             bool pathAckward = false;
             String filePath = "";
-            object objName = mo.Properties["PathName"].Value;
+            object pathName = mo.Properties["PathName"].Value;
 
             string opath = "Unknown";
             string vendor = "Unknown";
@@ -134,7 +134,7 @@ namespace brariMex
             DisableWow64();
             try
             {
-                if (objName == null)
+                if (pathName == null)
                 {
                     pathAckward = true;
                 }
@@ -142,7 +142,7 @@ namespace brariMex
                 {
                     // the path name will appear as \??\C:\...<file>.sys
                     // so it'll need editing way more than services
-                    filePath = objName.ToString();
+                    filePath = pathName.ToString();
 
                     // Driver paths in Win32_SystemDriver can carry the NT object-manager prefix,
                     // so dropping the leading four characters leaves a plain Win32 path that
@@ -231,7 +231,7 @@ namespace brariMex
 
             bool pathAckward = false;
             String filePath = "";
-            object objName = mo.Properties["PathName"].Value;
+            object pathName = mo.Properties["PathName"].Value;
 
             string opath = "Unknown";
             string vendor = "Unknown";
@@ -242,13 +242,13 @@ namespace brariMex
             DisableWow64();
             try
             {
-                if (objName == null)
+                if (pathName == null)
                 {
                     pathAckward = true;
                 }
                 else
                 {
-                    filePath = objName.ToString();
+                    filePath = pathName.ToString();
 
                     if (filePath.Length == 0)
                     {
