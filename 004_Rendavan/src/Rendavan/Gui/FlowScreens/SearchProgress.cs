@@ -305,17 +305,17 @@ namespace Rendavan.Gui.FlowScreens
             }
             try
             {
-                string f = @"\";
+                string separator = @"\";
                 if (folderName != null)
                 {
-                    string amp = "...";
+                    string ellipsis = "...";
                     string text = ResourceManager.GetString("SEARCHING_TEXT", folderName);
                     if (folderName.ToUpper().StartsWith("HTTP"))
                         text = text.Replace("\\", "/");
-                    int num = 50;
+                    int passesLeft = 50;
                     // This allows at most 49 shortening passes, so a path that cannot be cut
                     // further still ends.
-                    while ((--num) > 0)
+                    while ((--passesLeft) > 0)
                     {
                         Size s = Tools.GetLineSize(text, downloadxofy.Font);
                         if (s.Width > downloadxofy.Width - 1)
@@ -332,13 +332,13 @@ namespace Rendavan.Gui.FlowScreens
 
                             // Example: "c:\aa\bbbb\cc" has MidPos 6, FirstPos 5 and TmpLastPos 10.
                             // The result is "c:\aa\...\cc".
-                            int FirstPos = text.LastIndexOf(f, MidPos, MidPos);
-                            int TmpLastPos = text.IndexOf(f, MidPos, text.Length - MidPos);
+                            int FirstPos = text.LastIndexOf(separator, MidPos, MidPos);
+                            int TmpLastPos = text.IndexOf(separator, MidPos, text.Length - MidPos);
                             int Length = TmpLastPos - FirstPos;
 
                             // A gap of fewer than 3 characters would not get shorter by replacing
                             // it with "...", so stop.
-                            if (Length - 1 < amp.Length)
+                            if (Length - 1 < ellipsis.Length)
                             {
                                 break;
                             }
@@ -346,7 +346,7 @@ namespace Rendavan.Gui.FlowScreens
                             text = text.Remove(FirstPos + 1, Length - 1);
 
                             // Insert
-                            text = text.Insert(FirstPos + 1, amp);
+                            text = text.Insert(FirstPos + 1, ellipsis);
                         }
                         else
                         {
