@@ -204,8 +204,8 @@ namespace Rendavan.Gui.FlowScreens
         private void AdjustComponent() 
         {
             // A null FailedUpdates counts as zero failures here and in the label text.
-            int containerCount = (info.FailedUpdates == null) ? 0 : info.FailedUpdates.Length;
-            logger.Info("System updated: " + "\n\n\tInstalled=" + info.InstalledUpdates + "\n\tNot Installed=" + containerCount + "\n\tDownload Failed=" + info.DownloadFailedUpdates);
+            int failedCount = (info.FailedUpdates == null) ? 0 : info.FailedUpdates.Length;
+            logger.Info("System updated: " + "\n\n\tInstalled=" + info.InstalledUpdates + "\n\tNot Installed=" + failedCount + "\n\tDownload Failed=" + info.DownloadFailedUpdates);
 
             SetNLSTexts();
 
@@ -241,15 +241,15 @@ namespace Rendavan.Gui.FlowScreens
                 installedupdates.Text = ResourceManager.GetString("MINI_INSTALLED_PLURAL_TEXT", info.InstalledUpdates + "");
             }
 
-            int containerCount = (info.FailedUpdates == null) ? 0 : info.FailedUpdates.Length;
+            int failedCount = (info.FailedUpdates == null) ? 0 : info.FailedUpdates.Length;
 
-            if (containerCount == 1)
+            if (failedCount == 1)
             {
-                failedupdates.Text = ResourceManager.GetString("RESULTS_FAILED_TEXT", containerCount + "");
+                failedupdates.Text = ResourceManager.GetString("RESULTS_FAILED_TEXT", failedCount + "");
             }
             else
             {
-                failedupdates.Text = ResourceManager.GetString("RESULTS_FAILED_PLURAL_TEXT", containerCount + "");
+                failedupdates.Text = ResourceManager.GetString("RESULTS_FAILED_PLURAL_TEXT", failedCount + "");
             }
 
             if (info.DownloadFailedUpdates == 1)
