@@ -384,7 +384,7 @@ namespace Rendavan.Gui.FlowScreens
             catch (System.IO.FileNotFoundException)
             {
                 // The update title is not included in this message.
-                logger.Logger.Log(Level.Severe, String.Format("File not found"));
+                logger.Logger.Log(Level.Severe, "File not found");
             }
             catch (Exception ex)
             {
