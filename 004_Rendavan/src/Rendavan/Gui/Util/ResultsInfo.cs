@@ -25,11 +25,11 @@ namespace Rendavan.Gui.Util
 		/// Arguments in order: installed count, failed updates, download-failure count, reboot
 		/// flag.
 		/// </summary>
-		public ResultsInfo(int i, Update[] fus, int df, bool r) {
-			installed = i;
-			failedUpdates = fus;
-			downloadFailed = df;
-			reboot = r;
+		public ResultsInfo(int installedCount, Update[] failed, int downloadFailedCount, bool rebootNeeded) {
+			installed = installedCount;
+			failedUpdates = failed;
+			downloadFailed = downloadFailedCount;
+			reboot = rebootNeeded;
 		}
 
 		public int InstalledUpdates {
