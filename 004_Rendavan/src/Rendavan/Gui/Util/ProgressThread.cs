@@ -306,9 +306,9 @@ namespace Rendavan.Gui.Util
                         Tools.GetByteSize(te.Event.DownloadEvent.TotalBytesToDownload),
                         Tools.GetByteSize(te.Event.DownloadEvent.BytesRemainig));
                 else if (!this.pausing) {
-		            int num = initial + (int) Math.Ceiling(myProgress * factor);
+		            int overall = initial + (int) Math.Ceiling(myProgress * factor);
 		            // The bar is held at 97 or lower here; only SetStepsToDone sets the full 99.
-		            progressscreen.OverallProgress = (num >= max - 1) ? (max - 2): num;
+		            progressscreen.OverallProgress = (overall >= max - 1) ? (max - 2): overall;
 		        }
             }
         }
