@@ -544,18 +544,18 @@ namespace Rendavan.Gui.FlowScreens
         {
             // An UpdatePanel sits in a container inside a Tab, so Parent.Parent is its Tab; a
             // panel with no parent gets null, and the uncheck-all rules below are then skipped.
-            Tab tabb = (upp.Parent != null)?((Tab)(upp.Parent.Parent)):null;
+            Tab tab = (upp.Parent != null)?((Tab)(upp.Parent.Parent)):null;
             bool uncheck = true;
             if (upp.Update.Detector != null)
             {
-                ArrayList temp = new ArrayList();
+                ArrayList checkedChildren = new ArrayList();
                 UpdatePanel[] childArray = FindChildPanel(upp.Update);
                 foreach (UpdatePanel up1 in childArray)
                 {
                     // While a whole tab is being unticked, only ticked children on other tabs can
                     // block the untick, because children on the same tab are being unticked by the
                     // same action.
-                    if ((tabb != null) && tabb.isUncheckAll && (up1 != null) && (up1.Parent.Parent != tabb) && up1.Checked)
+                    if ((tab != null) && tab.isUncheckAll && (up1 != null) && (up1.Parent.Parent != tab) && up1.Checked)
                     {
                         uncheck = false;
                         // Names are gathered here and shown once, in OnCheckAllUpdates, rather
@@ -566,13 +566,13 @@ namespace Rendavan.Gui.FlowScreens
                     {
                         if ((up1 != null) && up1.Checked)
                         {
-                            temp.Add(up1.Update.Title+" - "+ResourceManager.GetString("VERSION_TEXT", new string[] { up1.Update.Package.Version }));
+                            checkedChildren.Add(up1.Update.Title+" - "+ResourceManager.GetString("VERSION_TEXT", new string[] { up1.Update.Package.Version }));
 						}
                     }
                 }
 
 
-                if ((tabb != null) && tabb.isUncheckAll)
+                if ((tab != null) && tab.isUncheckAll)
                 {
 
                     if (!uncheck)
@@ -589,14 +589,14 @@ namespace Rendavan.Gui.FlowScreens
                 {
                     // A single untick with any ticked child is undone right away, with a warning
                     // that lists those children.
-                    if (temp.Count > 0)
+                    if (checkedChildren.Count > 0)
                     {
                         upp.UpdateCheckState = CheckState.Checked;
-                        string temp1 = null;
-                        for (int i = 0; i < temp.Count; i++)
-                            temp1 = temp1 + "\n" + (string)temp[i];
+                        string childNames = null;
+                        for (int i = 0; i < checkedChildren.Count; i++)
+                            childNames = childNames + "\n" + (string)checkedChildren[i];
 
-                        Messages.ShowStaticMessage(NlsResources.Instance.TranslatedStrings["CANNOT_UNCHECK_COREQ"] + "\n" + NlsResources.Instance.TranslatedStrings["FIRST_UNCHECK_FOLLOWING_COREQ"] + "\n" + temp1, "Thin Installer", "", Messages.MessageType.WARNING, false);
+                        Messages.ShowStaticMessage(NlsResources.Instance.TranslatedStrings["CANNOT_UNCHECK_COREQ"] + "\n" + NlsResources.Instance.TranslatedStrings["FIRST_UNCHECK_FOLLOWING_COREQ"] + "\n" + childNames, "Thin Installer", "", Messages.MessageType.WARNING, false);
                         uncheck = false;
                     }
                 }
@@ -605,7 +605,7 @@ namespace Rendavan.Gui.FlowScreens
         }
 		void UncheckCoreqUpdates(UpdatePanel upp)
 		{
-            Tab tabb = (upp.Parent != null) ? ((Tab)(upp.Parent.Parent)) : null;
+            Tab tab = (upp.Parent != null) ? ((Tab)(upp.Parent.Parent)) : null;
             if (upp.Update.Detector != null && upp.Update.Detector.CoreqUpdates != null && upp.Update.Detector.CoreqUpdates.Length > 0)
 			{
                 UpdatePanel[] parentArray = FindParentPanel(upp.Update);
@@ -615,7 +615,7 @@ namespace Rendavan.Gui.FlowScreens
                     {
                         // During uncheck-all, a parent on the same tab is left to the tab's own
                         // untick pass.
-                        if ((tabb != null) && tabb.isUncheckAll && tabb == (Tab)(up1.Parent.Parent))
+                        if ((tab != null) && tab.isUncheckAll && tab == (Tab)(up1.Parent.Parent))
                         {
 
                         }
