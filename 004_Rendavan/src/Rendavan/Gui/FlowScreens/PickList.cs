@@ -180,7 +180,7 @@ namespace Rendavan.Gui.FlowScreens
             // 
             // pictureBox1
             // 
-            this.pictureBox1.Image =  new Bitmap(ResourceManager.Extra);;
+            this.pictureBox1.Image =  new Bitmap(ResourceManager.Extra);
             this.pictureBox1.Location = new System.Drawing.Point(22, 40);
             this.pictureBox1.Name = "pictureBox1";
             this.pictureBox1.Size = new System.Drawing.Size(24, 12);
@@ -633,7 +633,7 @@ namespace Rendavan.Gui.FlowScreens
                                 {
                                     UpdatePanel childpanel = childarray[i];
                                     if (childpanel != null && childpanel.Checked)
-                                        anothertrue = anothertrue || true;                                                                        
+                                        anothertrue = true;
                                 }
                             }
                             if(!anothertrue)
