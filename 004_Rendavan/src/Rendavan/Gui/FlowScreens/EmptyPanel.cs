@@ -17,11 +17,11 @@ namespace Rendavan.Gui.FlowScreens {
 			InitializeComponent();
 			AdjustComponent();
 		}
-		public EmptyPanel(String m) {
+		public EmptyPanel(String text) {
 			InitializeComponent();
 			// The caller's message replaces the default text before AdjustComponent applies the
 			// font and first layout.
-			this.message.Text = m;
+			this.message.Text = text;
 			AdjustComponent();
 		}
 
