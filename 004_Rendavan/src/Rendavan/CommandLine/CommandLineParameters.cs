@@ -145,7 +145,7 @@ namespace Rendavan.CommandLine
 
 			ArrayList filtered = new ArrayList();
 			foreach (Update update in updates)
-				if (update.Package != null && update.Package.Severity != null && severities.Contains((int)update.Package.Severity.Type))
+				if (update.Package != null && update.Package.Severity != null && severities.Contains(update.Package.Severity.Type))
 					filtered.Add(update);
 			logger.Info("Command line: " + filtered.Count + " of " + updates.Length + " updates kept by the severity filter.");
 			return (Update[])filtered.ToArray(typeof(Update));

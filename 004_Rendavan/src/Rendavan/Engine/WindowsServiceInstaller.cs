@@ -74,7 +74,7 @@ namespace Rendavan.Engine
 				// The enum name, for example "INF_BY_COMPATIBLE_ID", is passed as text, so
 				// renaming a member changes what the launcher receives.
 				result = Rendavan.Executor.CommandLauncher.ExecuteCommandLine(directory, command, 
-					arguments, ((InstallationType) type).ToString(), 0, hideWindow, reboot);
+					arguments, type.ToString(), 0, hideWindow, reboot);
 			} catch (Exception e) {
 				logger.Severe("Error executing command: " + command, e);
 				return result;

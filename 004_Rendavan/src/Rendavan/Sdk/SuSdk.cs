@@ -714,7 +714,7 @@ namespace Rendavan.Sdk
 			if (System.Environment.OSVersion.Version.Major < 6)
 			{
 				// Win2K/XP
-				localCode = ((int)SuSdk.GetSystemDefaultUILanguage() & 0xFFFF).ToString();
+				localCode = (SuSdk.GetSystemDefaultUILanguage() & 0xFFFF).ToString();
 				LocalID = Int32.Parse(localCode);
 				RendavanLogger.Instance.Logger.Log(Level.Fine, "Get Native Language ID successfully, the LCID is:" + localCode);
 			}
