@@ -16,10 +16,7 @@ namespace Rendavan.Engine
 
 		public Process.IProcess GetFileDownloader(String strLocalRepository)
 		{
-			Process.IProcess fileDownloaderProcess = null;
-			fileDownloaderProcess = new Process.IndexRepositoryDownloaderProcess(strLocalRepository);
-					
-			return fileDownloaderProcess;
+			return new Process.IndexRepositoryDownloaderProcess(strLocalRepository);
 		}
 	}
 }

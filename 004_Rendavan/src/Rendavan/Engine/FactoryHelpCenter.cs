@@ -20,10 +20,7 @@ namespace Rendavan.Engine
 
 		public Process.IProcess GetHelpCenter(int index, int total, String strLocalRepository, Telrevex.Helpcenter.LocalRepository.searchingFolderDelegate sfDelegate )
 		{
-			Process.IProcess helpCenter = null;
-			helpCenter = new Rendavan.Engine.Process.HelpCenterIndexRepositoryProcess(index, total, strLocalRepository, sfDelegate );
-					
-			return helpCenter;
+			return new Rendavan.Engine.Process.HelpCenterIndexRepositoryProcess(index, total, strLocalRepository, sfDelegate );
 		}
 	}
 }

@@ -348,9 +348,7 @@ namespace Rendavan.Engine.Process
             }
 
             //To get the LCID define in setup tool instead of the traditional language ID
-			string lcidAValue = ((Telrevex.XmlPackageProcessor.NativeLanguage) nativeLCID).ToString();
-			            
-            return lcidAValue;
+			return ((Telrevex.XmlPackageProcessor.NativeLanguage) nativeLCID).ToString();
         }
 
 		private static string NativeValue

@@ -147,8 +147,7 @@ namespace Rendavan.Engine.Process
 				updta.Status     =  UpdateStatus.TO_INSTALL;
 				updtas[i] = updta;
 			}
-			ArrayList arrayList = new ArrayList(updtas);
-			return arrayList;
+			return new ArrayList(updtas);
 		}
 		
 		public static void Main(string[] args)
