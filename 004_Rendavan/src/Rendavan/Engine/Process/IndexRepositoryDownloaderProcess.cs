@@ -137,17 +137,17 @@ namespace Rendavan.Engine.Process
 		// Get a fake list of updates
 		private static IList getAnUpdatesList()
 		{
-			Update[] updtas = new Update[5];
+			Update[] updates = new Update[5];
 			for(int i = 0; i < 5; i++)
 			{
-				Update updta = new Update();
-				updta.ServerURL  = @"\\203.0.113.136\shared\testuser\";
-				updta.FileName   =  "doc" + i + ".txt";
-				updta.LocalPath  =  @"C:\Documents and Settings\sampleuser\My Documents\localRepository\" + "doc" + i + ".txt";
-				updta.Status     =  UpdateStatus.TO_INSTALL;
-				updtas[i] = updta;
+				Update update = new Update();
+				update.ServerURL  = @"\\203.0.113.136\shared\testuser\";
+				update.FileName   =  "doc" + i + ".txt";
+				update.LocalPath  =  @"C:\Documents and Settings\sampleuser\My Documents\localRepository\" + "doc" + i + ".txt";
+				update.Status     =  UpdateStatus.TO_INSTALL;
+				updates[i] = update;
 			}
-			return new ArrayList(updtas);
+			return new ArrayList(updates);
 		}
 		
 		public static void Main(string[] args)
@@ -162,7 +162,7 @@ namespace Rendavan.Engine.Process
             System.Threading.Thread download = new System.Threading.Thread(imageRepoDelegate);
             download.Start();
 
-			ProgressClass progresa = new ProgressClass(irdp);
+			ProgressClass progress = new ProgressClass(irdp);
 		}
 	}
 	
