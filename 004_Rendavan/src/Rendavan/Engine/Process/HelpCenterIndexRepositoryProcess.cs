@@ -167,11 +167,11 @@ namespace Rendavan.Engine.Process
 					// 1394, found through the partition association chain.
 					if(findDrive["DriveType"].ToString()=="3")
 					{
-						foreach (System.Management.ManagementObject b in new System.Management.ManagementObjectSearcher ("ASSOCIATORS OF {Win32_LogicalDisk.DeviceID='" + findDrive["DeviceID"] + "'} WHERE AssocClass = Win32_LogicalDiskToPartition").Get())
+						foreach (System.Management.ManagementObject partition in new System.Management.ManagementObjectSearcher ("ASSOCIATORS OF {Win32_LogicalDisk.DeviceID='" + findDrive["DeviceID"] + "'} WHERE AssocClass = Win32_LogicalDiskToPartition").Get())
 						{
-							foreach(System.Management.ManagementObject a in new System.Management.ManagementObjectSearcher ("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='"+b["DeviceID"]+"'} WHERE AssocClass = Win32_DiskDriveToDiskPartition").Get())
+							foreach(System.Management.ManagementObject diskDrive in new System.Management.ManagementObjectSearcher ("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='"+partition["DeviceID"]+"'} WHERE AssocClass = Win32_DiskDriveToDiskPartition").Get())
 							{
-								if (a["InterfaceType"].ToString().ToUpper() == "USB" || a["InterfaceType"].ToString().ToUpper() == "1394") 
+								if (diskDrive["InterfaceType"].ToString().ToUpper() == "USB" || diskDrive["InterfaceType"].ToString().ToUpper() == "1394") 
 								{
 									bDriveValid = true;
 									break;
@@ -393,11 +393,11 @@ namespace Rendavan.Engine.Process
 		public static void Main()
 		{
 			// Test for HelpCenterIndexRepositoryProcess class
-			HelpCenterIndexRepositoryProcess eighrp = new HelpCenterIndexRepositoryProcess();
-			eighrp.session = new Session();
-			eighrp.PreProcess();
-			eighrp.Start();
-			eighrp.PostProcess();
+			HelpCenterIndexRepositoryProcess hcirp = new HelpCenterIndexRepositoryProcess();
+			hcirp.session = new Session();
+			hcirp.PreProcess();
+			hcirp.Start();
+			hcirp.PostProcess();
 			
 			System.Console.ReadLine();
 		}
