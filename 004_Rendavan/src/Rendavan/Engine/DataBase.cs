@@ -103,7 +103,7 @@ namespace Rendavan.Engine
 			rendavanLogger.Info("Initializing the DataBase from file: " + dbFile);
 
 			System.IO.FileStream file = null;
-			Boolean step1 = true;
+			Boolean initialized = true;
 			try
 			{
 				updateValues = new Hashtable();
@@ -123,13 +123,13 @@ namespace Rendavan.Engine
 				}
 
 				CleanDatabase();
-				IList IPendings = this.GetUpdateWithStatus(UpdateStatus.INSTALL_PENDING);
-				if (IPendings.Count > 0)
+				IList pendingUpdates = this.GetUpdateWithStatus(UpdateStatus.INSTALL_PENDING);
+				if (pendingUpdates.Count > 0)
 				{
 					GUR2 gur = new GUR2();
 					EgatherParser egather = EgatherManager.Egather;
 					String curdir = null;
-					foreach(Update update in IPendings)
+					foreach(Update update in pendingUpdates)
 					{
 	                        curdir = System.Environment.CurrentDirectory;
 						try
@@ -160,10 +160,10 @@ namespace Rendavan.Engine
 				rendavanLogger.Severe("The database could not be initialized.", e);
                 if (file != null)
                     file.Close();
-                step1 = false;
+                initialized = false;
 			}
 
-            if(!step1){
+            if(!initialized){
 
                 System.GC.Collect();
 
