@@ -81,11 +81,11 @@ namespace Rendavan.Engine.Process
                 // updates scaled to 80 points, and the current installer's progress divided by the
                 // update count. With 4 updates, the 3rd counted one running at 50, and 8 earlier
                 // points: 50/4 + 2*80/4 + 8 = 12 + 40 + 8 = 60.
-                int cip = ( currentInstaller == null ) ? 0 : currentInstaller.Progress;
+                int installerProgress = ( currentInstaller == null ) ? 0 : currentInstaller.Progress;
 
                 if (InstallUpdates != null && InstallUpdates.Count > 0)
                 {
-                    int progressOneUpdate = cip / InstallUpdates.Count;
+                    int progressOneUpdate = installerProgress / InstallUpdates.Count;
                     // totalInstall counts only visible updates that have started, so the one in
                     // progress is left out of the 80-point share.
                     int progressAllUpdates = (this.totalInstall == 0)? 0 : (int) ((this.totalInstall - 1) * 80d / InstallUpdates.Count);
@@ -388,14 +388,14 @@ namespace Rendavan.Engine.Process
         /// Records a failed install. It removes the continuation, so no resume happens after a
         /// reboot.
         /// </summary>
-        private void InstallFailed(Update update1)
+        private void InstallFailed(Update update)
         {
             EnvironmentManager.BNeedReboot = false;
             this.CleanRegistry();
             CommandLineParameters.AppReturnCode = 1;
-            database.ChangeStatus(update1, UpdateStatus.INSTALL_FAILED);
-            database.ChangeInstallDate(update1);
-            persistLogger.LogUpdate(update1, false);
+            database.ChangeStatus(update, UpdateStatus.INSTALL_FAILED);
+            database.ChangeInstallDate(update);
+            persistLogger.LogUpdate(update, false);
         }
 
         private void InstallNewUpdates()
