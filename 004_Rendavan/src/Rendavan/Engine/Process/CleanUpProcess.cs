@@ -100,19 +100,19 @@ namespace Rendavan.Engine.Process
 		/// <summary>
 		/// Remove lower version updates and only keep the highest one. 
 		/// </summary>
-		/// <param name="update"></param>
+		/// <param name="updates"></param>
 		/// <returns></returns>
-		private IList RemoveLowVersionUpdates(IList update)
+		private IList RemoveLowVersionUpdates(IList updates)
 		{
 			// Any exception, including a null package or name, is logged to the console and turns
 			// the whole result into null.
 			try
 			{
 				Hashtable hash = new Hashtable();
-				int nMax = update.Count;
+				int nMax = updates.Count;
 				for (int i =0; i < nMax; ++i)
 				{
-					Update currentUpdate =(Update) update[i];
+					Update currentUpdate =(Update) updates[i];
 
                     //
                     //If null, continue
