@@ -11,13 +11,13 @@ namespace Rendavan.Engine.Process
     /// </summary>	
     public class PackageDescriminatorProcess : AbstractProcess
     {
-        private Beans.Update[] uds;
-        private bool exception = false;
-        private System.Exception ex;
+        private Beans.Update[] requestedUpdates;
+        private bool cancelled = false;
+        private System.Exception cancelException;
 
         private static Util.Log.RendavanLogger rendavanLogger = Util.Log.RendavanLogger.Instance;
         protected Thread lunchPDP = null;
-        private int progressPorcent = 0;
+        private int progressPercent = 0;
 
         private string ProcessName = "PackageDescriminatorProcess";
         private string GROUPPROCESSNAME = "DownloaderGroup";
@@ -36,14 +36,14 @@ namespace Rendavan.Engine.Process
                 Beans.Update[] updates = new Beans.Update[session.UpdateRequest.Count];
                 for (int i = 0; i < session.UpdateRequest.Count; i++)
                     updates[i] = session.UpdateRequest[i] as Beans.Update;
-                uds = updates;
+                requestedUpdates = updates;
                 // Progress only jumps from 0 to 100 once the whole copy succeeds; if the copy
-                // throws, it stays at 0 and uds stays null.
-                progressPorcent = 100;
+                // throws, it stays at 0 and requestedUpdates stays null.
+                progressPercent = 100;
             }
             catch (Exception ex)
             {
-                // The error is only logged; the exception flag is not set, so PostProcess adds
+                // The error is only logged; the cancelled flag is not set, so PostProcess adds
                 // nothing to the response and leaves the session state unchanged.
                 rendavanLogger.Severe("There is an error en the process", ex);
             }
@@ -146,7 +146,7 @@ namespace Rendavan.Engine.Process
             get
             {
                 CommonProcessEvent commonProcessEvent = new CommonProcessEvent();
-                commonProcessEvent.Progress = this.progressPorcent;
+                commonProcessEvent.Progress = this.progressPercent;
                 commonProcessEvent.ProcessName = processName;
                 commonProcessEvent.GroupProcessName = GROUPPROCESSNAME;
                 return commonProcessEvent;
@@ -185,10 +185,10 @@ namespace Rendavan.Engine.Process
         {
             // A cancel recorded by Cancel surfaces here, on the caller's thread, as a
             // UserCancelException.
-            if (exception)
-                throw ex;
+            if (cancelled)
+                throw cancelException;
 
-            Beans.Update[] returnUpDates = this.uds;
+            Beans.Update[] returnUpDates = this.requestedUpdates;
                 
             // The state only moves to APPLICABILITY when at least one update was passed on.
             if (returnUpDates != null && returnUpDates.Length > 0)
@@ -208,8 +208,8 @@ namespace Rendavan.Engine.Process
             rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Info, "Canceling Package Descriminator Process");
             // Cancel only sets the flag; the worker thread keeps running and the exception is
             // raised later by PostProcess.
-            this.exception = true;
-            this.ex = new UserCancelException();
+            this.cancelled = true;
+            this.cancelException = new UserCancelException();
         }
 
         #endregion
