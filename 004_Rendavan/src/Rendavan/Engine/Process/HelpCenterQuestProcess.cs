@@ -33,9 +33,9 @@ namespace Rendavan.Engine.Process
 
 		private string GROUPPROCESSNAME="HelpCenterGroup";
 		
-		private System.Exception gex = null;
+		private System.Exception cancelException = null;
 
-        private bool exFlag = false;
+        private bool cancelled = false;
 
         private int indexRep=-1;
 
@@ -81,8 +81,8 @@ namespace Rendavan.Engine.Process
                 sfolderDelegate(string.Format("{0} ({1} of {2})", EVRITRA_HELP_CENTER, indexRep, totalReps));
 
 			// Rethrows a cancel recorded by Cancel before this point.
-			if(exFlag)
-				throw gex;
+			if(cancelled)
+				throw cancelException;
 
 			// Attach the logger so it can be use
 			quest.Logger = Rendavan.Util.Log.RendavanLogger.Instance.Logger;
@@ -121,14 +121,14 @@ namespace Rendavan.Engine.Process
 
 			rendavanLogger.Info("Threads aborted, because of a cancel command at HelpCenterQuestProcess");
 
-			gex = new UserCancelException();
-			exFlag = true;
+			cancelException = new UserCancelException();
+			cancelled = true;
 		}
 
 		public override void PostProcess()
 		{
-			if(exFlag)
-				throw gex;
+			if(cancelled)
+				throw cancelException;
 		}
 
 		public override Rendavan.Sdk.Event.IEvent progress
@@ -172,7 +172,7 @@ namespace Rendavan.Engine.Process
 				session.UpdateResponse = new ArrayList();
 				Console.WriteLine("Descriptor List contain " + descriptorList.Count + " elements.");
 				
-				if( (descriptorList.Count != 0) && !exFlag )
+				if( (descriptorList.Count != 0) && !cancelled )
 				{
 					// One bare update per descriptor, its server URL the folder of the descriptor's Url.
 					updates = new Update[descriptorList.Count];
