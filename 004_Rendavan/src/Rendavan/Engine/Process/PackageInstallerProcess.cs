@@ -202,7 +202,7 @@ namespace Rendavan.Engine.Process
                         {
                             // A nonzero exit code tells the caller that at least one update
                             // failed.
-                            CommandLineParameters.AppReturnCode = 1;
+                            CommandLineParameters.AppReturnCode = (int)CommandLineParameters.ReturnCode.ERROR_INSTALL;
                             update.Status = UpdateStatus.INSTALL_FAILED;
                             update.InstallDate = DateTime.Now.Ticks;
                             database.ChangeStatus(update, UpdateStatus.INSTALL_FAILED);
@@ -392,7 +392,7 @@ namespace Rendavan.Engine.Process
         {
             EnvironmentManager.BNeedReboot = false;
             this.CleanRegistry();
-            CommandLineParameters.AppReturnCode = 1;
+            CommandLineParameters.AppReturnCode = (int)CommandLineParameters.ReturnCode.ERROR_INSTALL;
             database.ChangeStatus(update, UpdateStatus.INSTALL_FAILED);
             database.ChangeInstallDate(update);
             persistLogger.LogUpdate(update, false);
