@@ -79,7 +79,7 @@ namespace Rendavan.Egather
                 startInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal;
                 eGatherer.StartInfo = startInfo;
 
-                rendavanLogger.Info("\nFileName Path: {0}\n" + eGatherer.StartInfo.FileName.ToString());
+                rendavanLogger.Info("\nFileName Path: {0}\n" + eGatherer.StartInfo.FileName);
 
                 eGatherer.Start();
                 // WaitForExit with no timeout blocks until the tool ends, so this call can block

@@ -55,7 +55,7 @@ namespace Rendavan.Egather
                 }
                 catch (Exception e)
                 {
-                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
                     return null;
                 }
             }
@@ -158,7 +158,7 @@ namespace Rendavan.Egather
                 }
                 catch (Exception e)
                 {
-                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
                 }
 
                 return bios;
@@ -176,7 +176,7 @@ namespace Rendavan.Egather
                 }
                 catch (Exception e)
                 {
-                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
                 }
                 return date;
                 
@@ -194,7 +194,7 @@ namespace Rendavan.Egather
                 }
                 catch (Exception e)
                 {
-                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
                 }
 
                 return version;
@@ -212,7 +212,7 @@ namespace Rendavan.Egather
                 }
                 catch (Exception e)
                 {
-                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
                 }
 
                 return productCodes;
@@ -232,7 +232,7 @@ namespace Rendavan.Egather
                 }
                 catch (Exception e)
                 {
-                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
                 }
 
                 return driverTimeStamps;
@@ -250,7 +250,7 @@ namespace Rendavan.Egather
                 }
                 catch (Exception e)
                 {
-                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
                 }
 
                 return driverServiceNames;
@@ -268,7 +268,7 @@ namespace Rendavan.Egather
                 }
                 catch (Exception e)
                 {
-                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
                 }
 
                 return driverServiceVersions;
@@ -286,7 +286,7 @@ namespace Rendavan.Egather
                 }
                 catch (Exception e)
                 {
-                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
                 }
 
                 return driverPaths;
@@ -380,7 +380,7 @@ namespace Rendavan.Egather
                 }
                 catch (Exception e)
                 {
-                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
                 }
 
                 return firmware;
@@ -398,7 +398,7 @@ namespace Rendavan.Egather
                 }
                 catch (Exception e)
                 {
-                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
                 }
 
                 return model;
@@ -412,39 +412,39 @@ namespace Rendavan.Egather
             get
             {
                 string[] PnPs = null;
-                ArrayList tmp = new ArrayList();
+                ArrayList allIds = new ArrayList();
 
                 try
                 {
                     PnPs = GetStrs("DEVICE MANAGER SETTINGS", "Device Manager Hardware IDs", "HardwareID");
                     
                     // Items of this array are concatenations that can be splited by , into two elements "USB\VID_0ED1&PID_A001&REV_0100,USB\VID_0ED1&PID_A001"
-                    foreach (string pcip in PnPs)
+                    foreach (string joinedIds in PnPs)
                     {
-                        string[] d = pcip.Split(new char[] { ',' });
-                        foreach (string d0 in d)
-                            tmp.Add(d0);
+                        string[] ids = joinedIds.Split(new char[] { ',' });
+                        foreach (string id in ids)
+                            allIds.Add(id);
                     }
 
                     //Elements of this array can also be splited into elements, but in this case sometimes they end
                     //with *
                     PnPs = GetStrs("DEVICE MANAGER SETTINGS", "Device Manager Hardware IDs", "CompatibleIDs");
                     
-                    foreach (string pcip in PnPs)
+                    foreach (string joinedIds in PnPs)
                     {
-                        string[] d = pcip.Split(new char[] { ',' });
-                        foreach (string d0 in d)
-                            tmp.Add(d0);
+                        string[] ids = joinedIds.Split(new char[] { ',' });
+                        foreach (string id in ids)
+                            allIds.Add(id);
                     }
                 }
                 catch (Exception e)
                 {
-                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                    rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
                 }
 
-                // tmp is never null, so this always returns the collected list; it is empty, not
+                // allIds is never null, so this always returns the collected list; it is empty, not
                 // null, when nothing is found.
-                return  tmp != null ? (string[]) tmp.ToArray(typeof(string)) : new string[] {""};
+                return  allIds != null ? (string[]) allIds.ToArray(typeof(string)) : new string[] {""};
             }
         }
         
@@ -537,8 +537,8 @@ namespace Rendavan.Egather
                 // Iterate on the node set
                 while (iterator.MoveNext())
                 {
-                    XPathNavigator nav3 = iterator.Current.Clone();
-                    return nav3.Value.ToString();
+                    XPathNavigator node = iterator.Current.Clone();
+                    return node.Value;
                 }
             }
             catch (Exception e)
@@ -579,15 +579,15 @@ namespace Rendavan.Egather
                 String[] values = new String[iterator.Count];
                 for (int i = 0; iterator.MoveNext(); i++)
                 {
-                    XPathNavigator nav3 = iterator.Current.Clone();
-                    values[i] = nav3.Value.ToString();
+                    XPathNavigator node = iterator.Current.Clone();
+                    values[i] = node.Value;
                 }
 
                 return values;
             }
             catch (Exception e)
             {
-                rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
             }
 
             return null;
@@ -638,7 +638,7 @@ namespace Rendavan.Egather
             }
             catch(Exception e)
             {
-                rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message.ToString());
+                rendavanLogger.Logger.Log(Telrevex.Util.Log.Level.Severe, e.Message);
             }
 
             return i;
