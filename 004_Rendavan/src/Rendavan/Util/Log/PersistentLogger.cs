@@ -102,13 +102,13 @@ namespace Rendavan.Util.Log
 			{
 				// Severity 1, 2 and 3 map to names. Any other value, or a missing package or
 				// severity, gives "unknown".
-				switch ((int)update.Package.Severity.Type)
+				switch (update.Package.Severity.Type)
 				{
-					case 1:
+					case (int)SeverityConstants.Type.CRITICAL:
 						return "Critical";
-					case 2:
+					case (int)SeverityConstants.Type.RECOMMENDED:
 						return "Recommended";
-					case 3:
+					case (int)SeverityConstants.Type.OPTIONAL:
 						return "Optional";
 					default:
 						return "unknown";
