@@ -36,7 +36,7 @@ namespace Rendavan.Util
 		/// Receives the token from Wow64DisableWow64FsRedirection and passes it back unchanged to
 		/// restore redirection; the two calls must be paired.
 		/// </summary>
-		private static IntPtr Ptr = System.IntPtr.Zero;
+		private static IntPtr redirectionToken = System.IntPtr.Zero;
 
 		[DllImport("Kernel32.dll", CharSet=CharSet.Auto)]
 		public extern static bool Wow64DisableWow64FsRedirection(ref System.IntPtr ptr);
@@ -182,9 +182,9 @@ namespace Rendavan.Util
 				// An unknown option also returns 0 without touching the registry.
 				return 0;
 			}
-			catch(Exception e1)
+			catch(Exception e)
 			{
-				logger.Severe("Error occurred in registry operation, error message: " + e1.Message);
+				logger.Severe("Error occurred in registry operation, error message: " + e.Message);
 				return 1;
 			}
 		}
@@ -197,7 +197,7 @@ namespace Rendavan.Util
 				{
 					// The API returns true on success, so the flag becomes false when redirection
 					// really was disabled.
-					IsWow64RedirectionEnabled = !Wow64DisableWow64FsRedirection(ref Ptr);
+					IsWow64RedirectionEnabled = !Wow64DisableWow64FsRedirection(ref redirectionToken);
 				}
 			}
 			catch(Exception e)
@@ -212,7 +212,7 @@ namespace Rendavan.Util
 			{
 				if (Is64bitOS)
 				{
-					IsWow64RedirectionEnabled = Wow64RevertWow64FsRedirection(Ptr);
+					IsWow64RedirectionEnabled = Wow64RevertWow64FsRedirection(redirectionToken);
 				}
 			}
 			catch(Exception e)
@@ -245,28 +245,28 @@ namespace Rendavan.Util
 
 		public static bool CreateRegKey(string keyName, string subKeyName, string valueName, string val, string type) 
 		{ 		
-			UIntPtr subKey = TransferKeyName(keyName);
-			IntPtr result = System.IntPtr.Zero;
+			UIntPtr rootKey = TransferKeyName(keyName);
+			IntPtr openedKey = System.IntPtr.Zero;
 			int access = KEY_ALL_ACCESS;
 			// Encoded with the ANSI code page to match the A entry point; no terminating null is
 			// added to the count.
-			byte[] temp = System.Text.Encoding.Default.GetBytes(val);
+			byte[] data = System.Text.Encoding.Default.GetBytes(val);
 			// Value type 1 is REG_SZ; /type dword writes type 4 from the number and /type binary
 			// type 3 from its hex digits.
 			uint regValType = 0x00000001;
 			if (type.ToLower() == "dword")
 			{
 				regValType = 0x00000004;
-				temp = BitConverter.GetBytes(Convert.ToUInt32(val));
+				data = BitConverter.GetBytes(Convert.ToUInt32(val));
 			}
 			else if (type.ToLower() == "binary")
 			{
 				regValType = 0x00000003;
-				temp = new byte[val.Length / 2];
-				for (int n = 0; n < temp.Length; n++)
-					temp[n] = Convert.ToByte(val.Substring(n * 2, 2), 16);
+				data = new byte[val.Length / 2];
+				for (int n = 0; n < data.Length; n++)
+					data[n] = Convert.ToByte(val.Substring(n * 2, 2), 16);
 			}
-			int byteCnt = temp.Length;
+			int byteCnt = data.Length;
 			
 			// With redirection off, the 64-bit view is opened so 64-bit keys are not redirected
 			// under Wow6432Node.
@@ -275,11 +275,11 @@ namespace Rendavan.Util
 			
 			// The key is only opened, never created, so writing into a missing subkey returns
 			// false.
-			if (RegOpenKeyEx(subKey, subKeyName, 0, access, out result) == 0) 
+			if (RegOpenKeyEx(rootKey, subKeyName, 0, access, out openedKey) == 0) 
 			{                 
 				try 
 				{
-					if (RegSetValueEx(result, valueName, 0, regValType, temp, byteCnt) == 0) 
+					if (RegSetValueEx(openedKey, valueName, 0, regValType, data, byteCnt) == 0) 
 						return true;
 					return false;
 				} 
@@ -290,7 +290,7 @@ namespace Rendavan.Util
 				finally
 				{
 					// Closes the handle on every path once the open has succeeded.
-					RegCloseKey(result);
+					RegCloseKey(openedKey);
 				}
 
 			}
@@ -302,18 +302,18 @@ namespace Rendavan.Util
 
 		public static bool DeleteRegKey(string keyName, string subKeyName, string valueName) 
 		{ 		
-			UIntPtr subKey = TransferKeyName(keyName);
-			IntPtr result = System.IntPtr.Zero;
+			UIntPtr rootKey = TransferKeyName(keyName);
+			IntPtr openedKey = System.IntPtr.Zero;
 			int access = KEY_ALL_ACCESS;
 
 			if (IsWow64RedirectionEnabled == false)
 				access = (KEY_ALL_ACCESS | KEY_WOW64_64KEY);
 			
-			if (RegOpenKeyEx(subKey, subKeyName, 0, access, out result) == 0) 
+			if (RegOpenKeyEx(rootKey, subKeyName, 0, access, out openedKey) == 0) 
 			{                 
 				try 
 				{
-					return RegDeleteValue(result, valueName) == 0;
+					return RegDeleteValue(openedKey, valueName) == 0;
 				}
 				catch (Exception ex) 
 				{
@@ -321,7 +321,7 @@ namespace Rendavan.Util
 				} 
 				finally
 				{
-					RegCloseKey(result);
+					RegCloseKey(openedKey);
 				}
 			}
 			int errorCode = Marshal.GetLastWin32Error();
