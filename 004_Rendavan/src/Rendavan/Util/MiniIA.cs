@@ -114,8 +114,8 @@ namespace Rendavan.Util
 			foreach (string s in languages)
 				if (s.IndexOf(lcid.ToString())>-1)
 				{
-					string[] strArray = s.Split('_');
-					return strArray[0];
+					string[] parts = s.Split('_');
+					return parts[0];
 				}
 			
 			// LCIDs listed in none of the names fall back to English.
@@ -131,8 +131,8 @@ namespace Rendavan.Util
 			foreach (string s in languages)
 				if (s.IndexOf(lcid.ToString())>-1)
 				{
-					string[] strArray = s.Split('_');
-					return strArray[0];
+					string[] parts = s.Split('_');
+					return parts[0];
 				}
 			
 			return "EN";
@@ -147,8 +147,8 @@ namespace Rendavan.Util
 			foreach (string s in languages)
 				if (s.IndexOf(lcid.ToString())>-1)
 				{
-					string[] strArray = s.Split('_');
-					return strArray[0];
+					string[] parts = s.Split('_');
+					return parts[0];
 				}
 			
 			return "EN";
@@ -165,9 +165,9 @@ namespace Rendavan.Util
 			{
 				ManagementObjectSearcher query = 
 					new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystem"); 
-				foreach (ManagementObject obj in query.Get()) 
+				foreach (ManagementObject computerSystem in query.Get()) 
 				{ 
-					mtm = obj["Model"] as string;
+					mtm = computerSystem["Model"] as string;
 					// A null Model makes this throw, which the catch turns into "Invalid" for both
 					// fields.
 					if(mtm.Length > 5)
@@ -240,8 +240,8 @@ namespace Rendavan.Util
 			{
 				ManagementObjectSearcher query = 
 					new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem"); 
-				foreach (ManagementObject obj in query.Get()) 
-					lcid = int.Parse(obj["OSLanguage"].ToString());
+				foreach (ManagementObject operatingSystem in query.Get()) 
+					lcid = int.Parse(operatingSystem["OSLanguage"].ToString());
 			}
 			catch (Exception e)
 			{
@@ -261,10 +261,10 @@ namespace Rendavan.Util
 			{
 				ManagementObjectSearcher query = 
 					new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_OperatingSystem"); 
-				foreach (ManagementObject obj in query.Get()) 
+				foreach (ManagementObject operatingSystem in query.Get()) 
 				{
 					//<Workstation Description=1,  Domain Controller=2, Server=3>
-					productType = int.Parse(obj["ProductType"].ToString());
+					productType = int.Parse(operatingSystem["ProductType"].ToString());
 				}
 			}
 			catch (ManagementException e)
