@@ -16,27 +16,27 @@ namespace SetFront
         }
         public static void Main()
         {
-            SetFront sf = new SetFront();
-            sf.GetWindow();
+            SetFront setFront = new SetFront();
+            setFront.GetWindow();
 
         }
         private void GetWindow()
         {
             //get the title for msiexec.exe
-            Process[] pd = new Process[128];
+            Process[] processes;
         
             bool loop = true;
-            pd = System.Diagnostics.Process.GetProcessesByName("msiexec");
+            processes = System.Diagnostics.Process.GetProcessesByName("msiexec");
             while (loop)
             {
 
-                pd = System.Diagnostics.Process.GetProcessesByName("msiexec");
-                for (int i = 0; i < pd.Length; i++)
+                processes = System.Diagnostics.Process.GetProcessesByName("msiexec");
+                for (int i = 0; i < processes.Length; i++)
                 {
                  
-                    if (pd[i].MainWindowTitle.Trim() != "" && (pd[i].MainWindowTitle.ToLower().Trim() != "system update" && pd[i].MainWindowTitle.ToLower().Trim() != "zalneria update retriever"))
+                    if (processes[i].MainWindowTitle.Trim() != "" && (processes[i].MainWindowTitle.ToLower().Trim() != "system update" && processes[i].MainWindowTitle.ToLower().Trim() != "zalneria update retriever"))
                     {
-                        IntPtr hWnd = pd[i].MainWindowHandle;
+                        IntPtr hWnd = processes[i].MainWindowHandle;
               
                         SetForegroundWindow(hWnd);
                         loop = false;
