@@ -184,7 +184,7 @@ namespace Rendavan.Environment
 					// Every read starts the helper and blocks until it exits: exit code 0 gives
 					// THINK, 1 gives EVRITRA, anything else is logged and falls back to THINK.
 					path = CURRENT_DIRECTORY + @"\TelrevexBiosCheck.exe";
-					string Vendor;
+					string vendor;
 					Process _TelrevexBiosCheck = new Process();
 					_TelrevexBiosCheck.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 					_TelrevexBiosCheck.StartInfo.FileName = path;
@@ -196,18 +196,18 @@ namespace Rendavan.Environment
 					{
 						case 0:
 							logger.Info("SystemVendor set to THINK");
-							Vendor = "THINK";
+							vendor = "THINK";
 							break;
 						case 1:
 							logger.Info("SystemVendor set to EVRITRA");
-							Vendor = "EVRITRA";
+							vendor = "EVRITRA";
 							break;
 						default:
 							logger.Severe("Error " + ret + " trying to get SystemVendor, SystemVendor set to THINK.");
-							Vendor = "THINK";
+							vendor = "THINK";
 							break;
 					}
-					return Vendor;
+					return vendor;
 			}
 		}
 			

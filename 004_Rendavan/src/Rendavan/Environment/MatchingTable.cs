@@ -195,7 +195,7 @@ namespace Rendavan.Environment
 		public static bool WriteOrNot(string root, string key, string field)
 		{
 			int i = 0;
-			bool wrF = false;
+			bool writable = false;
 		
 			for ( i = 0; i < KeyName.Count; i++)
 			{ 
@@ -204,13 +204,13 @@ namespace Rendavan.Environment
 					// Levels 0 to 3 allow writing, levels 4 to 6 do not; a setting with no match
 					// also returns false.
 					if (Convert.ToInt32 (KeyLevel[i].ToString (), 10) <= 3) 
-						wrF = true;
+						writable = true;
 					else 
-						wrF = false;
+						writable = false;
 					break;
 				}
 			}
-			return wrF;
+			return writable;
 		}
 	}
 }

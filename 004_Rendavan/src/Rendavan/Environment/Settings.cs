@@ -18,7 +18,7 @@ namespace Rendavan.Environment
         private static string pathOfXML = CURRENT_DIRECTORY + "\\ThinInstaller.exe.configuration";
         private static RendavanLogger logger = RendavanLogger.Instance;
         private static string[] configElements;
-        private static string[] val1;
+        private static string[] values;
         private static string val = "";
 
         protected static KeySetting[] _settings = {
@@ -309,7 +309,7 @@ namespace Rendavan.Environment
                     val = System.Text.Encoding.Default.GetString(val_b);
                     // A multi-string value is NUL separated. Trailing NULs are trimmed before the
                     // split, so "a\0b\0\0" gives {"a","b"} with no empty last entry.
-                    val1 = val.TrimEnd(new char[] { '\0' }).Split(new char[] { '\0' });
+                    values = val.TrimEnd(new char[] { '\0' }).Split(new char[] { '\0' });
                 }
                 else
                 {
@@ -320,7 +320,7 @@ namespace Rendavan.Environment
                         byte[] val_b = Rendavan.Gur.Wow64RegistryKey.QueryRegValue(root, key, field,
                                 Rendavan.Gur.RegType.STRINGARRAY);
                         val = System.Text.Encoding.Default.GetString(val_b);
-                        val1 = val.TrimEnd(new char[] { '\0' }).Split(new char[] { '\0' });
+                        values = val.TrimEnd(new char[] { '\0' }).Split(new char[] { '\0' });
                     }
                 }
                 // Unlike the single-string read, a missing multi-string value always throws.
@@ -333,7 +333,7 @@ namespace Rendavan.Environment
                 //throw field doesn't exist exception
                 throw e;
             }
-            return val1;
+            return values;
         }
 
         public static int getRegistryValueDWord(string root, string key, string field)
