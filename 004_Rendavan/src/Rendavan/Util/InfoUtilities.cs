@@ -152,7 +152,7 @@ namespace Rendavan.Util
         /// </summary>
         public static bool IfWritable(string path)
         {
-            bool tRet = true;
+            bool writable = true;
             
             if (path.StartsWith("\\")|| path.ToUpper().StartsWith("HTTP"))
             {
@@ -166,18 +166,18 @@ namespace Rendavan.Util
                 // treats as a CD.
                 case 4:
                 case 5:
-                    tRet = false;
+                    writable = false;
                     break;
                 default:
-                    tRet = true;
+                    writable = true;
                     break;
 
             }
-            return tRet;
+            return writable;
         }
         public static bool IfCDPath(string path)
         {
-            bool tRet = false;
+            bool isCD = false;
 
             // Unlike IfWritable, an http path is not excluded here. Only a leading backslash
             // returns early.
@@ -191,15 +191,15 @@ namespace Rendavan.Util
             switch (driveType)
             {
                 case 5://cd
-                    tRet = true;
+                    isCD = true;
                     break;
                      
                 default:
-                    tRet = false;
+                    isCD = false;
                     break;
 
             }
-            return tRet;
+            return isCD;
         }
 
 
