@@ -13,7 +13,7 @@ namespace Rendavan.Egather
 	public class EgatherParser
 	{
         private Rendavan.Util.Log.RendavanLogger rendavanLogger = Rendavan.Util.Log.RendavanLogger.Instance;
-        private XPathDocument query = null;
+        private XPathDocument report = null;
 
         private const string ASC = "ASC";
         private const string HEX = "HEX";
@@ -23,7 +23,7 @@ namespace Rendavan.Egather
 		public EgatherParser(string egatherFileOutput)
 		{
             // Example of fileOutput value "D:\\Download\\Software\\TVIA\\full.XML";
-            query = new XPathDocument(egatherFileOutput);
+            report = new XPathDocument(egatherFileOutput);
 		}
 
         #region System health properties
@@ -519,19 +519,19 @@ namespace Rendavan.Egather
                 // Values are pasted into the XPath text unescaped, so a name containing an
                 // apostrophe breaks the query. The path is SECTION/TABLE/ROW/type; for example,
                 // type ASC with id "OS" selects the ASC node whose ID is "OS".
-                string query_S = "//SECTION[@ID='" + section + "']/TABLE[@ID='" + table + "']/ROW[@ID='" + row + "']/" +
+                string xpath = "//SECTION[@ID='" + section + "']/TABLE[@ID='" + table + "']/ROW[@ID='" + row + "']/" +
                                  type + "[@ID='" + id + "']/.";
 
                 XPathNavigator nav;
                 XPathExpression expr;
 
                 //Create a navigator for the document:
-                nav = query.CreateNavigator();
+                nav = report.CreateNavigator();
 
                 // Compile a standard XPath expression
                 // ASC, <-----       DEC, <------ HEX,  <---- STR, <---- The name of the ID among <RAW>
                 // Do the XPath Query
-                expr = nav.Compile(query_S);
+                expr = nav.Compile(xpath);
                 XPathNodeIterator iterator = nav.Select(expr);
 
                 // Iterate on the node set
@@ -558,18 +558,18 @@ namespace Rendavan.Egather
 
             // Leaves out the ROW ID, collecting the matching column from every row of the table in
             // document order.
-            string query_S = "//SECTION[@ID='" + section + "']/TABLE[@ID='" + table + "']/ROW/" + type + "[@ID='" + id + "']/.";
+            string xpath = "//SECTION[@ID='" + section + "']/TABLE[@ID='" + table + "']/ROW/" + type + "[@ID='" + id + "']/.";
 
             XPathNavigator nav;
             XPathExpression expr;
 
             //Create a navigator for the document:
-            nav = query.CreateNavigator();
+            nav = report.CreateNavigator();
 
             // Compile a standard XPath expression
             // ASC, <-----       DEC, <------ HEX,  <---- STR, <---- The name of the ID among <RAW>
             // Do the XPath Query
-            expr = nav.Compile(query_S);
+            expr = nav.Compile(xpath);
             XPathNodeIterator iterator = nav.Select(expr);
 
             try
