@@ -10,10 +10,10 @@ using Rendavan.Sdk;
 namespace Telrevex.FileDownloader {
 	
 	/// <summary>
-	/// Class myReverserClass
+	/// Class ServerPathComparer
 	/// Used to sort the list
 	/// </summary>
-   	public class myReverserClass : IComparer  {  
+   	public class ServerPathComparer : IComparer  {  
       
       // Compares the server paths of two FileToDownloadBean objects ignoring the case.
       int  IComparer.Compare( Object x, Object  y )  {  
@@ -484,15 +484,15 @@ namespace Telrevex.FileDownloader {
 		/// to delete first the .bin file and to delete at the end the .xml files
 		/// thru the CacheFiles() method
 		/// </remarks>
-		/// <see cref="myReverserClass"/>.
+		/// <see cref="ServerPathComparer"/>.
 		public void SortList()
 		{
 			if(FileToDownloadBeanList.Count > 1)
 			{
 				ArrayList temp = new ArrayList(FileToDownloadBeanList);
 
-				IComparer myComparer = new myReverserClass(); 
-				temp.Sort( myComparer ); 
+				IComparer comparer = new ServerPathComparer(); 
+				temp.Sort( comparer ); 
 
 				FileToDownloadBeanList = temp;
 				Logger.Log(Level.Info,"the list was satisfactorily ordered");  
