@@ -610,22 +610,22 @@ namespace Telrevex.FileDownloader {
 		public static void Main(String []args)
 		{
 			FileToDownloadBean[] filetodownloadarray = new FileToDownloadBean[10];
-			FileToDownloadBean myfilebean = null;
+			FileToDownloadBean fileBean = null;
 
 			for(int i=0 ; i < 10 ; i++)
 			{
-				myfilebean = new FileToDownloadBean();
+				fileBean = new FileToDownloadBean();
 				if(i%2 ==0)
-					myfilebean.ServerPath = "\\\\203.0.113.10\\shared\\userone\\doc"+i + ".txt";
+					fileBean.ServerPath = "\\\\203.0.113.10\\shared\\userone\\doc"+i + ".txt";
 				else
-					myfilebean.ServerPath = "\\\\203.0.113.10\\shared\\usertwo\\doc"+i + ".txt";
-				myfilebean.LocalPath = @"C:\Documents and Settings\user\My Documents\localRepository\doc"+i + ".txt";
+					fileBean.ServerPath = "\\\\203.0.113.10\\shared\\usertwo\\doc"+i + ".txt";
+				fileBean.LocalPath = @"C:\Documents and Settings\user\My Documents\localRepository\doc"+i + ".txt";
 				if(i < 3)
-					myfilebean.Size = 60+i;
-				myfilebean.CRC = "123456789"+i;
-				myfilebean.Status = DownloadStatus.Downloaded;
+					fileBean.Size = 60+i;
+				fileBean.CRC = "123456789"+i;
+				fileBean.Status = DownloadStatus.Downloaded;
 					
-				filetodownloadarray[i] = myfilebean;
+				filetodownloadarray[i] = fileBean;
 			}
 
 
