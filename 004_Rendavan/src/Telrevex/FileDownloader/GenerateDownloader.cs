@@ -24,10 +24,9 @@ namespace Telrevex.FileDownloader
 			try
 			{
 				LocalDownloader.Logger = logger;
-				String strLocalBlockSize = localBlockSize;
-				if ((strLocalBlockSize != null) && (strLocalBlockSize.Length > 0))
+				if ((localBlockSize != null) && (localBlockSize.Length > 0))
 				{
-					LocalDownloader.BlockSize = int.Parse(strLocalBlockSize);
+					LocalDownloader.BlockSize = int.Parse(localBlockSize);
 				}
 			}
 			catch (Exception e)
