@@ -150,7 +150,7 @@ namespace Telrevex.Win32
 			volume.FileSystemNameBuffer = new StringBuilder(261);
 			// Only RootPathName must be set by the caller; the buffers are replaced with new ones
 			// every time.
-			bool succ = GetVolumeInformation(
+			return GetVolumeInformation(
 				volume.RootPathName,
 				volume.VolumeNameBuffer,
 				volume.VolumeNameBuffer.Capacity,
@@ -159,8 +159,6 @@ namespace Telrevex.Win32
 				out volume.FileSystemFlags,
 				volume.FileSystemNameBuffer,
 				volume.FileSystemNameBuffer.Capacity );
-
-			return succ;
 		}
 
 		/// <summary>
