@@ -999,7 +999,7 @@ namespace Telrevex.Web
 			if ( fileInfo.Exists && fileInfo.Length > 0x00 )
 				return (int)fileInfo.Length;
 			else
-				return (int)0x00;
+				return 0x00;
 		}
 
 		public static void Main( string[] args )
