@@ -255,11 +255,11 @@ namespace Telrevex.Web
 			/// The destination Uri should be localPath or localTempFile.
 			///
 			Uri dstUrl = new Uri(dst);
-			string strScheme2 = dstUrl.Scheme;
-			if ( strScheme2 != Uri.UriSchemeFile )
+			string dstScheme = dstUrl.Scheme;
+			if ( dstScheme != Uri.UriSchemeFile )
 			{
-				logger.Severe("HttpDownloader: Invalid URI scheme in destination string: " + strScheme2);
-				throw new UriFormatException("Invalid URI scheme in destination string: " + strScheme2);
+				logger.Severe("HttpDownloader: Invalid URI scheme in destination string: " + dstScheme);
+				throw new UriFormatException("Invalid URI scheme in destination string: " + dstScheme);
 			}
 
 			if ( StringUtilities.IsNullOrEmpty(Path.GetFileName(dst)) )
