@@ -243,8 +243,6 @@ namespace Telrevex.LocalRepositoryDatabase
 	}
 
 	/// The class is the entry point to get Descriptor[]'s from local repository (an application source URI)
-	/// @documentation_soft
-	/// @single_responsibility
 	public class LocalRepositoryDatabaseManager
 	{
 		#region Constants
