@@ -353,7 +353,7 @@ namespace Telrevex.LocalRepositoryDatabase
 					for (int i = 0; i < subDirs.Length; i++)
 					{
 						Descriptor[] tmpDescriptors = new Descriptor[0];
-						string tmpStr = subDirs[i].Substring(shareName.Length);
+						string relativeDir = subDirs[i].Substring(shareName.Length);
 
 						tmpDescriptors = GetDescrips(subDirs[i], mtm, os, oslang, agent, bValidateLocalRepository);
 						//	then we need to consolidate the URLs by adding the relative directory name
@@ -361,7 +361,7 @@ namespace Telrevex.LocalRepositoryDatabase
 						{
 							foreach (Descriptor tmpDescripter in tmpDescriptors)
 							{
-								tmpDescripter.Url = tmpStr + tmpDescripter.Url;
+								tmpDescripter.Url = relativeDir + tmpDescripter.Url;
 								tmpDescripter.Url = tmpDescripter.Url.StartsWith("\\") ? tmpDescripter.Url : "\\" + tmpDescripter.Url;
 								tmpDesc.Add(tmpDescripter);
 							}
