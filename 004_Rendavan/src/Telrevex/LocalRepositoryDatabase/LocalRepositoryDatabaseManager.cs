@@ -720,7 +720,7 @@ namespace Telrevex.LocalRepositoryDatabase
 			string clientLevel = EnvironmentUtilities.ContentMode;
 			
 			bool backwardCompatible = true;
-			string debugInfo;
+			string databaseVersion;
 
 			try
 			{
@@ -728,8 +728,8 @@ namespace Telrevex.LocalRepositoryDatabase
 				nav.Select(DATABASE);
 				if (iNavDatabase1.MoveNext() && iNavDatabase1.Current.HasAttributes)
 				{
-					debugInfo = iNavDatabase1.Current.GetAttribute("version", "");
-					if (int.Parse(debugInfo) >= 301)
+					databaseVersion = iNavDatabase1.Current.GetAttribute("version", "");
+					if (int.Parse(databaseVersion) >= 301)
 						backwardCompatible = false;
 				}
 			}
