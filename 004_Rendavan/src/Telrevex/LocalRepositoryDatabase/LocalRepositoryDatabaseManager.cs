@@ -724,11 +724,11 @@ namespace Telrevex.LocalRepositoryDatabase
 
 			try
 			{
-				System.Xml.XPath.XPathNodeIterator iNavDatabase1 =
+				System.Xml.XPath.XPathNodeIterator databaseNodes =
 				nav.Select(DATABASE);
-				if (iNavDatabase1.MoveNext() && iNavDatabase1.Current.HasAttributes)
+				if (databaseNodes.MoveNext() && databaseNodes.Current.HasAttributes)
 				{
-					databaseVersion = iNavDatabase1.Current.GetAttribute("version", "");
+					databaseVersion = databaseNodes.Current.GetAttribute("version", "");
 					if (int.Parse(databaseVersion) >= 301)
 						backwardCompatible = false;
 				}
