@@ -122,16 +122,16 @@ namespace Telrevex.Web
 				user = value;
 			}
 		}
-		private string psd;
+		private string password;
 		public string Password
 		{
 			get
 			{
-				return psd;
+				return password;
 			}
 			set
 			{
-				psd = value;
+				password = value;
 			}
 		}
 		private void bt_ok_Click(object sender, System.EventArgs e)
@@ -146,7 +146,7 @@ namespace Telrevex.Web
 			{
 				// Kept untrimmed, as typed.
 				user = tb_user.Text;
-				psd = tb_psw.Text;
+				password = tb_psw.Text;
 				// Setting DialogResult closes a dialog shown with ShowDialog.
 				this.DialogResult = DialogResult.OK;
 			}
