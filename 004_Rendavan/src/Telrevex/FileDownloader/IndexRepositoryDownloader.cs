@@ -10,10 +10,10 @@ using Rendavan.Sdk;
 namespace Telrevex.FileDownloader {
 	
 	/// <summary>
-	/// Class myReverserClass
+	/// Class ServerPathComparer
 	/// Used to sort the list
 	/// </summary>
-   	public class myReverserClass : IComparer  {  
+   	public class ServerPathComparer : IComparer  {  
       
       // Compares the server paths of two FileToDownloadBean objects ignoring the case.
       int  IComparer.Compare( Object x, Object  y )  {  
@@ -484,15 +484,15 @@ namespace Telrevex.FileDownloader {
 		/// to delete first the .bin file and to delete at the end the .xml files
 		/// thru the CacheFiles() method
 		/// </remarks>
-		/// <see cref="myReverserClass"/>.
+		/// <see cref="ServerPathComparer"/>.
 		public void SortList()
 		{
 			if(FileToDownloadBeanList.Count > 1)
 			{
 				ArrayList temp = new ArrayList(FileToDownloadBeanList);
 
-				IComparer myComparer = new myReverserClass(); 
-				temp.Sort( myComparer ); 
+				IComparer comparer = new ServerPathComparer(); 
+				temp.Sort( comparer ); 
 
 				FileToDownloadBeanList = temp;
 				Logger.Log(Level.Info,"the list was satisfactorily ordered");  
@@ -610,22 +610,22 @@ namespace Telrevex.FileDownloader {
 		public static void Main(String []args)
 		{
 			FileToDownloadBean[] filetodownloadarray = new FileToDownloadBean[10];
-			FileToDownloadBean myfilebean = null;
+			FileToDownloadBean fileBean = null;
 
 			for(int i=0 ; i < 10 ; i++)
 			{
-				myfilebean = new FileToDownloadBean();
+				fileBean = new FileToDownloadBean();
 				if(i%2 ==0)
-					myfilebean.ServerPath = "\\\\203.0.113.10\\shared\\userone\\doc"+i + ".txt";
+					fileBean.ServerPath = "\\\\203.0.113.10\\shared\\userone\\doc"+i + ".txt";
 				else
-					myfilebean.ServerPath = "\\\\203.0.113.10\\shared\\usertwo\\doc"+i + ".txt";
-				myfilebean.LocalPath = @"C:\Documents and Settings\user\My Documents\localRepository\doc"+i + ".txt";
+					fileBean.ServerPath = "\\\\203.0.113.10\\shared\\usertwo\\doc"+i + ".txt";
+				fileBean.LocalPath = @"C:\Documents and Settings\user\My Documents\localRepository\doc"+i + ".txt";
 				if(i < 3)
-					myfilebean.Size = 60+i;
-				myfilebean.CRC = "123456789"+i;
-				myfilebean.Status = DownloadStatus.Downloaded;
+					fileBean.Size = 60+i;
+				fileBean.CRC = "123456789"+i;
+				fileBean.Status = DownloadStatus.Downloaded;
 					
-				filetodownloadarray[i] = myfilebean;
+				filetodownloadarray[i] = fileBean;
 			}
 
 

@@ -243,8 +243,6 @@ namespace Telrevex.LocalRepositoryDatabase
 	}
 
 	/// The class is the entry point to get Descriptor[]'s from local repository (an application source URI)
-	/// @documentation_soft
-	/// @single_responsibility
 	public class LocalRepositoryDatabaseManager
 	{
 		#region Constants
@@ -355,7 +353,7 @@ namespace Telrevex.LocalRepositoryDatabase
 					for (int i = 0; i < subDirs.Length; i++)
 					{
 						Descriptor[] tmpDescriptors = new Descriptor[0];
-						string tmpStr = subDirs[i].Substring(shareName.Length);
+						string relativeDir = subDirs[i].Substring(shareName.Length);
 
 						tmpDescriptors = GetDescrips(subDirs[i], mtm, os, oslang, agent, bValidateLocalRepository);
 						//	then we need to consolidate the URLs by adding the relative directory name
@@ -363,7 +361,7 @@ namespace Telrevex.LocalRepositoryDatabase
 						{
 							foreach (Descriptor tmpDescripter in tmpDescriptors)
 							{
-								tmpDescripter.Url = tmpStr + tmpDescripter.Url;
+								tmpDescripter.Url = relativeDir + tmpDescripter.Url;
 								tmpDescripter.Url = tmpDescripter.Url.StartsWith("\\") ? tmpDescripter.Url : "\\" + tmpDescripter.Url;
 								tmpDesc.Add(tmpDescripter);
 							}
@@ -722,16 +720,16 @@ namespace Telrevex.LocalRepositoryDatabase
 			string clientLevel = EnvironmentUtilities.ContentMode;
 			
 			bool backwardCompatible = true;
-			string debugInfo;
+			string databaseVersion;
 
 			try
 			{
-				System.Xml.XPath.XPathNodeIterator iNavDatabase1 =
+				System.Xml.XPath.XPathNodeIterator databaseNodes =
 				nav.Select(DATABASE);
-				if (iNavDatabase1.MoveNext() && iNavDatabase1.Current.HasAttributes)
+				if (databaseNodes.MoveNext() && databaseNodes.Current.HasAttributes)
 				{
-					debugInfo = iNavDatabase1.Current.GetAttribute("version", "");
-					if (int.Parse(debugInfo) >= 301)
+					databaseVersion = databaseNodes.Current.GetAttribute("version", "");
+					if (int.Parse(databaseVersion) >= 301)
 						backwardCompatible = false;
 				}
 			}
