@@ -197,7 +197,7 @@ namespace Rendavan.Gur
             info.WindowStyle = ProcessWindowStyle.Hidden;
             p.StartInfo = info;
 
-            System.Console.WriteLine("\n\nFileName Path: {0}\n\n", p.StartInfo.FileName.ToString());
+            System.Console.WriteLine("\n\nFileName Path: {0}\n\n", p.StartInfo.FileName);
 
             // Start a process and wait for exiting it; after exit, store the return code
             p.Start();
@@ -662,8 +662,8 @@ namespace Rendavan.Gur
             {
                 // Use WMI to get the memory size
                 ManagementObjectSearcher ms = new ManagementObjectSearcher("Select * from Win32_PhysicalMemory");
-                ManagementObjectCollection impact = ms.Get();
-                foreach (ManagementObject mo in impact)
+                ManagementObjectCollection memoryModules = ms.Get();
+                foreach (ManagementObject mo in memoryModules)
                     if(mo["Capacity"] != null)
                         actualSize += ulong.Parse(mo["Capacity"].ToString()) / 1024 / 1024;
                 // If no capacity could be read at all, the check fails instead of comparing
@@ -828,7 +828,7 @@ namespace Rendavan.Gur
             }
             else 
             {
-                int result1 = 0;
+                int typeBits = 0;
                 if (null != type && 0 < type.Length)
                 {
                     int mask = 0;
@@ -844,15 +844,15 @@ namespace Rendavan.Gur
                         else if (StringUtilities.Compare(name, BD_RW, true)) mask |= BD_RW_BITMASK;
                         else if (StringUtilities.Compare(name, HD_DVD, true)) mask |= HD_DVD_BITMASK;
                     }
-                    result1 = rt & mask;
+                    typeBits = rt & mask;
                 }
 
-                int result2 = 0;
+                int nameBits = 0;
                 if (null != strName && 0 < strName.Length)
-                    result2 = rt & 0x7FFF0000;
+                    nameBits = rt & 0x7FFF0000;
                 // The check passes if either a requested drive type bit or a name bit is set in
                 // the return code.
-                if (0 == result1 && 0 == result2)
+                if (0 == typeBits && 0 == nameBits)
                 {
                     logger.Logger.Log (Level.Info, "Return code of EnumCD is false.");
                     return false;
