@@ -171,16 +171,13 @@ namespace Rendavan.Gur
 				s.Length != 3)
 				throw new System.ArgumentException("Invalid date format: " + date);
 			
-			string result;
-
 			string MM = s[0];
 			string dd = s[1];
 			string yyyy = s[2];
 			MM = (MM.Length == 1)? "0" + MM: MM;
 			dd = (dd.Length == 1)? "0" + dd: dd;
 
-			result = yyyy + "-" + MM + "-" + dd;
-			return result;
+			return yyyy + "-" + MM + "-" + dd;
 		}
 		
 		/// <summary>
@@ -197,13 +194,13 @@ namespace Rendavan.Gur
 			try {
 				// Only the date part of the driver timestamp, before any time part, is used.
 				string innerDate = FormatDate(timeStampDate.Split(' ')[0]);
-				string [] pattern = innerDate.Split('-');
+				string [] timeStampParts = innerDate.Split('-');
 				string [] dateSplit = date.Split('-');
 				// The parts are compared as integers, so "2005-3-7" in the descriptor still equals
 				// the host's "2005-03-07". The descriptor date must be in year-month-day order.
-				result =  ( Convert.ToInt32(pattern[0]) ==  Convert.ToInt32(dateSplit[0])
-					&& Convert.ToInt32(pattern[1]) ==  Convert.ToInt32(dateSplit[1])
-					&& Convert.ToInt32(pattern[2]) ==  Convert.ToInt32(dateSplit[2]));
+				result =  ( Convert.ToInt32(timeStampParts[0]) ==  Convert.ToInt32(dateSplit[0])
+					&& Convert.ToInt32(timeStampParts[1]) ==  Convert.ToInt32(dateSplit[1])
+					&& Convert.ToInt32(timeStampParts[2]) ==  Convert.ToInt32(dateSplit[2]));
 			}catch( Exception e ){
 				// Any parse failure, including a short timestamp or non-numeric parts, is logged
 				// and counts as no match rather than being thrown.
