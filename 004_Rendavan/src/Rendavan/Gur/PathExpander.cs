@@ -45,9 +45,6 @@ namespace Rendavan.Gur {
 				bool longCMD = true;
 				path = path.Trim();
 				Console.WriteLine("\nReceived Path: {0}", path);
-				// sArr is not read afterwards. The split work is done from the % positions
-				// collected in iArr.
-				string[] sArr = path.Split('%');
 				int pCount = 0;
 
 				char[] charArr = path.ToCharArray();
