@@ -167,8 +167,8 @@ namespace Rendavan.GenericPackageInstaller
 			loger.Logger.Log(Level.Info,String.Format("Hardware IDs: {0}",INFHardwareIDs)); 
 
 			//Get Hardware Ids from running system.
-			EgatherParser tgeg = EgatherManager.Egather;
-			string[] runningSystemIds = tgeg.PnPIDs;
+			EgatherParser egather = EgatherManager.Egather;
+			string[] runningSystemIds = egather.PnPIDs;
 
 			string temp = "";
             
@@ -340,9 +340,8 @@ namespace Rendavan.GenericPackageInstaller
 		{
 			// The models line is "base, base.NTx86.6.1, ...". The first name is the base, and the
 			// result is base + "." + the best decoration that applies to this system.
-			string aux = INFModelsSectionLine;
 			ArrayList sectionNames = new ArrayList();
-			string[] sectionNamesList = aux.Split(commaDelimiter);
+			string[] sectionNamesList = INFModelsSectionLine.Split(commaDelimiter);
 			StringBuilder firstString;
 			string pivote;
 			bool main_pivote_null;
@@ -490,9 +489,9 @@ namespace Rendavan.GenericPackageInstaller
 		{
 			string inf= "C:\\Atmel\\AtmelTpm.inf";
 			string id = "\t\t%ATMEL%  ";
-			INFParser tgp;
+			INFParser parser;
 			string[] array = {"%TPMDESC%  "};
-			tgp = new INFParser(inf,id,array);
+			parser = new INFParser(inf,id,array);
 		}
     }
 }

@@ -67,11 +67,11 @@ namespace Rendavan.GenericPackageInstaller
 				}
 				else
 				{
-					INFParser tgp = new INFParser(installCommands.InfFile, installCommands.Manufacturer, installCommands.DeviceDescriptors);
+					INFParser infParser = new INFParser(installCommands.InfFile, installCommands.Manufacturer, installCommands.DeviceDescriptors);
 
 					// Each matched ID is tried by hardware ID first. Only when all of them fail is
 					// the same list tried again by compatible ID.
-					hardwareIDsArray = tgp.HardwareID.Split(commaDelimiter);
+					hardwareIDsArray = infParser.HardwareID.Split(commaDelimiter);
 					foreach (string id in hardwareIDsArray)
 					{
 						logger.Info(String.Format("Installing {0} update with hardware id: {1}", update.Title, id));
