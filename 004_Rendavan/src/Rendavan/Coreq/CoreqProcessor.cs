@@ -51,29 +51,29 @@ namespace Rendavan.Coreq {
             }
         }
         /// <summary>
-        /// Depth-first walk. updatelists2 records every update already visited, so each one is
-        /// handled once and cycles stop. co-requisites go into updatelists before the update
+        /// Depth-first walk. visited records every update already visited, so each one is
+        /// handled once and cycles stop. co-requisites go into selected before the update
         /// itself, and its children go in after it.
         /// </summary>
-        private void AddUpdateList(Update update, ArrayList updatelists, ArrayList updatelists2) {
-            if (-1 == updatelists2.IndexOf(update)
+        private void AddUpdateList(Update update, ArrayList selected, ArrayList visited) {
+            if (-1 == visited.IndexOf(update)
                 && !update.Detector.DetectInstalled 
                 && update.Detector.DetectDependence) {
-                updatelists2.Add(update);
+                visited.Add(update);
                 UpdateDatabaseStatus(update);
 
                 if (update.Detector.CoreqUpdates != null) {
                     for (int i = 0; i < update.Detector.CoreqUpdates.Length; i++) {
-                        AddUpdateList(update.Detector.CoreqUpdates[i], updatelists, updatelists2);
+                        AddUpdateList(update.Detector.CoreqUpdates[i], selected, visited);
                     }
                 }
                 
-                updatelists.Add(update);
+                selected.Add(update);
 
                 Update[] childUpdates = update.Detector.ChildUpdates;
                 if (childUpdates != null) {
                     for (int i = 0; i < childUpdates.Length; i++) {
-                        AddUpdateList(childUpdates[i], updatelists, updatelists2);
+                        AddUpdateList(childUpdates[i], selected, visited);
                     }
                 }
             }
@@ -112,14 +112,14 @@ namespace Rendavan.Coreq {
 
                 currentStep = 2;
 
-                ArrayList used = new ArrayList();
-                ArrayList realcoreq = new ArrayList();
+                ArrayList selected = new ArrayList();
+                ArrayList visited = new ArrayList();
                 for (int i = 0; i < updates.Length; i++) {
-                    AddUpdateList(updates[i], used, realcoreq);
+                    AddUpdateList(updates[i], selected, visited);
                 }
 
                 currentStep = 3;
-                coreqUpdates = used.ToArray(typeof(Update)) as Update[];
+                coreqUpdates = selected.ToArray(typeof(Update)) as Update[];
 
                 if (cancel)
                     return null;

@@ -11,8 +11,7 @@ namespace Rendavan.Coreq {
         private static RendavanLogger rendavanLog = RendavanLogger.Instance;
         
         protected override Update[] ProcessUpdatesImplementation(Update[] updates) {
-            Update[] orderedUpdates = base.ProcessUpdatesImplementation(updates);
-            return orderedUpdates;
+            return base.ProcessUpdatesImplementation(updates);
         }
 
     }
