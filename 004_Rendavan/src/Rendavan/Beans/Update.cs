@@ -410,15 +410,15 @@ namespace Rendavan.Beans {
                     }
 
                     if (Package.Install.Type == InstallType.inf) {
-                        INFCmdElement infParser = InfLineElement;
+                        INFCmdElement infCmd = InfLineElement;
                         // Throws when the package has no INF command or none matches the language.
-                        installCommands.InfFile = Rendavan.Gur.PathExpander.getExpandedPath(infParser.INFfile);
-                        installCommands.Manufacturer = infParser.MFG;
-                        installCommands.DeviceDescriptors = infParser.DeviceDesc;
+                        installCommands.InfFile = Rendavan.Gur.PathExpander.getExpandedPath(infCmd.INFfile);
+                        installCommands.Manufacturer = infCmd.MFG;
+                        installCommands.DeviceDescriptors = infCmd.DeviceDesc;
                     } else {
-                        CmdlineElement cmdParser = CmdlineElement;
-                        installCommands.InstallCommand = Rendavan.Gur.PathExpander.getExpandedPath(cmdParser.Commad, true);
-                        installCommands.UserContext = cmdParser.UserContext;
+                        CmdlineElement cmdline = CmdlineElement;
+                        installCommands.InstallCommand = Rendavan.Gur.PathExpander.getExpandedPath(cmdline.Commad, true);
+                        installCommands.UserContext = cmdline.UserContext;
                     }
                 }
 
@@ -861,7 +861,7 @@ namespace Rendavan.Beans {
             Console.WriteLine(update.CmdlineElement.Commad.ToString());
             Console.WriteLine(update.FileName);
             Console.WriteLine(update.Id.ToString());
-            Console.WriteLine((object)update.InfLineElement);
+            Console.WriteLine(update.InfLineElement);
             Console.WriteLine(update.LicenseAvailable.ToString());
             Console.WriteLine(update.LocalPath);
             Console.WriteLine(update.Package.ToString());
@@ -890,7 +890,7 @@ namespace Rendavan.Beans {
             Console.WriteLine(file.LocalPath);
             Console.WriteLine(file.ServerPath);
             Console.WriteLine(file.Size);
-            Console.WriteLine((object)file.Status);
+            Console.WriteLine(file.Status);
         }
     }
 }

@@ -142,7 +142,7 @@ namespace Rendavan.Beans {
             coreqUpdates = null;
             // Package rules can name files relative to the update folder, so the working directory
             // is switched there. The finally block restores it even if evaluation throws.
-            string aux = System.Environment.CurrentDirectory;
+            string oldPath = System.Environment.CurrentDirectory;
             try {
                 System.Environment.CurrentDirectory = update.LocalPath;
                 InfoUtilities.ExternalFilePath = update.LocalPath;
@@ -166,7 +166,7 @@ namespace Rendavan.Beans {
                 detectInstalled = detectDependence = false;
             }
             finally {
-                System.Environment.CurrentDirectory = aux;
+                System.Environment.CurrentDirectory = oldPath;
             }
         }
 
