@@ -14,7 +14,7 @@ namespace Rendavan.GenericPackageInstaller
 	/// </summary>
 	public class ContinueAfterReboot
 	{
-		private static readonly string RUN_ONCE = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run\\";
+		private static readonly string RUN_KEY = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run\\";
 		private static readonly string MINI_CONTINUE_AFTER_REBOOT = "MiniContinueAfterReboot";
 		private static readonly string MINITVSU = "ThinInstaller.exe";
 		private static readonly string MINITVSULauncher = "ThinInstallerLauncher.exe";
@@ -59,9 +59,9 @@ namespace Rendavan.GenericPackageInstaller
 			// The stored command runs the launcher with CONTINUEINSTALL and the repository, plus
 			// /SHOWGUI when the GUI was in use.
 			if(showGUI)
-				exitCode = RegistryUtil.ExecuteRegistryOperation("/add /path " + RUN_ONCE+" /key " + MINI_CONTINUE_AFTER_REBOOT + " /value \"" + InfoUtilities.ApplicationDirectory + MINITVSULauncher + "\"" + CONTINUE_INSTALL + "\"" + searchRepository + "\"" + SHOWGUI + " /type sz");
+				exitCode = RegistryUtil.ExecuteRegistryOperation("/add /path " + RUN_KEY+" /key " + MINI_CONTINUE_AFTER_REBOOT + " /value \"" + InfoUtilities.ApplicationDirectory + MINITVSULauncher + "\"" + CONTINUE_INSTALL + "\"" + searchRepository + "\"" + SHOWGUI + " /type sz");
 			else
-				exitCode = RegistryUtil.ExecuteRegistryOperation("/add /path " + RUN_ONCE+" /key " + MINI_CONTINUE_AFTER_REBOOT + " /value \"" + InfoUtilities.ApplicationDirectory + MINITVSULauncher + "\"" + CONTINUE_INSTALL + "\"" + searchRepository + "\" /type sz");
+				exitCode = RegistryUtil.ExecuteRegistryOperation("/add /path " + RUN_KEY+" /key " + MINI_CONTINUE_AFTER_REBOOT + " /value \"" + InfoUtilities.ApplicationDirectory + MINITVSULauncher + "\"" + CONTINUE_INSTALL + "\"" + searchRepository + "\" /type sz");
 
 			if(InfoUtilities.IsAppCDPath)
 				RegistryUtil.EnableRedirection();
@@ -78,7 +78,7 @@ namespace Rendavan.GenericPackageInstaller
 
 			// The key name is the same one WriteInRegistry adds, so the entry is found by that
 			// name.
-			int exitCode = RegistryUtil.ExecuteRegistryOperation("/delete /path " + RUN_ONCE+" /key " + MINI_CONTINUE_AFTER_REBOOT + " /value \"" + InfoUtilities.ApplicationDirectory + "\"" + CONTINUE_INSTALL + MINITVSU + " /type sz");
+			int exitCode = RegistryUtil.ExecuteRegistryOperation("/delete /path " + RUN_KEY+" /key " + MINI_CONTINUE_AFTER_REBOOT + " /value \"" + InfoUtilities.ApplicationDirectory + "\"" + CONTINUE_INSTALL + MINITVSU + " /type sz");
 
 			if(InfoUtilities.IsAppCDPath)
 				RegistryUtil.EnableRedirection();

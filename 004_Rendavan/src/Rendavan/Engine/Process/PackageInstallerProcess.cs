@@ -28,7 +28,7 @@ namespace Rendavan.Engine.Process
         /// The value name is written under the Run key, so the command runs at each logon until
         /// CleanRegistry deletes it.
         /// </summary>
-        private static readonly string RUN_ONCE = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run\\";
+        private static readonly string RUN_KEY = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run\\";
         private static readonly string MINI_CONTINUE_AFTER_REBOOT = "MiniContinueAfterReboot";
         private static readonly string MINITVSU = "ThinInstaller.exe";
         private static readonly string MINITVSULauncher = "ThinInstallerLauncher.exe";
@@ -251,7 +251,7 @@ namespace Rendavan.Engine.Process
             {
                 result = RegistryUtil.ExecuteRegistryOperation(
                     "/add /path " +
-                    RUN_ONCE +
+                    RUN_KEY +
                     " /key " +
                     MINI_CONTINUE_AFTER_REBOOT +
                     @" /value " + '\"' + InfoUtilities.ApplicationDirectory + MINITVSULauncher + '\"' + CONTINUE_INSTALL + '\"' + repositoryPath + '\"' + SHOWGUI +
@@ -262,7 +262,7 @@ namespace Rendavan.Engine.Process
             {
                 result = RegistryUtil.ExecuteRegistryOperation(
                     "/add /path " +
-                    RUN_ONCE +
+                    RUN_KEY +
                     " /key " +
                     MINI_CONTINUE_AFTER_REBOOT +
                     @" /value " + '\"' + InfoUtilities.ApplicationDirectory + MINITVSULauncher + '\"' + CONTINUE_INSTALL + '\"' + repositoryPath + '\"' +
@@ -283,7 +283,7 @@ namespace Rendavan.Engine.Process
                 RegistryUtil.DisableRedirection();
             int result = RegistryUtil.ExecuteRegistryOperation(
                 "/delete /path " +
-                RUN_ONCE +
+                RUN_KEY +
                 " /key " +
                 MINI_CONTINUE_AFTER_REBOOT +
                 @" /value " + '\"' + InfoUtilities.ApplicationDirectory + MINITVSU + '\"' + CONTINUE_INSTALL +
