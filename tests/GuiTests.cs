@@ -54,7 +54,7 @@ namespace ThinInstaller.Tests
         /// <summary>A text of the shipped string table (EN or NoTranslated), read from its source.</summary>
         private static string Table(string table, string key)
         {
-            string file = Path.Combine(TestPaths.App, "..", "004_Rendavan", "src", "Rendavan", "Nls", table + ".txt");
+            string file = Path.Combine(TestPaths.App, "..", "Rendavan", "src", "Rendavan", "Nls", table + ".txt");
             return File.ReadAllLines(file).First(line => line.StartsWith(key + "=")).Substring(key.Length + 1);
         }
 
