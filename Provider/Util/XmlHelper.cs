@@ -8,7 +8,7 @@ namespace Provider.Util
     /// <summary>
     /// Writes an inventory report for the inventory tool: one root element holding SECTION, TABLE
     /// and ROW elements, each with an ID attribute, and each value as the text of an STR or DEC
-    /// element with an ID attribute. The providers (001, 002) write through it.
+    /// element with an ID attribute. The providers (brariMex, Printers) write through it.
     /// </summary>
     public class XmlHelper
     {
