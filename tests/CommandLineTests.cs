@@ -37,12 +37,6 @@ namespace ThinInstaller.Tests
                 "<Install Type='cmd' ReturnType='rc' RC='0' Default='EN'><Cmdline Id='EN'>/bin/sh install.sh</Cmdline></Install></Package>");
         }
 
-        private static int Run(string program, string arguments)
-        {
-            string output;
-            return Run(program, arguments, out output);
-        }
-
         private static int Run(string program, string arguments, out string output)
         {
             ProcessStartInfo start = new ProcessStartInfo(program, arguments);
